@@ -1,0 +1,143 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using System.Windows.Navigation;
+using VelbeDor.Setting;
+using System.Media;
+
+namespace VelbeDor.Calibration
+{
+    /// <summary>
+    /// Calib_Step3.xaml の相互作用ロジック
+    /// </summary>
+    public partial class Calib_Step3 : Page
+    {
+        System.Threading.Timer timer;
+        /// <summary>
+        /// Static, so these are shared by every instance of the page; the constructor resets them
+        /// for each new run.
+        /// </summary>
+        static double standby;
+        static double progress;
+        private VelbeDor.Services.CalibrationManager _CalibrationManager;
+
+        private NavigationService navService;
+        public Calib_Step3()
+        {
+            InitializeComponent();
+
+            
+            standby = 0;
+            progress = 0;
+            // Ticks about every 16 ms on a thread-pool thread, so UI work has to go through the
+            // Dispatcher.
+            timer = new System.Threading.Timer(StartProgressCountDown, null, 0, 16);
+            this.Loaded += Sign_Loaded;
+        }
+
+        private void Sign_Loaded(object sender, RoutedEventArgs e)
+        {
+            navService = NavigationService.GetNavigationService(this);
+        }
+        private void StartProgressCountDown(object state)
+        {
+            // Until the page sits in the window, Parent is null and the tick does nothing, so the
+            // countdown only starts once it is shown.
+            if (this.Parent != null)
+            {
+                if (_CalibrationManager == null)
+                {
+                    var calibrationWindow = (CalibrationWindow)this.Parent;
+                    _CalibrationManager = calibrationWindow._CalibrationManager;
+                }
+            }
+            else
+            {
+                return;
+            }
+            // Same timing as the other steps: about 2 seconds of standby, then about 1 second of
+            // hold.
+            standby = standby + 0.00835;
+            
+
+            if (standby < 1)
+            {
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+                {
+                    // The displayed count is 3 until standby reaches 0.5, then 2.
+                    BottomMsg.Text = FindResource("Calib_StandBy1").ToString() + ((int)(3 - standby * 2)).ToString() + FindResource("Calib_StandBy2");
+                    this.CircleProgressBar.CurrentValue = standby;
+                }));
+            }
+            else
+            {
+                progress = progress + 0.01665;
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+                {
+                    BottomMsg.Text = FindResource("Calib_Keep").ToString();
+                    this.CircleProgressBar.CurrentValue = progress;
+
+                    // Completing the last pose plays the closing prompt, flags the offset to be
+                    // sent and hides the window, so the final page is not used on this path.
+                    if (progress >= 1)
+                    {
+                        timer.Dispose();
+                        _CalibrationManager.SetCalibrationStatus(3);
+                        System.Media.SoundPlayer player = new System.Media.SoundPlayer();
+                        switch (OSCManager.LanguageIndex)
+                        {
+                            case "0":
+                                player.SoundLocation = System.AppDomain.CurrentDomain.BaseDirectory + "/Icons/Media/Calib_Fin_zh.wav";
+                             
+                                break;
+                            case "1":
+                                player.SoundLocation = System.AppDomain.CurrentDomain.BaseDirectory + "/Icons/Media/Calib_Fin_en.wav";
+                             
+                                break;
+                            case "2":
+                                player.SoundLocation = System.AppDomain.CurrentDomain.BaseDirectory + "/Icons/Media/Calib_Fin_jp.wav";
+                             
+                                break;
+                        }
+                        player.LoadAsync();
+                        player.Play();
+                        var mainwindow = (MainWindow)System.Windows.Application.Current.MainWindow;
+                        mainwindow.isCalibrated = false;
+                        // SendOffset is set before hiding so the new offset goes out.
+                        OSCManager.SendOffset = true;
+                        System.Windows.Window win = (NavigationWindow)this.Parent;
+                        win.Hide();
+
+                    }
+
+                }));
+                // Both this check and the UI callback dispose the timer and set status 3, so
+                // either one completes the step whichever runs first.
+                if (progress >= 1)
+                {
+                    timer.Dispose();
+                    _CalibrationManager.SetCalibrationStatus(3);
+                }
+            }
+        }
+        private void Exit(object sender, RoutedEventArgs e)
+        {
+            timer.Dispose();
+            var mainwindow = (MainWindow)System.Windows.Application.Current.MainWindow;
+            mainwindow.isCalibrated = false;
+            // Leaving keeps status 3 if a full calibration already happened, otherwise it records
+            // -1 for an aborted run.
+            if (_CalibrationManager.GetLastCalibrationStatus() == 3)
+            {
+                _CalibrationManager.SetCalibrationStatus(3);
+            }
+            else
+            {
+                _CalibrationManager.SetCalibrationStatus(-1);
+            }
+            System.Windows.Window win = (NavigationWindow)this.Parent;
+            win.Hide();
+        }
+    }
+}

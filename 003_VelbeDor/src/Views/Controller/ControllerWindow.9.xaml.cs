@@ -1,0 +1,96 @@
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Shapes;
+using VelbeDor.Models;
+using VelbeDor.Services;
+
+namespace VelbeDor.Views.Controller
+{
+    public partial class ControllerWindow : Window
+    {
+        #region 高级震动反馈测试_左手震动设备
+
+        private void LeftHandStrongVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            // Only one of the strong or weak tests may run at a time; further clicks are ignored
+            // until the one-second reset clears the flag.
+            if (_lv2sbtnUsing == true || _lv2wbtnUsing == true)
+                return;
+            // The click does nothing while the V2 vibration panel is not visible.
+            if (this.VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
+                return;
+            _lv2sbtnUsing = true;
+            this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(
+                HandType.Left,
+                2,
+                100,
+                1000,
+                1000);
+            // The delay matches the 1000 ms vibration sent above, so the highlight ends when the
+            // vibration does.
+            Task.Run(() =>
+            {
+                Task.Delay(1000).Wait();
+                // The flag and the shared line brush are UI state, so they are changed on the
+                // dispatcher; the line goes grey only if the weak button is not also running.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    _lv2sbtnUsing = false;
+                    if (_lv2sbtnUsing == false && _lv2wbtnUsing == false)
+                    {
+                        this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    }
+                });
+                // Runs on the pool thread after the dispatcher block, so it reads _lv2sbtnUsing as
+                // false and restores the unselected style; the style method marshals to the UI
+                // thread itself.
+                this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
+            });
+        }
+
+        /// <summary>
+        /// Switches a vibration button between selected and unselected looks; safe to call from any
+        /// thread because every change goes through the dispatcher.
+        /// </summary>
+        private void VibrationBtnStyleChangeTo(bool selected,
+            Polyline line,
+            TextBlock text,
+            Image background,
+            Image backgroundSelected,
+            Border icon,
+            Border iconSelected)
+        {
+            if (selected)
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    line.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+                    text.Foreground = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+                    background.Visibility = System.Windows.Visibility.Hidden;
+                    backgroundSelected.Visibility = System.Windows.Visibility.Visible;
+                    icon.Visibility = System.Windows.Visibility.Hidden;
+                    iconSelected.Visibility = System.Windows.Visibility.Visible;
+                });
+            }
+            else
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    line.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    text.Foreground = new SolidColorBrush(Color.FromRgb(221, 221, 221));
+                    background.Visibility = System.Windows.Visibility.Visible;
+                    backgroundSelected.Visibility = System.Windows.Visibility.Hidden;
+                    icon.Visibility = System.Windows.Visibility.Visible;
+                    iconSelected.Visibility = System.Windows.Visibility.Hidden;
+                });
+            }
+        }
+
+        #endregion
+    }
+}
