@@ -102,7 +102,7 @@ namespace ZenroLiaHost
             catch
             {
                 com?.Close();
-                State = DeviceState.Disconnect;
+                State = DeviceState.Disconnected;
                 _disposed = true;
             }
 
@@ -115,11 +115,11 @@ namespace ZenroLiaHost
             {
                 com?.Close();
                 _parser?.Dispose();
-                State = DeviceState.Disconnect;
+                State = DeviceState.Disconnected;
             }
             catch
             {
-                State = DeviceState.ERROR;
+                State = DeviceState.Fault;
             }
             //通訊結束
             com?.Dispose();
@@ -151,7 +151,7 @@ namespace ZenroLiaHost
 
             while (!_disposed)
             {
-                if (State == DeviceState.Disconnect || State == DeviceState.ERROR)
+                if (State == DeviceState.Disconnected || State == DeviceState.Fault)
                 {
                     Thread.Sleep(150);
                     continue;
@@ -248,7 +248,7 @@ namespace ZenroLiaHost
                 SendMessage?.Invoke(startCmd);
                 return;
             }
-            if (header == ReceiveCommandType.DeviceO1O2)
+            if (header == ReceiveCommandType.LINK_STATUS)
             {
                 SN = _dataParser.GloveSerialNum();
                 // Rate-limits the start command to once per 1500 ms, since O1O2 frames may arrive
@@ -260,7 +260,7 @@ namespace ZenroLiaHost
                     SendMessage?.Invoke(startCmd);
                 }
             }
-            if (header == ReceiveCommandType.ADCIMUData)
+            if (header == ReceiveCommandType.ADC_IMU_16)
             {
                 LatestADC = _dataParser.ADC_IMU_DATA_STR();
             }

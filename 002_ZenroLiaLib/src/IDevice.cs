@@ -20,7 +20,11 @@ namespace ZenroLiaLib
         /// 已经连通，识别出设备类型，设备正常
         /// </summary>
         Connected = Identifying | LinkUp,
-        Fault = 0b100
+        Fault = 0b100,
+        /// <summary>
+        /// 已连通且正在收到数据帧
+        /// </summary>
+        Reading = 0b1000 | Connected
     }
     [Flags]
     public enum DeviceType
