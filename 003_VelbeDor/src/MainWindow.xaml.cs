@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using VelbeDor;
 using VelbeDor.Setting;
 using VelbeDor.Views;
-using VR_Driver.Views.VRSetting;
 using System.Media;
 using System.Threading.Tasks;
 using System.ComponentModel;
@@ -31,6 +30,8 @@ using System.Runtime.InteropServices;
 using WindowsFormsPanel = System.Windows.Forms.Panel;
 using Application = System.Windows.Application;
 using VerticalAlignment = System.Windows.VerticalAlignment;
+using MenuItem = System.Windows.Controls.MenuItem;
+using ContextMenu = System.Windows.Controls.ContextMenu;
 
 namespace VelbeDor
 {
@@ -67,7 +68,6 @@ namespace VelbeDor
         private CalibrationWindow _CalibrationWindow;
         private CalibrationManager _CalibrationManager;
         private ControllerWindow _ControllerWindow;
-        private VRSettingWindow _VRSettingWindow;
         private TelemetryService _TelemetryService;
         private VelbeDor.Views.HandWindow.HandWindow _HandWindow;
         private GloveOutputLink output_link_left;
@@ -94,8 +94,7 @@ namespace VelbeDor
             ControllerWindow controllerWindow,
             CalibrationManager calibrationManager,
             IDeviceManager deviceManager,
-            TelemetryService telemetryService,     
-            VRSettingWindow VRSettingWindow
+            TelemetryService telemetryService
                                                   )
         {
             SourceInitialized += MainWindow_SourceInitialized;
@@ -109,7 +108,6 @@ namespace VelbeDor
             _CalibrationManager = calibrationManager;
             _deviceManager = deviceManager;
             _TelemetryService = telemetryService;
-            _VRSettingWindow = VRSettingWindow;
             _isSteamLaunch = (System.Windows.Application.Current as App)?.IsSteamLaunch == true;
             this.DataContext = this;
             Version version_zym = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -119,7 +117,6 @@ namespace VelbeDor
 
             _CalibrationWindow = calibrationWindow;
             _ControllerWindow = controllerWindow;
-            _VRSettingWindow = VRSettingWindow;
             _deviceManager = deviceManager;
             _logger = logger;
             // 注册窗口关闭事件

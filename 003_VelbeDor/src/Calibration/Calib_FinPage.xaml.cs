@@ -26,13 +26,13 @@ namespace VelbeDor.Calibration
             switch (OSCManager.LanguageIndex)
             {
                 case "0":
-                    _mediaPlayer.Open(new Uri("pack://application:,,,/Media/Calib_Fin_zh.mp3"));
+                    _mediaPlayer.Open(new Uri("pack://siteoforigin:,,,/Media/Calib_Fin_zh.mp3"));
                     break;
                 case "1":
-                    _mediaPlayer.Open(new Uri("pack://application:,,,/Media/Calib_Fin_en.mp3"));
+                    _mediaPlayer.Open(new Uri("pack://siteoforigin:,,,/Media/Calib_Fin_en.mp3"));
                     break;
                 case "2":
-                    _mediaPlayer.Open(new Uri("pack://application:,,,/Media/Calib_Fin_jp.mp3"));
+                    _mediaPlayer.Open(new Uri("pack://siteoforigin:,,,/Media/Calib_Fin_jp.mp3"));
                     break;
             }
 
@@ -40,7 +40,7 @@ namespace VelbeDor.Calibration
         }
         private void Calib_Restart(object sender, RoutedEventArgs e)
         {
-            this.NavigationService.Navigate(new Uri("/Views/Calibration/Calib_MainPage.xaml", UriKind.Relative));
+            this.NavigationService.Navigate(new Uri("/Calibration/Calib_MainPage.xaml", UriKind.Relative));
 
         }
         private void Calib_Finish(object sender, RoutedEventArgs e)

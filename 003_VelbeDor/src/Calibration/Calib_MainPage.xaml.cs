@@ -33,7 +33,7 @@ namespace VelbeDor.Calibration
         /// </summary>
         public void ButtonCalibration_Click(object sender, RoutedEventArgs e)
         {
-            navService.Navigate(new Uri("/Views/Calibration/Calib_Step1.xaml", UriKind.Relative));
+            navService.Navigate(new Uri("/Calibration/Calib_Step1.xaml", UriKind.Relative));
 
 
 

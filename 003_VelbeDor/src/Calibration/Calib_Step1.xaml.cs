@@ -87,7 +87,7 @@ namespace VelbeDor.Calibration
                     {
                         // Navigating and the next prompt run on the UI thread inside the
                         // dispatched callback.
-                        navService.Navigate(new Uri("/Views/Calibration/Calib_Step2.xaml", UriKind.Relative));
+                        navService.Navigate(new Uri("/Calibration/Calib_Step2.xaml", UriKind.Relative));
                         System.Media.SoundPlayer player = new SoundPlayer();
                         switch (OSCManager.LanguageIndex)
                         {

@@ -81,7 +81,7 @@ namespace VelbeDor.Calibration
                     // inside the dispatched callback.
                     if (progress >= 1)
                     {
-                        navService.Navigate(new Uri("/Views/Calibration/Calib_Step3.xaml", UriKind.Relative));
+                        navService.Navigate(new Uri("/Calibration/Calib_Step3.xaml", UriKind.Relative));
                         System.Media.SoundPlayer player = new System.Media.SoundPlayer();
                         switch (OSCManager.LanguageIndex)
                         {

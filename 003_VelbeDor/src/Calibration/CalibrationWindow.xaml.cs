@@ -80,7 +80,7 @@ namespace VelbeDor.Calibration
                 // countdown.
                 SoundPlayerHelper.PlayCalibrationSoundAsync("Calib_Step1");
                 await Task.Delay(100);
-                base.Navigate(new Uri("Views/Calibration/Calib_Step1.xaml", UriKind.Relative));
+                base.Navigate(new Uri("/Calibration/Calib_Step1.xaml", UriKind.Relative));
                 // The handler is attached after Navigate is called and removes itself on the first
                 // Navigated event.
                 base.Navigated += CalibrationWindow_Navigated;
