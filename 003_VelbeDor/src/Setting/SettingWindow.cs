@@ -468,6 +468,8 @@ namespace VelbeDor.Setting
             }
         }
 
+        private void TextBox_Pasting(object sender, DataObjectPastingEventArgs e) => ChannelSettingWindow.TextBox_Pasting(sender, e);
+
         private void TextBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if ((e.Key >= Key.D0 && e.Key <= Key.D9) || // 0-9 number keys

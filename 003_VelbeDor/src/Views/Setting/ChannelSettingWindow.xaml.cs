@@ -264,7 +264,7 @@ namespace VelbeDor.Views.Setting
         }
 
         // 粘贴时过滤非数字
-        private void TextBox_Pasting(object sender, DataObjectPastingEventArgs e)
+        internal static void TextBox_Pasting(object sender, DataObjectPastingEventArgs e)
         {
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
