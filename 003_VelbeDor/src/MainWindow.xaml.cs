@@ -182,7 +182,7 @@ namespace VelbeDor
             _timer = new System.Timers.Timer(10);
             _timer.Elapsed += (_, _) =>
             {
-                if (_CalibrationManager.GetPowerKeyOn() && this.calib_button.Visibility == Visibility.Visible)
+                if (_CalibrationManager.GetPowerKeyOn() && Dispatcher.Invoke(() => this.calib_button.Visibility) == Visibility.Visible)
                 {
                     Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() =>
                     {
