@@ -4,7 +4,6 @@ using VelbeDor.Services;
 using VelbeDor.Setting;
 using VelbeDor.Views.Controller;
 using OssClientInfo;
-using VR_Driver.Views.VRSetting;
 using VelbeDor.Views.HandWindow;
 using VelbeDor.Views.Setting;
 
@@ -39,7 +38,6 @@ namespace VelbeDor.Extensions
             services.AddSingleton<ControllerWindow>();
             services.AddSingleton<ControllerCalibrationWindow>();
             services.AddSingleton<AboutUs>();
-            services.AddSingleton<VRSettingWindow>();
             services.AddSingleton<FirmwareUpdateWindow>();
             services.AddSingleton<HandSettingWindow>();
             return services;

@@ -906,12 +906,14 @@ namespace VelbeDor.Models
                     if (linkMode == MODE_PAIRING && rssiByte == VALID_RSSI
                         && fhssQuality == PAIRING_GOOD_FHSS)
                     {
-                        RssiValue = (sbyte)rssiByte;
+                        RssiValue = (sbyte)-(sbyte)rssiByte;
                     }
                     else
                     {
                         // 默认RSSI值：含较差频段(fhssQuality != 0)则为-100，否则为-50
-                        RssiValue = fhssQuality != 0 ? DEFAULT_RSSI_POOR : DEFAULT_RSSI;
+                        // RssiValue keeps the magnitude (44 for -44 dBm): the views print it as
+                        // "-{RssiValue}dBm" and grade it with < 45 and < 60.
+                        RssiValue = (sbyte)-(fhssQuality != 0 ? DEFAULT_RSSI_POOR : DEFAULT_RSSI);
                     }
                 }
 
@@ -1070,7 +1072,7 @@ namespace VelbeDor.Models
 
             ReceiverType = decryptData.Length > ReceiverTypeThresholdLength
                 ? ReceiverType.OneToTwo
-                : ReceiverType.Standard;
+                : ReceiverType.OneToOne;
 
             // When fewer than 16 serial bytes are present, it reads what is there. For example, a
             // 10-byte payload yields a 9-character field.

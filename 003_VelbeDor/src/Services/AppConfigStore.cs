@@ -51,6 +51,17 @@ namespace VelbeDor.Services
             {
                 { "Controller_Module", "false" },
                 { "IsSteamOpen", "false" },
+                { "VRDefault", "false" },
+                { "L_DeadZone", "0.15" },
+                { "R_DeadZone", "0.15" },
+                { "L_ThumbOn", "true" },
+                { "R_ThumbOn", "true" },
+                { "L_TrackpadOn", "true" },
+                { "R_TrackpadOn", "true" },
+                { "L_TriggerOn", "true" },
+                { "R_TriggerOn", "true" },
+                { "L_GrabOn", "true" },
+                { "R_GrabOn", "true" },
                 { "L_Output_Middle1_Yaw", "0" },
                 { "R_Output_Middle1_Yaw", "0" }
             };

@@ -20,7 +20,6 @@ using AutoUpdaterDotNET;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Aliyun.OSS.Model;
 using static System.Net.WebRequestMethods;
 using File = System.IO.File;
 using System.Net.Http;
@@ -29,7 +28,6 @@ using System.Runtime.InteropServices;
 using Timer = System.Threading.Timer;
 using System.Text.Json;
 using GloveInputLib;
-using AR1_linear;
 
 namespace VelbeDor.Services
 {

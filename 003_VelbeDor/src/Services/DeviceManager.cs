@@ -2,14 +2,12 @@ using System.ComponentModel;
 using System.IO.Ports;
 using VelbeDor.Events;
 using VelbeDor.Models;
-using VelbeDor.View;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
 using System.Collections.Concurrent;
 using Microsoft.Extensions.Logging;
 using System.Windows.Interop;
 using VelbeDor.Setting;
-using static VelbeDor.Services.RegistryHelper;
-using Socket = TouchSocket.Sockets.Socket;
+using System.Text.RegularExpressions;
 using System.Management;
 
 namespace VelbeDor.Services
@@ -32,12 +30,13 @@ namespace VelbeDor.Services
         private readonly ConcurrentDictionary<string, DeviceModel> _devicesByDevId = [];
 
         /// <summary>
-        /// How long a device may go unseen in a scan before it counts as lost; nothing in this
-        /// class reads it yet.
+        /// How long a device may go unseen in a scan before it counts as lost.
         /// </summary>
         private static readonly TimeSpan DeviceScanLostGracePeriod = TimeSpan.FromSeconds(3);
 
         private string[] GloveNames;
+
+        private readonly object _scanLock = new object();
 
         private bool LeftVibration = true;
         private bool RightVibration = true;
@@ -167,6 +166,68 @@ namespace VelbeDor.Services
         private void Disconnect(DeviceModel deviceModel)
         {
             DeviceDisconnect?.Invoke(deviceModel, new DeviceDisconnectEventArgs(deviceModel));
+        }
+
+        /// <summary>
+        /// 扫描接收器：打开新出现的串口，移除超时未出现的串口，按设备上报的左右手排列
+        /// </summary>
+        /// <returns>[0] 左手，[1] 右手，没有时为 null</returns>
+        public IList<DeviceModel> Scan()
+        {
+            // Called from several Task.Run threads (load and every USB change), so one scan at a
+            // time.
+            lock (_scanLock)
+            {
+                DateTime now = DateTime.Now;
+                foreach (string name in GetHarewareInfo(HardwareEnum.Win32_PnPEntity, "Name", out GloveNames))
+                {
+                    // The friendly name ends with the port, e.g. "USB-SERIAL CH340 (COM3)".
+                    Match match = Regex.Match(name, @"\((COM\d+)\)");
+                    if (!match.Success) continue;
+                    string port = match.Groups[1].Value;
+                    if (!_devicesByDevId.TryGetValue(port, out DeviceModel device))
+                    {
+                        device = new DeviceModel(port, _logger) { FirstScanTime = now };
+                        try
+                        {
+                            device.OpenDevice();
+                        }
+                        catch (Exception e)
+                        {
+                            // A port that cannot be opened yet (busy, still enumerating) is tried
+                            // again on the next scan.
+                            _logger.LogError(e.ToString());
+                            device.Dispose();
+                            continue;
+                        }
+                        SubscribeDevice(device);
+                        _devicesByDevId[port] = device;
+                    }
+                    device.LastScanTime = now;
+                }
+
+                foreach (DeviceModel device in _devicesByDevId.Values)
+                {
+                    if (now - device.LastScanTime > DeviceScanLostGracePeriod)
+                    {
+                        _devicesByDevId.TryRemove(device.DeviceIdentifier, out _);
+                        UnsubscribeDevice(device);
+                        device.Dispose();
+                        Disconnect(device);
+                    }
+                }
+
+                // The hand comes from the glove's serial number, so it can change after the port
+                // is opened; a receiver whose glove is linked wins over one that is not.
+                foreach (HandType hand in new[] { HandType.Left, HandType.Right })
+                {
+                    _devices[hand] = _devicesByDevId.Values.Where(d => d.HandType == hand)
+                        .OrderByDescending(d => d.HandConnectStatus).FirstOrDefault();
+                }
+
+                NotifyReceiverTypeChanged();
+                return GetDevices();
+            }
         }
 
         /// <summary>

@@ -14,6 +14,8 @@ namespace VelbeDor.Services
     {
         ReceiverType ReceiverType { get; }
         IList<DeviceModel> Scan();
+        List<DeviceModel> GetDevices();
+        string[] GetGloveNames();
         void CloseDevice();
         event DeviceReadEventHandler? DeviceRead;
         event DeviceDisconnectEventHandler? DeviceDisconnect;

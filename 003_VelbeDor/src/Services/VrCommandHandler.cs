@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Windows;
 using VelbeDor.Models;
-using VR_Driver.Views.VRSetting;
 using VelbeDor.Views.Controller;
 using VelbeDor.Setting;
 
@@ -371,13 +370,13 @@ namespace VelbeDor.Services
             {
                 try
                 {
-                    if (_services.GetService(typeof(VRSettingWindow)) is not VRSettingWindow window)
+                    if (_services.GetService(typeof(ControllerWindow)) is not ControllerWindow window)
                     {
                         return;
                     }
                     if (window.IsVisible)
                     {
-                        window.ReloadFromConfig();
+                        window.ReloadVRSettingDisplay();
                     }
                 }
                 catch (Exception ex)
