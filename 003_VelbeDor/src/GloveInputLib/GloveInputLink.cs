@@ -66,8 +66,8 @@ namespace GloveInputLib
         {
             AppConfigStore.RefreshSection("appSettings");
             // The settings push runs only when VRDefault parses as false. A missing or unparsable
-            // value skips it, and afterwards VRDefault is saved as "true" so later instances skip
-            // it too.
+            // value skips it, and after a successful post VRDefault is saved as "true" so later
+            // instances skip it too.
             if(bool.TryParse(AppConfigStore.AppSettings["VRDefault"],out bool caliDefault) && caliDefault == false)
             {
                 // This changes the culture of the calling thread, and the change remains after the
@@ -100,11 +100,18 @@ namespace GloveInputLib
                 }
             }
         );
-                HttpRequestHelper.Post("http://127.0.0.1:53060/lorritra_settings", payload);
+                try
+                {
+                    HttpRequestHelper.Post("http://127.0.0.1:53060/lorritra_settings", payload);
 
-                AppConfigEditor config=AppConfigStore.OpenExeConfiguration(ConfigurationUserLevel.None);
-                config.AppSettings.Settings["VRDefault"].Value = "true";
-                config.Save();
+                    AppConfigEditor config=AppConfigStore.OpenExeConfiguration(ConfigurationUserLevel.None);
+                    config.AppSettings.Settings["VRDefault"].Value = "true";
+                    config.Save();
+                }
+                catch (Exception)
+                {
+                    // 驱动未启动：VRDefault 保持 false，下一次创建连接时再推送
+                }
             }
             string handname = handType == HandType.Right ? "right" : "left";
 

@@ -494,7 +494,7 @@ public sealed partial class TelemetryService : IDisposable
 
         if (includeHeader)
         {
-            builder.AppendLine("event_type,date,report_id,glove_sn,version,interval,country");
+            builder.AppendLine(TelemetryData.CsvHeader);
         }
 
         builder.Append(data.ToCsvRow());
