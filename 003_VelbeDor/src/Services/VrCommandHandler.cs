@@ -127,16 +127,16 @@ namespace VelbeDor.Services
         {
             try
             {
-                var envelope = new
+                var envelope = new Dictionary<string, object>
                 {
-                    driver_UDCAP = new
+                    ["driver_UDCAP"] = new
                     {
                         enable = true,
                     },
-                    pose_settings = pose,
+                    ["pose_settings"] = pose,
                 };
-                // SnakeCaseLower only renames the pose properties; driver_UDCAP and pose_settings
-                // are already literal names and pass through unchanged.
+                // SnakeCaseLower only renames the pose properties; dictionary keys such as
+                // driver_UDCAP and pose_settings pass through unchanged.
                 var json = JsonSerializer.Serialize(envelope, JsonOptions);
                 HttpRequestHelper.Post(SettingsEndpoint, json);
             }
@@ -197,13 +197,13 @@ namespace VelbeDor.Services
 
             try
             {
-                var envelope = new
+                var envelope = new Dictionary<string, object>
                 {
-                    driver_UDCAP = new
+                    ["driver_UDCAP"] = new
                     {
                         enable = true,
                     },
-                    pose_settings = pose,
+                    ["pose_settings"] = pose,
                 };
                 var json = JsonSerializer.Serialize(envelope, JsonOptions);
                 HttpRequestHelper.Post(SettingsEndpoint, json);
