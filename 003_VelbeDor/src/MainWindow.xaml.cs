@@ -169,6 +169,7 @@ namespace VelbeDor
             output_link_left = new GloveOutputLink(HandType.Left, logger, this, (deviceManager as DeviceManager), calibrationManager);
             output_link_right = new GloveOutputLink(HandType.Right, logger, this, (deviceManager as DeviceManager), calibrationManager);
             show_link = new GloveShowLink(logger, _CalibrationManager);
+            _UdpClient = new UDPClient(this, _CalibrationManager);
             InitBitmapImage();
             //版本号显示
             TextBlock_MainTitle.Text = $"VelbeDor {System.Reflection.Assembly.GetExecutingAssembly().GetName().Version}";
