@@ -1,5 +1,7 @@
 namespace ZenroLia.Framework.Service
 {
+    public delegate void OnLoadingStageChangedHandler(string msg, int current, int total);
+
     /// <summary>
     /// Process-wide singleton holding startup arguments and loading progress; the constructor is
     /// private so only Instance creates it.

@@ -3,7 +3,9 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using ZenroLia.Framework;
+using Vortice.Direct3D;
 using Vortice.Direct3D11;
+using Vortice.DXGI;
 
 namespace ZenroLia.Service.Overlay;
 
@@ -47,6 +49,16 @@ public sealed class OverlayRenderSurface : IDisposable
         _pixels = new byte[width * height * BytesPerPixel];
         // The bitmap is dropped so the next Render creates it again at the new size.
         _bitmap = null;
+    }
+
+    /// <summary>
+    /// Creates the device (BGRA support) and a B8G8R8A8 texture of the configured size, the layout
+    /// of the Pbgra32 pixels Render uploads.
+    /// </summary>
+    public void Initialize()
+    {
+        D3D11.D3D11CreateDevice(IntPtr.Zero, DriverType.Hardware, DeviceCreationFlags.BgraSupport, new[] { FeatureLevel.Level_11_0 }, out _device, out _context).CheckError();
+        _texture = _device!.CreateTexture2D(Format.B8G8R8A8_UNorm, (uint)Width, (uint)Height, 1, 1, null, BindFlags.ShaderResource);
     }
 
     /// <summary>

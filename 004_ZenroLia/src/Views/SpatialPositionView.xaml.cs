@@ -1,0 +1,107 @@
+using System.Windows;
+using System.Windows.Controls;
+using ZenroLia.Common;
+using ZenroLia.Framework;
+using ZenroLia.Framework.Service;
+using ZenroLia.ViewModels;
+
+namespace ZenroLia.Views
+{
+    /// <summary>
+    /// 空间定位页：显示状态中的预设与偏移值，切换预设、逐项调整偏移（SetSpaceValues），运行空间校准。
+    /// </summary>
+    [ViewRegister]
+    [NavigationCom(GUID = GlobalOverlayGuidConst.SpatialPositionViewGuid)]
+    public partial class SpatialPositionView : UserControl, INavigationCom
+    {
+        private const float PositionStep = 0.01f;
+        private const float DegreesStep = 5f;
+        private static readonly TimeSpan GetReadyDelay = TimeSpan.FromSeconds(3);
+        private static readonly string[] GroupNames = { "LeftOffsetPosition", "LeftOffsetDegrees", "RightOffsetPosition", "RightOffsetDegrees" };
+
+        private readonly IVrDeviceDataService _dataService;
+        private readonly ISpaceCalibrationService _calibration;
+        private readonly IOverlayNavigationService _navigation;
+        private readonly List<PoseValueRow> _rows = new();
+
+        public SpatialPositionView(IVrDeviceDataService dataService, ISpaceCalibrationService calibration, IOverlayNavigationService navigation)
+        {
+            _dataService = dataService;
+            _calibration = calibration;
+            _navigation = navigation;
+            InitializeComponent();
+            // 每组 X/Y/Z 三行，属性名如 Left + X + OffsetPosition。
+            Groups.ItemsSource = GroupNames.Select(group =>
+            {
+                var hand = group.StartsWith("Left") ? "Left" : "Right";
+                var rows = new[] { "X", "Y", "Z" }.Select(axis => new PoseValueRow(group.Insert(hand.Length, axis), axis)).ToList();
+                _rows.AddRange(rows);
+                return new { Title = TryFindResource("Overlay_Pose_" + group), Rows = rows };
+            }).ToList();
+        }
+
+        public async void Enter(string? previousGuid)
+        {
+            _dataService.StatusUpdated += OnStatusUpdated;
+            if (await _dataService.RequestStatusAsync() is { } status)
+                Show(status);
+        }
+
+        public void Exit(string nextGuid)
+        {
+            _dataService.StatusUpdated -= OnStatusUpdated;
+        }
+
+        private void OnStatusUpdated(VrDeviceStatus status) => Dispatcher.BeginInvoke(() => Show(status));
+
+        private void Show(VrDeviceStatus status)
+        {
+            if (status.Space is not { } space)
+                return;
+            foreach (Button button in PresetPanel.Children)
+                button.FontWeight = (string)button.Tag == space.PresetIndex.ToString() ? FontWeights.Bold : FontWeights.Normal;
+            foreach (var row in _rows)
+                row.Value = (float)typeof(VrPoseSettings).GetProperty(row.Name)!.GetValue(space.Pose)!;
+        }
+
+        private void OnBack(object sender, RoutedEventArgs e) => _navigation.GoTo(GlobalOverlayGuidConst.MenuViewGuid);
+
+        private void OnPreset(object sender, RoutedEventArgs e)
+            => _ = _dataService.SendCommandAsync(VrCommandFactory.BuildSetSpacePreset(int.Parse((string)((Button)sender).Tag)));
+
+        private void OnIncrease(object sender, RoutedEventArgs e) => Step(sender, 1);
+
+        private void OnDecrease(object sender, RoutedEventArgs e) => Step(sender, -1);
+
+        /// <summary>
+        /// 改一项后整组下发；VelbeDor 随即把预设切为自定义（4）。
+        /// </summary>
+        private void Step(object sender, int sign)
+        {
+            var row = (PoseValueRow)((FrameworkElement)sender).DataContext;
+            row.Value += sign * (row.Name.EndsWith("Degrees") ? DegreesStep : PositionStep);
+            var pose = new VrPoseSettings();
+            foreach (var item in _rows)
+                typeof(VrPoseSettings).GetProperty(item.Name)!.SetValue(pose, item.Value);
+            _ = _dataService.SendCommandAsync(VrSpaceSettingsCodec.BuildSetValuesCommand(pose));
+        }
+
+        private async void OnCalibrate(object sender, RoutedEventArgs e)
+        {
+            CalibrateButton.IsEnabled = false;
+            CalibText.SetResourceReference(TextBlock.TextProperty, LocKeys.Overlay_Calib_GetReady);
+            await Task.Delay(GetReadyDelay);
+            // Completed 与 Failed 没有阶段文本，结束时显示结果。
+            var progress = new Progress<SpaceCalibrationStage>(stage =>
+            {
+                if (TryFindResource("Overlay_Calib_Stage_" + stage) is string text)
+                    CalibText.Text = text;
+            });
+            var result = await _calibration.RunAsync(progress, CancellationToken.None);
+            CalibText.Text = result.Success
+                ? $"{FindResource(LocKeys.Overlay_Calib_Success)} ({result.RotationErrorDeg:0.0}°)"
+                : $"{FindResource(LocKeys.Overlay_Calib_Failed)}: {result.Message}";
+            CalibrateButton.IsEnabled = true;
+        }
+    }
+}
