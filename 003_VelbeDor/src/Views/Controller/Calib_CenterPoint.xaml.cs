@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using VelbeDor.Driver;
 
 namespace VelbeDor.Views.Controller
 {

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
-using VelbeDor.Driver;
 
 namespace VelbeDor.Views.Controller
 {

@@ -15,6 +15,11 @@ namespace VelbeDor.Views.Controller
 
         private CalibrationManager _CalibrationManager;
 
+        /// <summary>
+        /// Set by ControllerWindow, whose joystick calibration calls these pages drive.
+        /// </summary>
+        internal ControllerWindow? _ControllerWindow;
+
         public ControllerCalibrationWindow(CalibrationManager calibrationManager)
         {
             InitializeComponent();
@@ -51,10 +56,12 @@ namespace VelbeDor.Views.Controller
 
         public void JoyCalibCenter()
         {
+            _ControllerWindow?.JoyCalibCenter();
         }
 
         public void JoyCalibRange(bool control)
         {
+            _ControllerWindow?.JoyCalibRange(control);
         }
 
         private void NavigationWindow_PreviewKeyDown(object sender, KeyEventArgs e)

@@ -1,6 +1,4 @@
-using VelbeDor.Controller;
 using VelbeDor.Setting;
-using VelbeDor.Tools;
 using Serilog;
 using System;
 using System.Buffers;
@@ -20,7 +18,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Media;
-using static VelbeDor.Tools.GlobalConfigManager;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using AutoUpdaterDotNET;
@@ -42,7 +39,7 @@ namespace VelbeDor.Views.Controller
 
         private static readonly byte[] JoystickFirmwareVersionCommand = [0xA6, 0x01, 0x01, 0x01, 0x00, 0x00, 0x20, 0x6A];
 
-        private void RunPullGloveUpdate()
+        private void ApplyGloveDataGet(GloveSnapshot left, GloveSnapshot right, float[] lc, float[] rc, string? controllerVersionLeft, string? controllerVersionRight)
         {
             try
             {
@@ -50,18 +47,9 @@ namespace VelbeDor.Views.Controller
                 // block still clears the scheduled flag.
                 if (!_gloveUiEnabled || !InPage)
                     return;
-                // Both snapshots are read once here. All views in this pass then work from the
-                // same left and right values.
-                var left = _latestLeft;
-                var right = _latestRight;
-                // The slow text flag is consumed once per run. Text, version titles and
-                // calibration sliders refresh only on runs where it was set. Positions, images and
-                // strokes refresh on every run.
-                bool runSlowText = Volatile.Read(ref _slowUiPending) == 1;
-                // The flag is cleared only when it was set. A request raised after the read above
-                // is kept for the next run.
-                if (runSlowText)
-                    Volatile.Write(ref _slowUiPending, 0);
+                // Text, version titles and calibration sliders refresh only on runs that carry the
+                // slow data (non-null versions). Positions, images and strokes refresh on every run.
+                bool runSlowText = controllerVersionLeft != null;
 
                 if (runSlowText)
                 {
@@ -71,8 +59,8 @@ namespace VelbeDor.Views.Controller
                     if (string.IsNullOrEmpty(titleBase))
                         titleBase = (string)FindResource("Controller_Title");
 
-                    TextBlockAssignIfChanged(TextBlock_Controller_Left, titleBase + " " + _latestControllerVersionLeft);
-                    TextBlockAssignIfChanged(TextBlock_Controller_Right, titleBase + " " + _latestControllerVersionRight);
+                    TextBlockAssignIfChanged(TextBlock_Controller_Left, titleBase + " " + controllerVersionLeft);
+                    TextBlockAssignIfChanged(TextBlock_Controller_Right, titleBase + " " + controllerVersionRight);
                 }
 
                 float x = 0;
@@ -188,10 +176,9 @@ namespace VelbeDor.Views.Controller
 
                 if (runSlowText)
                 {
-                    var lc = _latestLeftCalib;
-                    // The calibration arrays may not have arrived yet. While they are null, the
-                    // sliders keep their previous values.
-                    if (lc != null)
+                    // The calibration arrays may not have arrived yet. While they are null or empty,
+                    // the sliders keep their previous values.
+                    if (lc != null && lc.Length > 13)
                     {
                         // Converts the raw trackpad calibration to a percentage of 60. For
                         // example, lc[0] = -30 gives 30 / 60 * 100 = 50.
@@ -210,8 +197,7 @@ namespace VelbeDor.Views.Controller
                             SliderArrange_LGrp.ProgressValue = l_grp;
                     }
 
-                    var rc = _latestRightCalib;
-                    if (rc != null)
+                    if (rc != null && rc.Length > 13)
                     {
                         float PT = (float)(Math.Abs(rc[0]) / 60 * 100);
                         if (Math.Abs(SliderArrange_RTP.ProgressValue - PT) > 0.01F)

@@ -20,6 +20,7 @@ using VelbeDor.Models;
 using VelbeDor.Services;
 using VelbeDor.Setting;
 using VelbeDor.Views.Setting;
+using static VelbeDor.Views.Setting.FirmwareUpdateWindow;
 
 namespace VelbeDor.Views.Controller
 {
@@ -61,8 +62,6 @@ namespace VelbeDor.Views.Controller
         private List<float> UTKPlan = new List<float>() { 0.09f, -0.07f, -0.07f, 220f, -11f, 80f, 0.1f, -0.05f, 0.06f, 46f, -13f, -88f };
         private List<float> Custom = new List<float>() { 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f };
 
-        private System.Threading.Timer _vibrationfeedbackTimer;
-
         public ControllerWindow(
             ControllerCalibrationWindow controllerCalibrationWindow, 
             CalibrationManager calibrationManager,
@@ -88,6 +87,7 @@ namespace VelbeDor.Views.Controller
             httpClient.Timeout = TimeSpan.FromSeconds(5);
 
             _ControllerCalibrationWindow = controllerCalibrationWindow;
+            _ControllerCalibrationWindow._ControllerWindow = this;
             _CalibrationManager = calibrationManager;
             _DeviceManager = deviceManager;
             _logger = logger;

@@ -13,9 +13,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using VelbeDor.IPC;
 using VelbeDor.Models;
-using VelbeDor.Models.IPC;
 using VelbeDor.Services;
 
 namespace VelbeDor.Views.Controller;
@@ -166,54 +164,20 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
             // lets the next tick schedule a new update once the UI is enabled again.
             if (!_gloveUiEnabled) { Volatile.Write(ref _uiUpdateScheduled, 0); return; }
             var l = _latestLeft; var r = _latestRight;
-            // The empty CalibrationData and the null version strings stand for "no slow data this
+            // The empty calibration arrays and the null version strings stand for "no slow data this
             // pass". ApplyGloveDataGet receives them whenever _slowUiPending is 0.
-            CalibrationData calib = Volatile.Read(ref _slowUiPending) == 1
+            float[] calib = Volatile.Read(ref _slowUiPending) == 1
                 ? _latestLeftCalib
-                : new CalibrationData { }; // placeholder; only consulted when pending==1
-            CalibrationData calibR = Volatile.Read(ref _slowUiPending) == 1
+                : Array.Empty<float>(); // placeholder; only consulted when pending==1
+            float[] calibR = Volatile.Read(ref _slowUiPending) == 1
                 ? _latestRightCalib
-                : new CalibrationData { };
+                : Array.Empty<float>();
             string? controllerVersionLeft = Volatile.Read(ref _slowUiPending) == 1 ? _latestControllerVersionLeft : null;
             string? controllerVersionRight = Volatile.Read(ref _slowUiPending) == 1 ? _latestControllerVersionRight : null;
 
-            // Dispatch at most one vibration sample per render pass; the rest stay queued.
-            VelbeDor.IPC.VibrationTab? vib = null;
-            // Because the loop breaks after the first sample it accepts, a backlog drains one
-            // sample per render pass and the display runs behind live input. Entries whose hand is
-            // neither Left nor Right are discarded without using up the pass.
-            if (_vibrationUiEnabled)
-            {
-                while (_latestVibByHand.TryDequeue(out var p))
-                {
-                    if (p.Hand != HandType.Left && p.Hand != HandType.Right) continue;
-                    var tp = p.Puck;
-                    // Only the sending hand's last, peak and latency values are filled in; the
-                    // other hand's are zeroed. The other hand's puck, plus TimeSlice and Touch,
-                    // are carried over from the previous _latestVib, so each hand keeps its last
-                    // puck.
-                    vib = new VelbeDor.IPC.VibrationTab
-                    {
-                        LeftLast    = p.Hand == HandType.Left ? (ushort)p.Vibration : (ushort)0,
-                        LeftPeak    = p.Hand == HandType.Left ? (ushort)p.Max1 : (ushort)0,
-                        LeftLatency = p.Hand == HandType.Left ? (ushort)p.Max2 : (ushort)0,
-                        RightLast    = p.Hand == HandType.Right ? (ushort)p.Vibration : (ushort)0,
-                        RightPeak    = p.Hand == HandType.Right ? (ushort)p.Max1 : (ushort)0,
-                        RightLatency = p.Hand == HandType.Right ? (ushort)p.Max2 : (ushort)0,
-                        LeftPuck = p.Hand == HandType.Left ? tp : _latestVib.LeftPuck,
-                        RightPuck = p.Hand == HandType.Right ? tp : _latestVib.RightPuck,
-                        TimeSlice = _latestVib.TimeSlice,
-                        Touch = _latestVib.Touch,
-                        Stamp   = unchecked((uint)Environment.TickCount64),
-                    };
-                    _latestVib = vib;
-                    break; // one per render pass; rest stay in queue for next tick
-                }
-            }
-
             // The finally block clears both flags even if ApplyGloveDataGet throws. Without it,
             // one exception would block every later update.
-            try { ApplyGloveDataGet(l, r, new gloveVibration(), calib, calibR, vib, controllerVersionLeft, controllerVersionRight); }
+            try { ApplyGloveDataGet(l, r, calib, calibR, controllerVersionLeft, controllerVersionRight); }
             finally
             {
                 Volatile.Write(ref _slowUiPending, 0);
@@ -258,6 +222,16 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
             {
             }
         }
+    }
+
+    /// <summary>
+    /// True when the click starts in a text box or in any element inside one.
+    /// </summary>
+    private static bool IsClickFromTextBox(DependencyObject? source)
+    {
+        while (source != null && source is not TextBox)
+            source = source is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(source) : LogicalTreeHelper.GetParent(source);
+        return source != null;
     }
 
     /// <summary>
@@ -527,7 +501,7 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
                     if (LTriggerImg2 == null || !_CalibrationManager.GetTriggerOn(HandType.Left))
                         break;
                     LTriggerImg2.Source = BtnPressImg;
-                    if (LTrackPadImg == null)
+                    if (LTriggerImg == null)
                         break;
                     LTriggerImg.Source = BtnPressImg;
                     return;

@@ -10,14 +10,12 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using VelbeDor.Extensions;
 using Newtonsoft.Json.Linq;
-using VelbeDor.Driver;
 using VelbeDor.Models;
 using VelbeDor.Services;
 using VelbeDor.Setting;
-using VelbeDor.Devices;
-using VelbeDor.Servers.Bindings;
 using System.Threading.Tasks;
 using static VelbeDor.Extensions.ServiceCollectionExtensions;
+using static VelbeDor.Views.Setting.FirmwareUpdateWindow;
 using System.Windows.Media;
 using System.Diagnostics;
 using System.Data.Common;
@@ -566,6 +564,8 @@ namespace VelbeDor.Views.Controller
         }
         private void Calib_Restart(object sender, RoutedEventArgs e)
         {
+            Calib_Fin.Visibility = Visibility.Hidden;
+            ButtonCalibration(sender, e);
         }
 
         private void Calib_Finish(object sender, RoutedEventArgs e)
@@ -787,6 +787,11 @@ namespace VelbeDor.Views.Controller
                     return;
                 }
             }
+        }
+
+        private void TextBox_Pasting(object sender, DataObjectPastingEventArgs e)
+        {
+            VelbeDor.Views.Setting.ChannelSettingWindow.TextBox_Pasting(sender, e);
         }
 
         /// <summary>

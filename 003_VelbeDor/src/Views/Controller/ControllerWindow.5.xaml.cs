@@ -13,9 +13,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using VelbeDor.Bridge;
 using VelbeDor.Extensions;
-using VelbeDor.Driver;
 using VelbeDor.Services;
 using VelbeDor.Setting;
 using MessageBox = System.Windows.MessageBox;
@@ -424,11 +422,10 @@ namespace VelbeDor.Views.Controller
         /// </summary>
         private void VRSetting_Show()
         {
-            Show();
             ReloadVRSettingDisplay();
         }
 
-        private void ReloadVRSettingDisplay()
+        public void ReloadVRSettingDisplay()
         {
             if (!IsVisible || VRSetting.Visibility != Visibility.Visible)
                 return;

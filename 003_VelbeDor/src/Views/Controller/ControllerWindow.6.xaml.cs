@@ -15,13 +15,8 @@ using System.Windows;
 using VelbeDor.Models;
 using VelbeDor.Services;
 using VelbeDor.Views;
-using VelbeDor.Views.Controller.Steps;
-using VelbeDor.Views.Controller.ui.dialog;
-using VelbeDor.Views.Test;
-using VelbeDor.Views.VRSetting;
 using static System.Windows.Forms.DataFormats;
 using static VelbeDor.Models.DeviceModel;
-using static VelbeDor.Services.TcpServerManager;
 using SystemColors = System.Windows.SystemColors;
 using TextBox = System.Windows.Controls.TextBox;
 
@@ -696,9 +691,9 @@ namespace VelbeDor.Views.Controller
             if (receiverIndex >= 0)
             {
                 // The 1-to-2 panel is shown only when a connected receiver exists and the receiver
-                // type is EXPLORE. With no receiver, or a null manager, the 1-to-1 panel stays
+                // type is OneToTwo. With no receiver, or a null manager, the 1-to-1 panel stays
                 // visible.
-                useOneToOnePanel = _DeviceManager?.ReceiverType != RECEIVER_TYPE.EXPLORE;
+                useOneToOnePanel = _DeviceManager?.ReceiverType != ReceiverType.OneToTwo;
             }
 
             Panel_1to1.Visibility = useOneToOnePanel ? Visibility.Visible : Visibility.Collapsed;

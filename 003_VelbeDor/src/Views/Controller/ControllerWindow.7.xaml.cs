@@ -1,5 +1,4 @@
 using AutoUpdaterDotNET;
-using CoreOSC.Utility;
 using Microsoft.Extensions.Hosting;
 using System;
 using System.Collections.Generic;
@@ -15,13 +14,11 @@ using System.Windows.Threading;
 using VelbeDor.libs;
 using VelbeDor.Models;
 using VelbeDor.Services;
-using VelbeDor.ViewModels;
-using VelbeDor.Views.Common;
+using VelbeDor.Setting;
 using VelbeDor.Views.Setting;
-using static VelbeDor.Utility;
+using static VelbeDor.Views.Setting.FirmwareUpdateWindow;
 using System.IO.Ports;
 using System.Threading;
-using VelbeDor.Common;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
 
@@ -586,6 +583,189 @@ namespace VelbeDor.Views.Controller
 
         private void FirmwareDiagLog(string eventName, string details = "")
         {
+        }
+
+        private void FirmwareUpdateWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            UpdateChannelItemsState();
+        }
+
+        /// <summary>
+        /// Opens the update dialog over this window; isFirmwareUpdating pauses the 2 s refresh
+        /// until the dialog clears it.
+        /// </summary>
+        private FirmwareUpdateSubWindow ShowFirmwareUpdateSubWindow()
+        {
+            _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
+            isFirmwareUpdating = true;
+            _FirmwareUpdateSubWindow.ShowWithMask(this);
+            return _FirmwareUpdateSubWindow;
+        }
+
+        private void OnBtn_Update_1(object sender, RoutedEventArgs e)
+        {
+            _deviceModels[0].isLock = true; // 指定线程上锁
+            ShowFirmwareUpdateSubWindow().Init(_deviceModels[0], isLeft: true, isReceiver: false);
+        }
+
+        private void OnBtn_Update_3(object sender, RoutedEventArgs e)
+        {
+            _deviceModels[1].isLock = true;
+            ShowFirmwareUpdateSubWindow().Init(_deviceModels[1], isLeft: false, isReceiver: false);
+        }
+
+        private void OnBtn_Update_2(object sender, RoutedEventArgs e)
+        {
+            UpdateGloveFirmware(Glove_Port_Name_L, 0, true);
+        }
+
+        private void OnBtn_Update_4(object sender, RoutedEventArgs e)
+        {
+            UpdateGloveFirmware(Glove_Port_Name_R, 1, false);
+        }
+
+        /// <summary>
+        /// A glove on its own cable is updated over that port; otherwise through its receiver, if
+        /// the receiver reports the glove.
+        /// </summary>
+        private void UpdateGloveFirmware(string? portName, int index, bool isLeft)
+        {
+            if (portName != null && GlovePort.TryGetValue(portName, out SerialPort? port) && port.IsOpen)
+            {
+                ShowFirmwareUpdateSubWindow().Init(port, isLeft: isLeft);
+            }
+            else if (_deviceModels[index] != null && _deviceModels[index].HandConnectStatus >= 0)
+            {
+                _deviceModels[index].isLock = true;
+                ShowFirmwareUpdateSubWindow().Init(_deviceModels[index].serialPort, isLeft: isLeft, isReceiver: true);
+            }
+        }
+
+        private void OnBtn_Update_1to2_Receiver(object sender, RoutedEventArgs e)
+        {
+            int index = GetOneToTwoReceiverUpdateIndex();
+            if (index < 0)
+                return;
+            _deviceModels[index].isLock = true;
+            ShowFirmwareUpdateSubWindow().Init(_deviceModels[index], isLeft: index == 0, isReceiver: false);
+        }
+
+        private void OnBtn_Match_1(object sender, RoutedEventArgs e)
+        {
+            ShowChannelPairing(_deviceModels[0], Glove_Channel_1);
+        }
+
+        private void OnBtn_Match_3(object sender, RoutedEventArgs e)
+        {
+            ShowChannelPairing(_deviceModels[1], Glove_Channel_2);
+        }
+
+        /// <summary>
+        /// Puts the receiver into pairing mode and shows the pairing guide in the app's language.
+        /// </summary>
+        private void ShowChannelPairing(DeviceModel deviceModel, short channel)
+        {
+            deviceModel.Pc2Mcu_EnterPairingMode();
+            _ChannelSettingWindow.Init(deviceModel, channel);
+            _ChannelSettingWindow.Grid_Match_ZH.Visibility = OSCManager.LanguageIndex == "0" ? Visibility.Visible : Visibility.Hidden;
+            _ChannelSettingWindow.Grid_Match_EN.Visibility = OSCManager.LanguageIndex == "1" ? Visibility.Visible : Visibility.Hidden;
+            _ChannelSettingWindow.Grid_Match_JP.Visibility = OSCManager.LanguageIndex == "2" ? Visibility.Visible : Visibility.Hidden;
+            _ChannelSettingWindow.Grid_MatchFailed.Visibility = Visibility.Hidden;
+            _ChannelSettingWindow.Grid_MatchSucceed.Visibility = Visibility.Hidden;
+            _ChannelSettingWindow.ShowWithMask(this);
+        }
+
+        private void OnBtn_Match_1to2(object sender, RoutedEventArgs e)
+        {
+            if (!CanStartOneToTwoPairing(out DeviceModel leftDeviceModel, out DeviceModel rightDeviceModel))
+                return;
+            _PairingWindow1To2.Init(leftDeviceModel, rightDeviceModel);
+            _PairingWindow1To2.ShowWithMask(this);
+        }
+
+        private void ComboBox_LeftChannelSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (_deviceModels == null || _isLeftChannelProgrammaticallyChanged)
+                return;
+            UpdateChannelItemsState();
+            // Keeps the two receivers apart by pushing the right list one slot above the left.
+            if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
+                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+            ChangeReceiverChannel(_deviceModels[0], ChannelSelection_Left.SelectedIndex);
+        }
+
+        private void ComboBox_RightChannelSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (_deviceModels == null || _isRightChannelProgrammaticallyChanged)
+                return;
+            // The left channel's item is disabled but can still be chosen from the keyboard: undo it.
+            if (ChannelSelection_Right.SelectedItem is ComboBoxItem { IsEnabled: false })
+            {
+                if (e.RemovedItems.Count > 0)
+                    ChannelSelection_Right.SelectedItem = e.RemovedItems[0];
+                else
+                    SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+                return;
+            }
+            UpdateChannelItemsState();
+            ChangeReceiverChannel(_deviceModels[1], ChannelSelection_Right.SelectedIndex);
+        }
+
+        private void ComboBox_ReceiverSelectionChanged_1to2(object sender, SelectionChangedEventArgs e)
+        {
+            if (_isReceiverChannelProgrammaticallyChanged || GetPrimaryReceiverDevice() is not DeviceModel receiver)
+                return;
+            ChangeReceiverChannel(receiver, ChannelSelection_1to2.SelectedIndex);
+        }
+
+        /// <summary>
+        /// Sends the new channel (1-based) and shows the change window, except while pairing runs.
+        /// </summary>
+        private void ChangeReceiverChannel(DeviceModel deviceModel, int index)
+        {
+            deviceModel.Pc2Mcu_StopReceive(1);
+            Thread.Sleep(50);
+            deviceModel.Pc2Mcu_SetChannel((short)(index + 1));
+            deviceModel.isLock = true; // 锁定频道修改
+            if (_ChannelSettingWindow._isPairing || _ChannelSettingWindow.IsActive)
+                return;
+            _ChannelChangeWindow ??= new ChannelChangeWindow();
+            _ChannelChangeWindow.ShowWithMask(this, deviceModel, (short)(index + 1));
+        }
+
+        /// <summary>
+        /// Each list disables the channel the other list holds.
+        /// </summary>
+        private void UpdateChannelItemsState()
+        {
+            for (int i = 0; i < ChannelSelection_Left.Items.Count; i++)
+            {
+                ((ComboBoxItem)ChannelSelection_Left.Items[i]).IsEnabled = i != ChannelSelection_Right.SelectedIndex;
+                ((ComboBoxItem)ChannelSelection_Right.Items[i]).IsEnabled = i != ChannelSelection_Left.SelectedIndex;
+            }
+        }
+
+        private void SetLeftChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_Left, ref _isLeftChannelProgrammaticallyChanged, index);
+
+        private void SetRightChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_Right, ref _isRightChannelProgrammaticallyChanged, index);
+
+        private void SetReceiverChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_1to2, ref _isReceiverChannelProgrammaticallyChanged, index);
+
+        /// <summary>
+        /// While the flag is set the list's SelectionChanged handler returns at once, so a refresh
+        /// sends no channel command.
+        /// </summary>
+        private static void SetChannelIndexQuietly(ComboBox comboBox, ref bool isProgrammaticallyChanged, int index)
+        {
+            isProgrammaticallyChanged = true;
+            try
+            {
+                comboBox.SelectedIndex = index;
+            }
+            finally
+            {
+                isProgrammaticallyChanged = false;
+            }
         }
     }
 }

@@ -14,16 +14,13 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using TouchSocket.Core;
 using VelbeDor.Models;
 using VelbeDor.Services;
+using static VelbeDor.Views.Setting.FirmwareUpdateWindow;
 using Forms = System.Windows.Forms;
 using VelbeDor.libs;
 using VelbeDor.Views;
 using VelbeDor.Views.Controller;
-using VelbeDor.Views.Match;
-using VelbeDor.Views.Upgrade;
-using VelbeDor.Views.Vr;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;
@@ -37,7 +34,6 @@ using DataFormats = System.Windows.DataFormats;
 using DragDropEffects = System.Windows.DragDropEffects;
 using DragEventArgs = System.Windows.DragEventArgs;
 using Size = System.Windows.Size;
-using VelbeDor.ViewModels;
 using Newtonsoft.Json;
 
 namespace VelbeDor.Views.Controller
@@ -65,7 +61,7 @@ public partial class ControllerWindow : Window
                 await CheckVersionsAsync();
                 // The device list is read again on every pass, and this pass works on that new
                 // list.
-                _deviceModels = _DeviceManager.GetDevices();
+                _deviceModels = (_DeviceManager as DeviceManager).GetDevices();
                 UpdateReceiverPanelVisibility();
                 // Index 0 is the left receiver and index 1 is the right one. Any further entries
                 // go through the loop without changing any control.
@@ -188,7 +184,7 @@ public partial class ControllerWindow : Window
                                     // The joystick counts only when it is connected and reports a
                                     // version. If it counts but its version or target cannot be
                                     // parsed, comparison is switched off for the whole slot.
-                                    if (_deviceModels[i].IsJoystickConnected && !jFwLeft.IsNullOrEmpty())
+                                    if (_deviceModels[i].IsJoystickConnected && !string.IsNullOrEmpty(jFwLeft))
                                     {
                                         var joystick_l_v = Utility.NormalizeFirmwareVersion(jFwLeft);
                                         comparisonEnabled_L = comparisonEnabled_L && (joystick_l_v != null && targetVersion_Joystick != null);
@@ -317,7 +313,7 @@ public partial class ControllerWindow : Window
                                         comparisonResult_Right = glove_v!.CompareTo(targetVersion_Right!);
                                     }
                                     string jFwRight = _deviceModels[i].FirmwareVersionJoystick;
-                                    if (_deviceModels[i].IsJoystickConnected && !jFwRight.IsNullOrEmpty())
+                                    if (_deviceModels[i].IsJoystickConnected && !string.IsNullOrEmpty(jFwRight))
                                     {
                                         var joystick_v = Utility.NormalizeFirmwareVersion(jFwRight);
                                         // As on the left, a connected joystick whose version or
@@ -405,7 +401,7 @@ public partial class ControllerWindow : Window
                 }
 
                 //判定夹手 Detect wired gloves asynchronously off the UI thread
-                string[] gloveNames = _DeviceManager.GetGloveNames();
+                string[] gloveNames = (_DeviceManager as DeviceManager).GetGloveNames();
                 // These locals are set inside Dispatcher.Invoke, which runs synchronously. Any
                 // write is therefore done before Task.Run completes, and the checks after the
                 // await see it.
@@ -527,7 +523,7 @@ public partial class ControllerWindow : Window
                                         }
                                         // Over the cable, a joystick version is used whenever one
                                         // was returned, with no check for a connection flag.
-                                        if (!capturedVersion_Joy_.IsNullOrEmpty())
+                                        if (!string.IsNullOrEmpty(capturedVersion_Joy_))
                                         {
                                             var joystick_l_v = Utility.NormalizeFirmwareVersion(capturedVersion_Joy_);
                                             comparisonEnabled_L = comparisonEnabled_L && (joystick_l_v != null && targetVersion_Joystick != null);
@@ -576,7 +572,7 @@ public partial class ControllerWindow : Window
                                         {
                                             comparisonResult_Right = glove_v!.CompareTo(targetVersion_Right!);
                                         }
-                                        if (!capturedVersion_Joy_.IsNullOrEmpty())
+                                        if (!string.IsNullOrEmpty(capturedVersion_Joy_))
                                         {
                                             var joystick_v = Utility.NormalizeFirmwareVersion(capturedVersion_Joy_);
                                             comparisonEnabled_R = comparisonEnabled_R && (joystick_v != null && targetVersion_Joystick != null);

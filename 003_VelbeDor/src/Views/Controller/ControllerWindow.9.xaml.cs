@@ -53,6 +53,54 @@ namespace VelbeDor.Views.Controller
             });
         }
 
+        private void LeftHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            if (_lv2sbtnUsing || _lv2wbtnUsing || VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
+                return;
+            RunVibrationV2Test(HandType.Left, 500, LV2BtnLine, () => _lv2sbtnUsing, v => _lv2wbtnUsing = v,
+                LV2WBtnLine, LV2WBtnText, LV2WBtnBackground, LV2WBtnBackgroundSelected, LV2WBtnIcon, LV2WBtnIconSelected);
+        }
+
+        private void RightHandStrongVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            if (_rv2sbtnUsing || _rv2wbtnUsing || VibrationFeedBackRightV2.Visibility != Visibility.Visible)
+                return;
+            RunVibrationV2Test(HandType.Right, 1000, RV2BtnLine, () => _rv2wbtnUsing, v => _rv2sbtnUsing = v,
+                RV2SBtnLine, RV2SBtnText, RV2SBtnBackground, RV2SBtnBackgroundSelected, RV2SBtnIcon, RV2SBtnIconSelected);
+        }
+
+        private void RightHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            if (_rv2sbtnUsing || _rv2wbtnUsing || VibrationFeedBackRightV2.Visibility != Visibility.Visible)
+                return;
+            RunVibrationV2Test(HandType.Right, 500, RV2BtnLine, () => _rv2sbtnUsing, v => _rv2wbtnUsing = v,
+                RV2WBtnLine, RV2WBtnText, RV2WBtnBackground, RV2WBtnBackgroundSelected, RV2WBtnIcon, RV2WBtnIconSelected);
+        }
+
+        /// <summary>
+        /// Same flow as the left strong button: the button and the hand's shared line stay lit for
+        /// the one-second vibration; the weak buttons send half the strength.
+        /// </summary>
+        private void RunVibrationV2Test(HandType hand, short stren, Polyline handLine, Func<bool> otherUsing, Action<bool> setUsing,
+            Polyline line, TextBlock text, Image background, Image backgroundSelected, Border icon, Border iconSelected)
+        {
+            setUsing(true);
+            handLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            VibrationBtnStyleChangeTo(true, line, text, background, backgroundSelected, icon, iconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(hand, 2, 100, stren, 1000);
+            Task.Run(() =>
+            {
+                Task.Delay(1000).Wait();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    setUsing(false);
+                    if (!otherUsing())
+                        handLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                });
+                VibrationBtnStyleChangeTo(false, line, text, background, backgroundSelected, icon, iconSelected);
+            });
+        }
+
         /// <summary>
         /// Switches a vibration button between selected and unselected looks; safe to call from any
         /// thread because every change goes through the dispatcher.

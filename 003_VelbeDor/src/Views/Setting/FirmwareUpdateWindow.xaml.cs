@@ -112,7 +112,7 @@ namespace VelbeDor.Views.Setting
         /// Returns the response body, or null on a non-success status or any exception, so one
         /// failing endpoint does not fail the others in WhenAll.
         /// </summary>
-        private async Task<string> GetVersionAsync(string url)
+        internal static async Task<string> GetVersionAsync(string url)
         {
             try
             {
@@ -130,7 +130,7 @@ namespace VelbeDor.Views.Setting
             }
         }
 
-        private async Task CheckVersionsAsync()
+        internal static async Task CheckVersionsAsync()
         {
             // Skip re-check if within 1-hour cooling period
             if ((DateTime.Now - _lastVersionCheck).TotalSeconds < VERSION_CHECK_INTERVAL)
@@ -167,7 +167,7 @@ namespace VelbeDor.Views.Setting
         // Static pool to prevent socket exhaustion
         private static readonly HttpClient httpClient = new HttpClient();
 
-        private DateTime _lastVersionCheck = DateTime.MinValue;   // Time of the last version check
+        internal static DateTime _lastVersionCheck = DateTime.MinValue;   // Time of the last version check
 
         private DateTime _lastUpdateTime_L = DateTime.MinValue;   // Time of the last left glove update
 
@@ -1074,10 +1074,10 @@ namespace VelbeDor.Views.Setting
         private string Glove_Port_Name_L = null!;  // 左手套连接
         private string Glove_Port_Name_R = null!; // 右手套连接
 
-        private Version targetVersion_Receiver;
-        private Version targetVersion_Left;
-        private Version targetVersion_Right;
-        private Version targetVersion_Joystick;
+        internal static Version targetVersion_Receiver;
+        internal static Version targetVersion_Left;
+        internal static Version targetVersion_Right;
+        internal static Version targetVersion_Joystick;
 
         private const int VERSION_CHECK_INTERVAL = 3600; // 1 hour
 
