@@ -66,13 +66,15 @@ namespace VelbeDor.Services
         private void RegisterDeviceReadEvent()
         {
             _deviceManager.DeviceRead += OnDeviceRead!;
+            _deviceManager.DeviceDisconnect += OnDeviceDisconnected!;
         }
 
         private void OnDeviceDisconnected(object? sender, DeviceDisconnectEventArgs e)
         {
             if (sender is not DeviceModel device) return;
             if (!_deviceCalibrationDatas.ContainsKey(device.HandType)) return;
-            _deviceCalibrationDatas.Remove(device.HandType, out var _);
+            if (_deviceCalibrationDatas.Remove(device.HandType, out var calibrationData))
+                calibrationData.DisconnectGloveLink();
         }
 
         private void OnDeviceRead(
@@ -389,9 +391,8 @@ namespace VelbeDor.Services
         /// <param name="hand_type"></param>
         public bool SetDeadZone(HandType hand_type, float dead_zone)
         {
-            // When the hand's model exists, the value goes only to the model and the config file
-            // is not written. The stored config value is changed only while that hand has no
-            // model.
+            // When the hand's model exists, the value goes to the model, which keeps it in the
+            // config itself. The config is written here only while that hand has no model.
             if (_deviceCalibrationDatas.ContainsKey(hand_type))
             {
                 _deviceCalibrationDatas[hand_type].SetDeadZone(dead_zone);
@@ -474,10 +475,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_DeadZone"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_DeadZone"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_DeadZone"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_DeadZone"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -668,10 +669,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_TriggerValue"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_TriggerValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_TriggerValue"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_TriggerValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -692,10 +693,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_TriggerValue_Min"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_TriggerValue_Min"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_TriggerValue_Min"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_TriggerValue_Min"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -834,10 +835,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_GrabValue"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_GrabValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_GrabValue"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_GrabValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -858,10 +859,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_GrabValue_Max"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_GrabValue_Max"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_GrabValue_Max"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_GrabValue_Max"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -1021,10 +1022,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_TrackpadValue"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_TrackpadValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_TrackpadValue"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_TrackpadValue"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
@@ -1045,10 +1046,10 @@ namespace VelbeDor.Services
                 case HandType.None:
                     break;
                 case HandType.Left:
-                    float.TryParse(AppConfigStore.AppSettings["L_TrackpadValue_Max"], out float x);
+                    float.TryParse(AppConfigStore.AppSettings["L_TrackpadValue_Max"], NumberStyles.Float, CultureInfo.InvariantCulture, out float x);
                     return x;
                 case HandType.Right:
-                    float.TryParse(AppConfigStore.AppSettings["R_TrackpadValue_Max"], out float y);
+                    float.TryParse(AppConfigStore.AppSettings["R_TrackpadValue_Max"], NumberStyles.Float, CultureInfo.InvariantCulture, out float y);
                     return y;
             }
 
