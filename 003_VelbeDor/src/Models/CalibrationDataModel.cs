@@ -106,8 +106,6 @@ namespace VelbeDor.Models
         private bool _isController20;
 
         private GloveInputLink _link;
-        private bool _linkClosed;
-        private long _nextLinkAttempt;
         private VrControllerButtons _requested;
         private long _requestedUntil;
 
@@ -203,11 +201,8 @@ namespace VelbeDor.Models
 
             // While the poses are taken, CalibrationManager's zero pulse holds the driver's hand
             // still, so frames are not written.
-            if (!_linkClosed && (calibStatus < 0 || calibStatus > 2))
-            {
-                ConnectGloveLink();
+            if (calibStatus < 0 || calibStatus > 2)
                 _link?.Write(_input, frameId);
-            }
             return (CalibrationStatus)calibStatus;
         }
 
@@ -362,30 +357,15 @@ namespace VelbeDor.Models
         public bool GetControllerVersion() => _isController20;
 
         /// <summary>
-        /// Opens the link to the driver, unless it is open. The link's first-run settings post
-        /// fails while the driver is down; then a frame 2 s later tries again.
+        /// Opens the link to the driver unless it is open; the link keeps reconnecting its pipe.
         /// </summary>
-        public void ConnectGloveLink()
-        {
-            _linkClosed = false;
-            if (_link != null || Environment.TickCount64 < _nextLinkAttempt)
-                return;
-            _nextLinkAttempt = Environment.TickCount64 + 2000;
-            try
-            {
-                _link = new GloveInputLink(HandType);
-            }
-            catch (Exception)
-            {
-            }
-        }
+        public void ConnectGloveLink() => _link ??= new GloveInputLink(HandType);
 
         /// <summary>
         /// Closes the link; frames are no longer sent until ConnectGloveLink.
         /// </summary>
         public void DisconnectGloveLink()
         {
-            _linkClosed = true;
             _link?.Dispose();
             _link = null;
         }

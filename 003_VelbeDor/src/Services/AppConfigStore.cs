@@ -52,18 +52,7 @@ namespace VelbeDor.Services
                 { "Controller_Module", "false" },
                 { "IsSteamOpen", "false" },
                 { "L_Output_Middle1_Yaw", "0" },
-                { "R_Output_Middle1_Yaw", "0" },
-                // The controller inputs start as ResetControllerValue sets them.
-                { "L_DeadZone", "0.15" },
-                { "R_DeadZone", "0.15" },
-                { "L_ThumbOn", "True" },
-                { "R_ThumbOn", "True" },
-                { "L_TriggerOn", "True" },
-                { "R_TriggerOn", "True" },
-                { "L_GrabOn", "True" },
-                { "R_GrabOn", "True" },
-                { "L_TrackpadOn", "True" },
-                { "R_TrackpadOn", "True" }
+                { "R_Output_Middle1_Yaw", "0" }
             };
 
         private static Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
