@@ -46,7 +46,7 @@ namespace ZenroLiaLib
         {
             _pipe = new Pipe();
             OnDataReceived += DefaultOnDataReceived;
-            _read = new Thread(ReadDataDelegate);
+            _read = new Thread(ReadDataDelegate) { IsBackground = true };
             _read.Start();
         }
 
