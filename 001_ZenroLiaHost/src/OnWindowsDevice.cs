@@ -113,8 +113,8 @@ namespace ZenroLiaHost
         {
             try
             {
-                com?.Close();
                 _parser?.Dispose();
+                com?.Close();
                 State = DeviceState.Disconnected;
             }
             catch
@@ -181,7 +181,7 @@ namespace ZenroLiaHost
                     // Both parsers receive the identical buffer; the V2 parser is fed first and
                     // each feed completes before the next read.
                     _v2parser.FeedAsync(buffer).Wait();
-                    _parser.FeedAsync(buffer).Wait();
+                    _parser.FeedAsync(buffer).GetAwaiter().GetResult();
                 }
                 catch (TimeoutException)
                 {

@@ -81,7 +81,7 @@ namespace ZenroLiaLib
                     var header_if = header_temp.FirstSpan;
                     if (header_if[0] != header2)
                     {
-                        frame = header_temp;
+                        frame = header_temp.Slice(0, 0);
                         return false;
                     }
                 }
@@ -182,7 +182,7 @@ namespace ZenroLiaLib
                 _len -= 2;
                 _len = _len < 0 ? (short)0 : _len;
                 // collect more data
-                if (len_buffer.Length < 9 + _len)
+                if (len_buffer.Length < 7 + _len)
                     return false;
                 // len          = 2
                 // addr, cmd    = 1

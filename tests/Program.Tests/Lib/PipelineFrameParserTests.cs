@@ -1,0 +1,51 @@
+using System.Collections.Concurrent;
+using Xunit;
+using ZenroLiaLib;
+
+namespace Program.Tests.Lib;
+
+public class PipelineFrameParserTests
+{
+    // Link-status frame with payload 01 'A' 'B', XOR 0x81 coded, sum 0x0E; and as the parser hands it on.
+    static readonly byte[] Wire = [0xAA, 0x55, 0x01, 0x07, 0x00, 0x03, 0x80, 0xC0, 0xC3, 0x0E];
+    static readonly byte[] Decoded = [0xAA, 0x55, 0x01, 0x07, 0x00, 0x03, 0x01, 0x41, 0x42, 0x0E];
+
+    static byte[] FirstFrame(PipelineFrameParser parser, params byte[][] feeds)
+    {
+        var frames = new BlockingCollection<byte[]>();
+        parser.OnFrameReceived += frames.Add;
+        foreach (var feed in feeds)
+            parser.FeedAsync(feed).Wait();
+        Assert.True(frames.TryTake(out var frame, TimeSpan.FromSeconds(10)), "no frame");
+        return frame;
+    }
+
+    [Fact]
+    public void CutsFrameSplitOverFeedsAfterGarbage()
+    {
+        using var parser = new PipelineFrameParser();
+        Assert.Equal(Decoded, FirstFrame(parser, [0x01, 0x02, 0xAA, 0x03, .. Wire[..5]], Wire[5..]));
+    }
+
+    [Fact]
+    public void SkipsFrameWithBadCheckByte()
+    {
+        using var parser = new PipelineFrameParser();
+        byte[] bad = [.. Wire[..^1], 0x0F];
+        Assert.Equal(Decoded, FirstFrame(parser, [.. bad, .. Wire]));
+    }
+
+    [Fact]
+    public void CutsJoystickFrame()
+    {
+        using var parser = new PipelineFrameParser();
+        parser.OnDataReceived -= parser.DefaultOnDataReceived;
+        parser.OnDataReceived += parser.JoyV2OnDataReceived;
+        // A6, length 7 (addr, cmd, 5 body bytes), addr, cmd, body, CRC-16/MODBUS, 6A.
+        byte[] joy = [0xA6, 0x00, 0x07, 0x01, 0x01, 0x01, 0x01, 0x02, 0x03, 0x04, 0xB8, 0xCF, 0x6A];
+        var frame = FirstFrame(parser, [0x01, 0x02, .. joy]);
+        Assert.Equal(joy.Length, frame.Length);
+        Assert.Equal(joy[..6], frame[..6]);
+        Assert.Equal(0x6A, frame[^1]);
+    }
+}
