@@ -114,8 +114,9 @@ namespace VelbeDor.Services
             config.Save();
 
             _logger.LogInformation("已应用空间定位预设: {Index}", presetIndex);
-            // Runs after Save so the window reloads the values just written.
-            RefreshSettingWindow();
+            // Runs after Save so the window reloads the values just written. Queued like the
+            // window work it starts, so where WPF cannot load (tests) the preset is still acked.
+            _ = Task.Run(RefreshSettingWindow);
             return true;
         }
 

@@ -16,7 +16,7 @@ namespace VelbeDor.libs
     {
         private NamedPipeClientStream? pipe;
         private readonly CalibrationManager _CalibrationManager;
-        private readonly ILogger<MainWindow> _logger;
+        private readonly ILogger _logger;
         private Timer? timer_connect;
         private Timer? timer_send;
         private UdpSession? _udpClient;
@@ -27,7 +27,7 @@ namespace VelbeDor.libs
         /// used for receiving.
         /// </summary>
         private   int _port = 12138;
-        public GloveShowLink(ILogger<MainWindow> logger,CalibrationManager calibrationManager)
+        public GloveShowLink(ILogger logger,CalibrationManager calibrationManager)
         {
             _logger = logger;
             _CalibrationManager = calibrationManager;
