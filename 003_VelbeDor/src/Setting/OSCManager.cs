@@ -12,7 +12,7 @@ using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Media.Media3D;
+using Quaternion = System.Numerics.Quaternion;
 using GloveInputLib;
 using System.Globalization;
 using System.Threading;
@@ -514,10 +514,10 @@ namespace VelbeDor.Setting
             double sinY = Math.Sin(y * 0.5d * toRadian);
             double cosZ = Math.Cos(z * 0.5d * toRadian);
             double sinZ = Math.Sin(z * 0.5d * toRadian);
-            outQuaternion.X = sinX * cosY * cosZ - cosX * sinY * sinZ;
-            outQuaternion.Y = cosX * sinY * cosZ + sinX * cosY * sinZ;
-            outQuaternion.Z = cosX * cosY * sinZ - sinX * sinY * cosZ;
-            outQuaternion.W = cosX * cosY * cosZ + sinX * sinY * sinZ;
+            outQuaternion.X = (float)(sinX * cosY * cosZ - cosX * sinY * sinZ);
+            outQuaternion.Y = (float)(cosX * sinY * cosZ + sinX * cosY * sinZ);
+            outQuaternion.Z = (float)(cosX * cosY * sinZ - sinX * sinY * cosZ);
+            outQuaternion.W = (float)(cosX * cosY * cosZ + sinX * sinY * sinZ);
             return outQuaternion;
         }
         /// <summary>
