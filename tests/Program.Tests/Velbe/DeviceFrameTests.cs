@@ -64,4 +64,24 @@ public class DeviceFrameTests
         Receive(Frame(0x0B, 0x02, Ascii(0x02, "2.0.1", 5)));
         Assert.Equal(("1.2.3", "2.0.1"), (_glove.FirmwareVersion, _glove.FirmwareVersionGlove));
     }
+
+    /// <summary>
+    /// Angles from a hand the receiver has not named are not passed on; a frame shorter than its
+    /// length byte says is dropped; a serial that is not the maker's marks the hand, unnamed.
+    /// </summary>
+    [Fact]
+    public void FramesWithoutAUsableHandOrWholeLengthAreRefused()
+    {
+        Receive(Frame(0x01, 0x01, new byte[60]));
+        Assert.Empty(_reads);
+
+        byte[] cut = Frame(0x07, 0x01, Ascii(0x01, "UD0001234L", 16));
+        cut[5]++;
+        cut[^1]++;
+        Receive(cut);
+        Assert.Null(_glove.SerialNum);
+
+        Receive(Frame(0x07, 0x01, Ascii(0x01, "XX0001234R", 16)));
+        Assert.Equal((HandConnectStatus.SerialNumError, "", HandType.Left), (_glove.HandConnectStatus, _glove.DeviceName, _glove.HandType));
+    }
 }
