@@ -67,11 +67,13 @@ namespace VelbeDor
         }
 
         /// <summary>
-        /// Moves the program's window into another panel (or back). Throws when no program runs.
+        /// Moves the program's window into another panel (or back); nothing to move when no program runs.
         /// </summary>
         public void ResetHost(Panel host)
         {
-            IntPtr handle = _process!.MainWindowHandle;
+            if (_process == null)
+                return;
+            IntPtr handle = _process.MainWindowHandle;
             _host.Resize -= Host_Resize;
             _host = host;
             if (_fitToHost)

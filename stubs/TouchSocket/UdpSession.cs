@@ -69,13 +69,11 @@ namespace TouchSocket.Sockets
 
     public class UdpReceivedDataEventArgs : EventArgs
     {
-        public UdpReceivedDataEventArgs(EndPoint remoteEndPoint, ByteBlock byteBlock)
+        public UdpReceivedDataEventArgs(ByteBlock byteBlock)
         {
-            RemoteEndPoint = remoteEndPoint;
             ByteBlock = byteBlock;
         }
 
-        public EndPoint RemoteEndPoint { get; }
         public ByteBlock ByteBlock { get; }
     }
 
@@ -120,7 +118,7 @@ namespace TouchSocket.Sockets
                     var result = await client.ReceiveAsync();
                     var received = Received;
                     if (received != null)
-                        await received(this, new UdpReceivedDataEventArgs(result.RemoteEndPoint, new ByteBlock(result.Buffer, result.Buffer.Length)));
+                        await received(this, new UdpReceivedDataEventArgs(new ByteBlock(result.Buffer, result.Buffer.Length)));
                 }
                 catch (ObjectDisposedException)
                 {

@@ -433,13 +433,24 @@ namespace VelbeDor.Models
 
         public void SetDegreeParameter(float param, BoneType bone_type, EulerType euler_type, ParamType param_type)
         {
+            param_type = MiddleYawParam(bone_type, euler_type, param_type);
             _degree[(int)bone_type, (int)euler_type, (int)param_type] = param;
             Save(DegreeKey(bone_type, euler_type, param_type), param.ToString(CultureInfo.InvariantCulture));
         }
 
         public float GetDegreeParameter(BoneType bone_type, EulerType euler_type, ParamType param_type)
         {
+            param_type = MiddleYawParam(bone_type, euler_type, param_type);
             return _degree[(int)bone_type, (int)euler_type, (int)param_type];
+        }
+
+        /// <summary>
+        /// The middle finger's yaw has no sensor, so the hand settings show its one slider (the
+        /// coefficient row, titled offset) as its Offset.
+        /// </summary>
+        private static ParamType MiddleYawParam(BoneType bone_type, EulerType euler_type, ParamType param_type)
+        {
+            return bone_type == BoneType.Middle1 && euler_type == EulerType.Yaw && param_type == ParamType.Coefficient ? ParamType.Offset : param_type;
         }
 
         /// <summary>

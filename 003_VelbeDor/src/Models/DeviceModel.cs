@@ -910,7 +910,7 @@ namespace VelbeDor.Models
                     }
                     else
                     {
-                        // 默认RSSI值：含较差频段(fhssQuality != 0)则为-100，否则为-50
+                        // 默认RSSI值：含较差频段(fhssQuality != 0)则为-100，否则为-50（保存其绝对值）
                         // RssiValue keeps the magnitude (44 for -44 dBm): the views print it as
                         // "-{RssiValue}dBm" and grade it with < 45 and < 60.
                         RssiValue = (sbyte)-(fhssQuality != 0 ? DEFAULT_RSSI_POOR : DEFAULT_RSSI);

@@ -62,6 +62,8 @@ namespace VelbeDor.Services
                 { "R_TriggerOn", "true" },
                 { "L_GrabOn", "true" },
                 { "R_GrabOn", "true" },
+                { "L_Vibartion_Enable", "true" },
+                { "R_Vibartion_Enable", "true" },
                 { "L_Output_Middle1_Yaw", "0" },
                 { "R_Output_Middle1_Yaw", "0" }
             };

@@ -279,8 +279,8 @@ namespace VelbeDor.Services
         /// </summary>
         public void ConnectGloveInputLink()
         {
-            // Only hands that already have a model are linked, so a hand whose first frame arrives
-            // later stays unlinked until this is called again.
+            // Only hands that already have a model are linked; a model opens its own link when it
+            // is made.
             foreach (var r in _deviceCalibrationDatas)
                 r.Value.ConnectGloveLink();
         }

@@ -42,11 +42,6 @@ namespace VelbeDor.Services
         /// </summary>
         private NamedPipeServerStream _currentStream;
 
-        /// <summary>
-        /// Set by ControllerWindow once its controls are filled.
-        /// </summary>
-        public bool WpfWindowReady { get; set; }
-
         public VrIpcServer(
             VrSnapshotProvider snapshotProvider,
             VrCommandHandler commandHandler,

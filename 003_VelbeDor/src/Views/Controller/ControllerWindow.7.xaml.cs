@@ -637,7 +637,7 @@ namespace VelbeDor.Views.Controller
             else if (_deviceModels[index] != null && _deviceModels[index].HandConnectStatus >= 0)
             {
                 _deviceModels[index].isLock = true;
-                ShowFirmwareUpdateSubWindow().Init(_deviceModels[index].serialPort, isLeft: isLeft, isReceiver: true);
+                ShowFirmwareUpdateSubWindow().Init(_deviceModels[index], isLeft: isLeft, isReceiver: true);
             }
         }
 

@@ -61,7 +61,7 @@ public partial class ControllerWindow : Window
                 await CheckVersionsAsync();
                 // The device list is read again on every pass, and this pass works on that new
                 // list.
-                _deviceModels = (_DeviceManager as DeviceManager).GetDevices();
+                _deviceModels = _DeviceManager.GetDevices();
                 UpdateReceiverPanelVisibility();
                 // Index 0 is the left receiver and index 1 is the right one. Any further entries
                 // go through the loop without changing any control.
@@ -401,7 +401,7 @@ public partial class ControllerWindow : Window
                 }
 
                 //判定夹手 Detect wired gloves asynchronously off the UI thread
-                string[] gloveNames = (_DeviceManager as DeviceManager).GetGloveNames();
+                string[] gloveNames = _DeviceManager.GetGloveNames();
                 // These locals are set inside Dispatcher.Invoke, which runs synchronously. Any
                 // write is therefore done before Task.Run completes, and the checks after the
                 // await see it.

@@ -738,7 +738,7 @@ namespace VelbeDor.Views.Setting
                     _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
                     isFirmwareUpdating = true;
                     _FirmwareUpdateSubWindow.ShowWithMask(this);
-                    _FirmwareUpdateSubWindow.Init(_deviceModels[0].serialPort, isLeft: true, isReceiver: true);
+                    _FirmwareUpdateSubWindow.Init(_deviceModels[0], isLeft: true, isReceiver: true);
                 }
             }
         }
@@ -774,7 +774,7 @@ namespace VelbeDor.Views.Setting
                     _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
                     isFirmwareUpdating = true;
                     _FirmwareUpdateSubWindow.ShowWithMask(this);
-                    _FirmwareUpdateSubWindow.Init(_deviceModels[1].serialPort, isLeft: false, isReceiver: true);
+                    _FirmwareUpdateSubWindow.Init(_deviceModels[1], isLeft: false, isReceiver: true);
                 }
             }
         }
