@@ -22,35 +22,8 @@ namespace VelbeDor.Views.Controller
             // The click does nothing while the V2 vibration panel is not visible.
             if (this.VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
                 return;
-            _lv2sbtnUsing = true;
-            this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-            this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
-            (_DeviceManager as DeviceManager).SendVibration_V2(
-                HandType.Left,
-                2,
-                100,
-                1000,
-                1000);
-            // The delay matches the 1000 ms vibration sent above, so the highlight ends when the
-            // vibration does.
-            Task.Run(() =>
-            {
-                Task.Delay(1000).Wait();
-                // The flag and the shared line brush are UI state, so they are changed on the
-                // dispatcher; the line goes grey only if the weak button is not also running.
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    _lv2sbtnUsing = false;
-                    if (_lv2sbtnUsing == false && _lv2wbtnUsing == false)
-                    {
-                        this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
-                    }
-                });
-                // Runs on the pool thread after the dispatcher block, so it reads _lv2sbtnUsing as
-                // false and restores the unselected style; the style method marshals to the UI
-                // thread itself.
-                this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
-            });
+            RunVibrationV2Test(HandType.Left, 1000, LV2BtnLine, () => _lv2wbtnUsing, v => _lv2sbtnUsing = v,
+                LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
         }
 
         private void LeftHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
@@ -78,8 +51,10 @@ namespace VelbeDor.Views.Controller
         }
 
         /// <summary>
-        /// Same flow as the left strong button: the button and the hand's shared line stay lit for
-        /// the one-second vibration; the weak buttons send half the strength.
+        /// The button and the hand's shared line stay lit for the one-second vibration; the weak
+        /// buttons send half the strength. The flag and the shared line brush are UI state, so they
+        /// change on the dispatcher, and the line goes grey only if the hand's other button is not
+        /// also running; the style method marshals to the UI thread itself.
         /// </summary>
         private void RunVibrationV2Test(HandType hand, short stren, Polyline handLine, Func<bool> otherUsing, Action<bool> setUsing,
             Polyline line, TextBlock text, Image background, Image backgroundSelected, Border icon, Border iconSelected)
