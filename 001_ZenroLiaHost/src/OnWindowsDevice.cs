@@ -68,8 +68,8 @@ namespace ZenroLiaHost
                 return State;
             }
 
-            // After a disconnect the old read thread must finish before a new one starts, and the
-            // main parser was disposed, so it is rebuilt.
+            // After a disconnect the old read thread must finish before a new one starts, and both
+            // parsers were disposed, so they are rebuilt.
             if (_disposed)
             {
                 if (_dataThread != null && _dataThread.IsAlive)
@@ -84,6 +84,7 @@ namespace ZenroLiaHost
                 // The rebuilt parser replaces _parser, but FrameParser reads the field, so callers
                 // see the new instance.
                 InitFrameParser(); 
+                InitV2FrameParser();
             }
 
             _dataThread = new Thread(DataLoop);
@@ -102,6 +103,8 @@ namespace ZenroLiaHost
             catch
             {
                 com?.Close();
+                _parser.Dispose();
+                _v2parser.Dispose();
                 State = DeviceState.Disconnected;
                 _disposed = true;
             }
@@ -114,6 +117,7 @@ namespace ZenroLiaHost
             try
             {
                 _parser?.Dispose();
+                _v2parser?.Dispose();
                 com?.Close();
                 State = DeviceState.Disconnected;
             }

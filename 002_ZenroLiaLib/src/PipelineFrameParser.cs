@@ -87,7 +87,7 @@ namespace ZenroLiaLib
                 }
                 else
                 {
-                    frame = header_temp;
+                    frame = buffer.Slice(global.Value, buffer.End);
                     return false;
                 }
             }
@@ -242,9 +242,8 @@ namespace ZenroLiaLib
                 var flag = OnDataReceived?.Invoke(ref buffer, ref ret, out frame) ?? false;
                 if (flag)
                 {
-                    // Only the first segment is copied, so a frame split across pipe segments
-                    // arrives truncated.
-                    var data = frame.FirstSpan.ToArray();
+                    // The whole frame is copied, also when it spans pipe segments.
+                    var data = frame.ToArray();
                     // 解密数据
                     CrcHelper.Decrypt(data, 6, (ushort)(data.Length - 1));
                     // 触发收到新数据事件

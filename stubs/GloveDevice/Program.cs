@@ -23,12 +23,19 @@ var streaming = false;
 var nextLink = DateTime.MinValue;
 while (true)
 {
+    // A pseudo-terminal that went away reports a negative count: the receiver is unplugged.
+    if (port.BytesToRead < 0)
+        break;
     var chunk = new byte[port.BytesToRead];
     received.AddRange(chunk.Take(port.Read(chunk, 0, chunk.Length)));
     // Commands: 55 AA addr cmd len data sum, or the fixed joystick info request.
     var joy = CommandDataBuilder.GetDeviceInfo_Joystick();
-    while (received.Count >= joy.Length)
+    while (received.Count > 0)
     {
+        // Each command is acted on once it is whole: the joystick request at its 8 bytes, the
+        // others once their length byte (index 4) and what it counts have come.
+        if (received.Count < (received[0] == joy[0] ? joy.Length : received[0] == 0x55 ? 5 : 1))
+            break;
         if (received.Take(joy.Length).SequenceEqual(joy))
         {
             // Reply: A6, length (addr + cmd + body), addr, cmd, body (status, version), CRC-16, 6A.
@@ -67,12 +74,14 @@ while (true)
 
 void Send(byte[] frame) => port.Write(frame, 0, frame.Length);
 
-// AA 55 addr cmd type len payload sum; the payload is XOR 0x81 coded (Decrypt is its own inverse)
-// and the sum runs over bytes 2 up to the sum slot.
+// AA 55 addr cmd type len payload sum; the payload is XOR 0x81 coded and the sum runs over bytes
+// 2 up to the sum slot, both written here rather than taken from the library they test.
 static byte[] Frame(byte cmd, byte type, byte[] payload)
 {
     byte[] frame = [0xAA, 0x55, 0x01, cmd, type, (byte)payload.Length, .. payload, 0];
-    CrcHelper.Decrypt(frame, 6, (ushort)(frame.Length - 1));
-    frame[^1] = CrcHelper.CRC_sumCheck(frame, 2, frame.Length - 1);
+    for (int i = 6; i < frame.Length - 1; i++)
+        frame[i] ^= 0x81;
+    for (int i = 2; i < frame.Length - 1; i++)
+        frame[^1] += frame[i];
     return frame;
 }

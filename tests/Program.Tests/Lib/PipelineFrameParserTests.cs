@@ -15,16 +15,35 @@ public class PipelineFrameParserTests
         var frames = new BlockingCollection<byte[]>();
         parser.OnFrameReceived += frames.Add;
         foreach (var feed in feeds)
+        {
             parser.FeedAsync(feed).Wait();
+            // The read thread takes the first feed on its own before the next comes.
+            SpinWait.SpinUntil(() => parser.CacheLen > 0, 5000);
+        }
         Assert.True(frames.TryTake(out var frame, TimeSpan.FromSeconds(10)), "no frame");
         return frame;
     }
 
     [Fact]
-    public void CutsFrameSplitOverFeedsAfterGarbage()
+    public void CutsFrameAfterStrayHeaderByteInOneFeed()
     {
         using var parser = new PipelineFrameParser();
-        Assert.Equal(Decoded, FirstFrame(parser, [0x01, 0x02, 0xAA, 0x03, .. Wire[..5]], Wire[5..]));
+        Assert.Equal(Decoded, FirstFrame(parser, [0x01, 0x02, 0xAA, 0x03, .. Wire]));
+    }
+
+    [Fact]
+    public void KeepsHeaderByteThatEndsAFeed()
+    {
+        using var parser = new PipelineFrameParser();
+        Assert.Equal(Decoded, FirstFrame(parser, [1, 2, 3, 4, 5, 6, 7, .. Wire[..1]], Wire[1..]));
+    }
+
+    [Fact]
+    public void CopiesFrameThatSpansTwoPipeSegments()
+    {
+        using var parser = new PipelineFrameParser();
+        // The pipe's segments hold 4096 bytes: the first feed leaves 3 free, so the second starts a new one.
+        Assert.Equal(Decoded, FirstFrame(parser, [.. new byte[4090], .. Wire[..3]], Wire[3..]));
     }
 
     [Fact]
