@@ -22,57 +22,127 @@ namespace VelbeDor.Views.Controller
             // The click does nothing while the V2 vibration panel is not visible.
             if (this.VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
                 return;
-            RunVibrationV2Test(HandType.Left, 1000, LV2BtnLine, () => _lv2wbtnUsing, v => _lv2sbtnUsing = v,
-                LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
+            _lv2sbtnUsing = true;
+            this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(
+                HandType.Left,
+                2,
+                100,
+                1000,
+                1000);
+            // The delay matches the 1000 ms vibration sent above, so the highlight ends when the
+            // vibration does.
+            Task.Run(() =>
+            {
+                Task.Delay(1000).Wait();
+                // The flag and the shared line brush are UI state, so they are changed on the
+                // dispatcher; the line goes grey only if the weak button is not also running.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    _lv2sbtnUsing = false;
+                    if (_lv2sbtnUsing == false && _lv2wbtnUsing == false)
+                    {
+                        this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    }
+                });
+                // Runs on the pool thread after the dispatcher block, so it reads _lv2sbtnUsing as
+                // false and restores the unselected style; the style method marshals to the UI
+                // thread itself.
+                this.VibrationBtnStyleChangeTo(_lv2sbtnUsing, LV2SBtnLine, LV2SBtnText, LV2SBtnBackground, LV2SBtnBackgroundSelected, LV2SBtnIcon, LV2SBtnIconSelected);
+            });
         }
 
         private void LeftHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
         {
-            if (_lv2sbtnUsing || _lv2wbtnUsing || VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
+            // As the strong button, at half the strength (500).
+            if (_lv2wbtnUsing == true || _lv2sbtnUsing == true)
                 return;
-            RunVibrationV2Test(HandType.Left, 500, LV2BtnLine, () => _lv2sbtnUsing, v => _lv2wbtnUsing = v,
-                LV2WBtnLine, LV2WBtnText, LV2WBtnBackground, LV2WBtnBackgroundSelected, LV2WBtnIcon, LV2WBtnIconSelected);
-        }
-
-        private void RightHandStrongVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
-        {
-            if (_rv2sbtnUsing || _rv2wbtnUsing || VibrationFeedBackRightV2.Visibility != Visibility.Visible)
+            if (this.VibrationFeedBackLeftV2.Visibility != Visibility.Visible)
                 return;
-            RunVibrationV2Test(HandType.Right, 1000, RV2BtnLine, () => _rv2wbtnUsing, v => _rv2sbtnUsing = v,
-                RV2SBtnLine, RV2SBtnText, RV2SBtnBackground, RV2SBtnBackgroundSelected, RV2SBtnIcon, RV2SBtnIconSelected);
-        }
-
-        private void RightHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
-        {
-            if (_rv2sbtnUsing || _rv2wbtnUsing || VibrationFeedBackRightV2.Visibility != Visibility.Visible)
-                return;
-            RunVibrationV2Test(HandType.Right, 500, RV2BtnLine, () => _rv2sbtnUsing, v => _rv2wbtnUsing = v,
-                RV2WBtnLine, RV2WBtnText, RV2WBtnBackground, RV2WBtnBackgroundSelected, RV2WBtnIcon, RV2WBtnIconSelected);
-        }
-
-        /// <summary>
-        /// The button and the hand's shared line stay lit for the one-second vibration; the weak
-        /// buttons send half the strength. The flag and the shared line brush are UI state, so they
-        /// change on the dispatcher, and the line goes grey only if the hand's other button is not
-        /// also running; the style method marshals to the UI thread itself.
-        /// </summary>
-        private void RunVibrationV2Test(HandType hand, short stren, Polyline handLine, Func<bool> otherUsing, Action<bool> setUsing,
-            Polyline line, TextBlock text, Image background, Image backgroundSelected, Border icon, Border iconSelected)
-        {
-            setUsing(true);
-            handLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-            VibrationBtnStyleChangeTo(true, line, text, background, backgroundSelected, icon, iconSelected);
-            (_DeviceManager as DeviceManager).SendVibration_V2(hand, 2, 100, stren, 1000);
+            _lv2wbtnUsing = true;
+            this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            this.VibrationBtnStyleChangeTo(_lv2wbtnUsing, LV2WBtnLine, LV2WBtnText, LV2WBtnBackground, LV2WBtnBackgroundSelected, LV2WBtnIcon, LV2WBtnIconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(
+                HandType.Left,
+                2,
+                100,
+                500,
+                1000);
             Task.Run(() =>
             {
                 Task.Delay(1000).Wait();
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    setUsing(false);
-                    if (!otherUsing())
-                        handLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    _lv2wbtnUsing = false;
+                    if (_lv2wbtnUsing == false && _lv2sbtnUsing == false)
+                    {
+                        this.LV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    }
                 });
-                VibrationBtnStyleChangeTo(false, line, text, background, backgroundSelected, icon, iconSelected);
+                this.VibrationBtnStyleChangeTo(_lv2wbtnUsing, LV2WBtnLine, LV2WBtnText, LV2WBtnBackground, LV2WBtnBackgroundSelected, LV2WBtnIcon, LV2WBtnIconSelected);
+            });
+        }
+
+        private void RightHandStrongVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            // As the left strong button, on the right hand.
+            if (_rv2sbtnUsing == true || _rv2wbtnUsing == true)
+                return;
+            if (this.VibrationFeedBackRightV2.Visibility != Visibility.Visible)
+                return;
+            _rv2sbtnUsing = true;
+            this.RV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            this.VibrationBtnStyleChangeTo(_rv2sbtnUsing, RV2SBtnLine, RV2SBtnText, RV2SBtnBackground, RV2SBtnBackgroundSelected, RV2SBtnIcon, RV2SBtnIconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(
+                HandType.Right,
+                2,
+                100,
+                1000,
+                1000);
+            Task.Run(() =>
+            {
+                Task.Delay(1000).Wait();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    _rv2sbtnUsing = false;
+                    if (_rv2sbtnUsing == false && _rv2wbtnUsing == false)
+                    {
+                        this.RV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    }
+                });
+                this.VibrationBtnStyleChangeTo(_rv2sbtnUsing, RV2SBtnLine, RV2SBtnText, RV2SBtnBackground, RV2SBtnBackgroundSelected, RV2SBtnIcon, RV2SBtnIconSelected);
+            });
+        }
+
+        private void RightHandVibrationFeedBackV2Btn(object sender, MouseButtonEventArgs e)
+        {
+            // As the right strong button, at half the strength (500).
+            if (_rv2wbtnUsing == true || _rv2sbtnUsing == true)
+                return;
+            if (this.VibrationFeedBackRightV2.Visibility != Visibility.Visible)
+                return;
+            _rv2wbtnUsing = true;
+            this.RV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(255, 255, 255));
+            this.VibrationBtnStyleChangeTo(_rv2wbtnUsing, RV2WBtnLine, RV2WBtnText, RV2WBtnBackground, RV2WBtnBackgroundSelected, RV2WBtnIcon, RV2WBtnIconSelected);
+            (_DeviceManager as DeviceManager).SendVibration_V2(
+                HandType.Right,
+                2,
+                100,
+                500,
+                1000);
+            Task.Run(() =>
+            {
+                Task.Delay(1000).Wait();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    _rv2wbtnUsing = false;
+                    if (_rv2wbtnUsing == false && _rv2sbtnUsing == false)
+                    {
+                        this.RV2BtnLine.Stroke = new SolidColorBrush(Color.FromRgb(102, 102, 102));
+                    }
+                });
+                this.VibrationBtnStyleChangeTo(_rv2wbtnUsing, RV2WBtnLine, RV2WBtnText, RV2WBtnBackground, RV2WBtnBackgroundSelected, RV2WBtnIcon, RV2WBtnIconSelected);
             });
         }
 
