@@ -30,6 +30,11 @@ namespace TouchSocket.Core
     {
         public static string ToJsonString(this object obj) => JsonConvert.SerializeObject(obj);
     }
+
+    public static class StringExtensions
+    {
+        public static bool IsNullOrEmpty(this string? str) => string.IsNullOrEmpty(str);
+    }
 }
 
 namespace TouchSocket.Sockets

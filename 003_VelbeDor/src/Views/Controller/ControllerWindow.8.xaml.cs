@@ -14,6 +14,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using TouchSocket.Core;
 using VelbeDor.Models;
 using VelbeDor.Services;
 using static VelbeDor.Views.Setting.FirmwareUpdateWindow;
@@ -184,7 +185,7 @@ public partial class ControllerWindow : Window
                                     // The joystick counts only when it is connected and reports a
                                     // version. If it counts but its version or target cannot be
                                     // parsed, comparison is switched off for the whole slot.
-                                    if (_deviceModels[i].IsJoystickConnected && !string.IsNullOrEmpty(jFwLeft))
+                                    if (_deviceModels[i].IsJoystickConnected && !jFwLeft.IsNullOrEmpty())
                                     {
                                         var joystick_l_v = Utility.NormalizeFirmwareVersion(jFwLeft);
                                         comparisonEnabled_L = comparisonEnabled_L && (joystick_l_v != null && targetVersion_Joystick != null);
@@ -313,7 +314,7 @@ public partial class ControllerWindow : Window
                                         comparisonResult_Right = glove_v!.CompareTo(targetVersion_Right!);
                                     }
                                     string jFwRight = _deviceModels[i].FirmwareVersionJoystick;
-                                    if (_deviceModels[i].IsJoystickConnected && !string.IsNullOrEmpty(jFwRight))
+                                    if (_deviceModels[i].IsJoystickConnected && !jFwRight.IsNullOrEmpty())
                                     {
                                         var joystick_v = Utility.NormalizeFirmwareVersion(jFwRight);
                                         // As on the left, a connected joystick whose version or
@@ -523,7 +524,7 @@ public partial class ControllerWindow : Window
                                         }
                                         // Over the cable, a joystick version is used whenever one
                                         // was returned, with no check for a connection flag.
-                                        if (!string.IsNullOrEmpty(capturedVersion_Joy_))
+                                        if (!capturedVersion_Joy_.IsNullOrEmpty())
                                         {
                                             var joystick_l_v = Utility.NormalizeFirmwareVersion(capturedVersion_Joy_);
                                             comparisonEnabled_L = comparisonEnabled_L && (joystick_l_v != null && targetVersion_Joystick != null);
@@ -572,7 +573,7 @@ public partial class ControllerWindow : Window
                                         {
                                             comparisonResult_Right = glove_v!.CompareTo(targetVersion_Right!);
                                         }
-                                        if (!string.IsNullOrEmpty(capturedVersion_Joy_))
+                                        if (!capturedVersion_Joy_.IsNullOrEmpty())
                                         {
                                             var joystick_v = Utility.NormalizeFirmwareVersion(capturedVersion_Joy_);
                                             comparisonEnabled_R = comparisonEnabled_R && (joystick_v != null && targetVersion_Joystick != null);
