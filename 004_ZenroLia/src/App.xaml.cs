@@ -10,7 +10,8 @@ using ZenroLia.Views;
 namespace ZenroLia
 {
     /// <summary>
-    /// VelbeDor 以 ZenroLia.exe --pipe udcap\vr_state 启动本进程。没有主窗口：界面离屏渲染到 SteamVR overlay。
+    /// VelbeDor starts this process as ZenroLia.exe --pipe udcap\vr_state. There is no main window: the UI is
+    /// rendered off-screen into a SteamVR overlay.
     /// </summary>
     public partial class App : Application
     {
@@ -22,7 +23,8 @@ namespace ZenroLia
             var language = CultureInfo.CurrentUICulture.Name.StartsWith("zh") ? "zh-CN" : "en-US";
             Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri($"/Languages/{language}.xaml", UriKind.Relative) });
 
-            // VrIpcClient 构造时读取管道名，所以启动参数要在创建服务之前写入。
+            // VrIpcClient reads the pipe name when it is constructed, so the startup arguments are stored
+            // before the services are created.
             FrameDataService.Instance.StartupArgs = e.Args;
             _provider = new ServiceCollection().AutoRegServices(new[] { typeof(App).Assembly }).BuildServiceProvider();
 
@@ -31,17 +33,17 @@ namespace ZenroLia
             var navigation = _provider.GetRequiredService<IOverlayNavigationService>();
             navigation.AttachHost(root);
             navigation.Init();
-            // 构造时订阅服务端命令。
+            // Subscribes to the server's commands when constructed.
             _provider.GetRequiredService<OverlayServerCommandHandler>();
             _provider.GetRequiredService<IVrDeviceDataService>().Start();
-            // 构造时启动位姿缓存刷新。
+            // Starts the pose cache refresh when constructed.
             _provider.GetRequiredService<IVrTrackedPoseService>();
             navigation.GoTo(GlobalOverlayGuidConst.MenuViewGuid);
         }
 
         protected override void OnExit(ExitEventArgs e)
         {
-            // 释放容器即停止 IPC 客户端与 overlay（两者的 Dispose）。
+            // Disposing the container stops the IPC client and the overlay (through their Dispose).
             _provider?.Dispose();
             base.OnExit(e);
         }

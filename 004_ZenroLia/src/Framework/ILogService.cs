@@ -1,7 +1,7 @@
 namespace ZenroLia.Framework
 {
     /// <summary>
-    /// 日志服务接口。
+    /// Logging service.
     /// </summary>
     public interface ILogService
     {

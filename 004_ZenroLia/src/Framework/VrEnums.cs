@@ -1,6 +1,7 @@
 namespace ZenroLia.Framework
 {
-    // 以下枚举以数值经管道传输，取值必须与 VelbeDor 的 Models/VrModels.2.cs 一致。
+    // The enums below travel over the pipe as numbers; their values must match VelbeDor's
+    // Models/VrModels.2.cs.
     public enum VrCommandType
     {
         Unknown,
@@ -47,7 +48,7 @@ namespace ZenroLia.Framework
     }
 
     /// <summary>
-    /// 读取位姿的手柄（仅本进程内使用）。
+    /// The controller whose pose is read (used only within this process).
     /// </summary>
     public enum VrPoseHand
     {

@@ -6,8 +6,8 @@ using ZenroLia.Framework;
 namespace ZenroLia.Service;
 
 /// <summary>
-/// 日志服务：Info 及以上追加到 %LocalAppData%\ZenroLia\ZenroLia.log，Debug 只写调试输出。
-/// 同时作为 ILoggerProvider（及其 ILogger）供 Microsoft.Extensions.Logging 使用。
+/// Logging service: Info and above are appended to %LocalAppData%\ZenroLia\ZenroLia.log; Debug goes only
+/// to the debug output. It is also the ILoggerProvider (and its ILogger) for Microsoft.Extensions.Logging.
 /// </summary>
 [ServiceRegister(ParentType = typeof(ILogService), Lifetime = ServiceLifetime.Singleton)]
 public sealed class LogService : ILogService, ILoggerProvider, ILogger
@@ -55,7 +55,7 @@ public sealed class LogService : ILogService, ILoggerProvider, ILogger
             }
             catch (IOException)
             {
-                // 日志写不进文件时不影响调用方。
+                // A line that cannot be written to the file does not affect the caller.
             }
         }
     }

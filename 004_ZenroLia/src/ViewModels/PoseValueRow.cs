@@ -3,15 +3,22 @@ using System.ComponentModel;
 namespace ZenroLia.ViewModels;
 
 /// <summary>
-/// 空间定位页的一行偏移值；Name 为 VrPoseSettings 的属性名（如 LeftXOffsetPosition）。
+/// One offset value row of the spatial position page; Name is the VrPoseSettings property name (such as
+/// LeftXOffsetPosition).
 /// </summary>
-public sealed class PoseValueRow(string name, string axis) : INotifyPropertyChanged
+public sealed class PoseValueRow : INotifyPropertyChanged
 {
     private float _value;
 
-    public string Name { get; } = name;
+    public PoseValueRow(string name, string axis)
+    {
+        Name = name;
+        Axis = axis;
+    }
 
-    public string Axis { get; } = axis;
+    public string Name { get; }
+
+    public string Axis { get; }
 
     public float Value
     {

@@ -7,7 +7,8 @@ using ZenroLia.Framework.Service;
 namespace ZenroLia.Views
 {
     /// <summary>
-    /// Overlay 主菜单：空间定位页、世界面板切换、关闭菜单、手骨模式、手柄按键注入。
+    /// Overlay main menu: the spatial position page, the world panel toggle, closing the menu, skeleton-only
+    /// (hand bones) mode and controller button injection.
     /// </summary>
     [ViewRegister]
     [NavigationCom(GUID = GlobalOverlayGuidConst.MenuViewGuid)]

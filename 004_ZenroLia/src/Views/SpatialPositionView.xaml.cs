@@ -8,7 +8,8 @@ using ZenroLia.ViewModels;
 namespace ZenroLia.Views
 {
     /// <summary>
-    /// 空间定位页：显示状态中的预设与偏移值，切换预设、逐项调整偏移（SetSpaceValues），运行空间校准。
+    /// Spatial position page: shows the preset and the offset values from the status, switches presets,
+    /// adjusts the offsets one value at a time (SetSpaceValues) and runs the space calibration.
     /// </summary>
     [ViewRegister]
     [NavigationCom(GUID = GlobalOverlayGuidConst.SpatialPositionViewGuid)]
@@ -30,7 +31,7 @@ namespace ZenroLia.Views
             _calibration = calibration;
             _navigation = navigation;
             InitializeComponent();
-            // 每组 X/Y/Z 三行，属性名如 Left + X + OffsetPosition。
+            // Three rows (X/Y/Z) per group; property names are built as Left + X + OffsetPosition.
             Groups.ItemsSource = GroupNames.Select(group =>
             {
                 var hand = group.StartsWith("Left") ? "Left" : "Right";
@@ -74,7 +75,7 @@ namespace ZenroLia.Views
         private void OnDecrease(object sender, RoutedEventArgs e) => Step(sender, -1);
 
         /// <summary>
-        /// 改一项后整组下发；VelbeDor 随即把预设切为自定义（4）。
+        /// After one value changes the whole set is sent; VelbeDor then switches the preset to custom (4).
         /// </summary>
         private void Step(object sender, int sign)
         {
@@ -91,7 +92,7 @@ namespace ZenroLia.Views
             CalibrateButton.IsEnabled = false;
             CalibText.SetResourceReference(TextBlock.TextProperty, LocKeys.Overlay_Calib_GetReady);
             await Task.Delay(GetReadyDelay);
-            // Completed 与 Failed 没有阶段文本，结束时显示结果。
+            // Completed and Failed have no stage text; the result is shown at the end.
             var progress = new Progress<SpaceCalibrationStage>(stage =>
             {
                 if (TryFindResource("Overlay_Calib_Stage_" + stage) is string text)

@@ -3,7 +3,8 @@ using System.Windows.Controls;
 namespace ZenroLia.Framework.Service
 {
     /// <summary>
-    /// 可导航页面：离开时得到下一页 GUID，进入时得到上一页 GUID（首次为 null）。
+    /// A navigable page: on leaving it gets the next page's GUID, on entering the previous page's GUID
+    /// (null the first time).
     /// </summary>
     public interface INavigationCom
     {
@@ -18,7 +19,7 @@ namespace ZenroLia.Framework.Service
     }
 
     /// <summary>
-    /// Overlay 内嵌页面导航，页面放入 AttachHost 给出的宿主。
+    /// Navigation between the pages embedded in the overlay; pages go into the host given to AttachHost.
     /// </summary>
     public interface IOverlayNavigationService
     {

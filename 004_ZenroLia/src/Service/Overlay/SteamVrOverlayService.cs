@@ -8,25 +8,34 @@ using ZenroLia.Framework;
 namespace ZenroLia.Service.Overlay;
 
 /// <summary>
-/// SteamVR overlay 宿主：以 overlay 应用初始化 OpenVR（未就绪时每 3 秒重试），创建 overlay，
-/// 每帧把当前页面经 OverlayRenderSurface 渲染成纹理交给 overlay，并把 VR 光标与滚动事件转给
-/// IOverlayContent。平时 overlay 跟随头显（HUD），世界面板模式下固定在切换时头显前方的位置。
+/// SteamVR overlay host: initializes OpenVR as an overlay application (retrying every 3 seconds until it
+/// is ready), creates the overlay, renders the current page each frame through OverlayRenderSurface into
+/// a texture for the overlay, and passes the VR cursor and scroll events to IOverlayContent. The overlay
+/// normally follows the headset (HUD); in world panel mode it stays where it was in front of the headset
+/// at the time of the switch.
 /// </summary>
 [ServiceRegister(Lifetime = ServiceLifetime.Singleton)]
-public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogService log)
-    : IOverlayPanelController, IOpenVrLifecycle, IDisposable
+public sealed class SteamVrOverlayService : IOverlayPanelController, IOpenVrLifecycle, IDisposable
 {
     private const string OverlayKey = "zenrolia.hud";
     private const float PanelDistance = 1.5f;
     private static readonly TimeSpan FrameInterval = TimeSpan.FromMilliseconds(33);
     private static readonly TimeSpan InitRetryInterval = TimeSpan.FromSeconds(3);
 
+    private readonly OverlayRenderSurface _surface;
+    private readonly ILogService _log;
     private DispatcherTimer? _timer;
     private IOverlayContent? _content;
     private ulong _handle;
     private DateTime _nextInit;
     private Point _cursor;
     private volatile bool _initialized;
+
+    public SteamVrOverlayService(OverlayRenderSurface surface, ILogService log)
+    {
+        _surface = surface;
+        _log = log;
+    }
 
     public bool IsInitialized => _initialized;
 
@@ -35,12 +44,12 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
     public event EventHandler? WorldOverlayStateChanged;
 
     /// <summary>
-    /// 在 UI 线程调用：渲染与事件分发都在该线程的 Dispatcher 上进行。
+    /// Called on the UI thread: rendering and event dispatch both run on that thread's Dispatcher.
     /// </summary>
     public void Start(IOverlayContent content)
     {
         _content = content;
-        surface.Initialize();
+        _surface.Initialize();
         _timer = new DispatcherTimer(FrameInterval, DispatcherPriority.Render, OnTick, Dispatcher.CurrentDispatcher);
     }
 
@@ -68,9 +77,9 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
             return;
 
         PollEvents();
-        if (_initialized && surface.Render(_content!.Visual))
+        if (_initialized && _surface.Render(_content!.Visual))
         {
-            var texture = new Texture_t { handle = surface.TextureHandle, eType = ETextureType.DirectX, eColorSpace = EColorSpace.Auto };
+            var texture = new Texture_t { handle = _surface.TextureHandle, eType = ETextureType.DirectX, eColorSpace = EColorSpace.Auto };
             OpenVR.Overlay.SetOverlayTexture(_handle, ref texture);
         }
     }
@@ -82,7 +91,7 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
         var overlayError = error == EVRInitError.None ? OpenVR.Overlay.CreateOverlay(OverlayKey, "ZenroLia", ref _handle) : EVROverlayError.None;
         if (error != EVRInitError.None || overlayError != EVROverlayError.None)
         {
-            log.Debug($"等待 SteamVR: {error} {overlayError}");
+            _log.Debug($"等待 SteamVR: {error} {overlayError}");
             if (error == EVRInitError.None)
                 OpenVR.Shutdown();
             _nextInit = DateTime.UtcNow + InitRetryInterval;
@@ -90,7 +99,7 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
         }
 
         var overlay = OpenVR.Overlay;
-        var mouseScale = new HmdVector2_t { v0 = surface.Width, v1 = surface.Height };
+        var mouseScale = new HmdVector2_t { v0 = _surface.Width, v1 = _surface.Height };
         overlay.SetOverlayWidthInMeters(_handle, 1.2f);
         overlay.SetOverlayInputMethod(_handle, VROverlayInputMethod.Mouse);
         overlay.SetOverlayMouseScale(_handle, ref mouseScale);
@@ -99,7 +108,7 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
         _initialized = true;
         PlaceOverlay();
         overlay.ShowOverlay(_handle);
-        log.Info("SteamVR overlay 已就绪");
+        _log.Info("SteamVR overlay 已就绪");
         return true;
     }
 
@@ -111,7 +120,7 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
         {
             if (ev.eventType == (uint)EVREventType.VREvent_Quit)
             {
-                log.Info("SteamVR 退出，关闭 overlay");
+                _log.Info("SteamVR 退出，关闭 overlay");
                 Application.Current.Shutdown();
                 return;
             }
@@ -119,8 +128,9 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
 
         while (OpenVR.Overlay.PollNextOverlayEvent(_handle, ref ev, size))
         {
-            // 鼠标坐标按 MouseScale 换算为像素，原点在左下角；WPF 原点在左上角。
-            var position = new Point(ev.data.mouse.x, surface.Height - ev.data.mouse.y);
+            // Mouse coordinates are scaled to pixels by MouseScale with the origin at the bottom left; WPF's
+            // origin is at the top left.
+            var position = new Point(ev.data.mouse.x, _surface.Height - ev.data.mouse.y);
             switch ((EVREventType)ev.eventType)
             {
                 case EVREventType.VREvent_MouseMove:
@@ -143,7 +153,7 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
 
     private void PlaceOverlay()
     {
-        // 头显坐标系中正前方 PanelDistance 米（-Z 为前）。
+        // PanelDistance metres straight ahead in the headset's coordinate system (-Z is forward).
         var transform = new HmdMatrix34_t { m0 = 1, m5 = 1, m10 = 1, m11 = -PanelDistance };
         if (!IsWorldOverlayOpen)
         {
@@ -153,7 +163,8 @@ public sealed class SteamVrOverlayService(OverlayRenderSurface surface, ILogServ
 
         var poses = new TrackedDevicePose_t[OpenVR.k_unMaxTrackedDeviceCount];
         OpenVR.System.GetDeviceToAbsoluteTrackingPose(ETrackingUniverseOrigin.TrackingUniverseStanding, 0f, poses);
-        // 世界位姿 = 头显位姿 × 上面的平移：旋转不变，平移加上头显 Z 轴（第 3 列）的 -PanelDistance 倍。
+        // World pose = headset pose × the translation above: the rotation is unchanged and the translation
+        // gains -PanelDistance times the headset's Z axis (the third column).
         transform = poses[OpenVR.k_unTrackedDeviceIndex_Hmd].mDeviceToAbsoluteTracking;
         transform.m3 -= PanelDistance * transform.m2;
         transform.m7 -= PanelDistance * transform.m6;
