@@ -18,8 +18,8 @@ namespace VelbeDor.Models
     ///             bit 7 is set when the joystick module is fitted (DeviceModel.isController20).
     /// The three calibration poses (status 0, 1, 2) record each sensor's lowest and highest
     /// reading, the first pose also its neutral one. Every frame maps the sensors between those
-    /// (Auto_Cali), makes the joint angles and from them the InputData that goes to the hand's
-    /// driver pipe.
+    /// of the last completed calibration (Auto_Cali), makes the joint angles and from them the
+    /// InputData that goes to the hand's driver pipe.
     /// </summary>
     public class CalibrationDataModel
     {
@@ -98,6 +98,10 @@ namespace VelbeDor.Models
         private double[] _offset = new double[SensorCount];
         private double[] _min = new double[SensorCount];
         private double[] _max = new double[SensorCount];
+        // The calibration being taken; it replaces the three above when it completes.
+        private double[] _newOffset = new double[SensorCount];
+        private double[] _newMin = new double[SensorCount];
+        private double[] _newMax = new double[SensorCount];
         private double[] _runtime = new double[SensorCount];
         private int _lastStatus = -1;
         private int _keys;
@@ -172,14 +176,22 @@ namespace VelbeDor.Models
             if (calibStatus == 0 && _lastStatus != 0)
             {
                 // A new calibration starts from this frame's readings.
-                _min = (double[])sensors.Clone();
-                _max = (double[])sensors.Clone();
+                _newMin = (double[])sensors.Clone();
+                _newMax = (double[])sensors.Clone();
             }
             if (calibStatus >= 0 && calibStatus <= 2)
             {
                 if (calibStatus == 0)
-                    _offset = sensors;
-                Widen(_min, _max, sensors);
+                    _newOffset = sensors;
+                Widen(_newMin, _newMax, sensors);
+            }
+            // It is taken up when it completes, from its last pose (2) to 3; one left earlier, as
+            // the pages' Exit buttons do, leaves the last completed calibration in force.
+            if (calibStatus == 3 && _lastStatus == 2)
+            {
+                _offset = _newOffset;
+                _min = _newMin;
+                _max = _newMax;
             }
             _lastStatus = calibStatus;
             _runtime = Auto_Cali.AutoCali(sensors, _min, _max, 1);

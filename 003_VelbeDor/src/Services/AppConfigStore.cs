@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -315,10 +316,9 @@ namespace VelbeDor.Services
             bool changed = false;
             foreach (KeyValuePair<string, (float Minimum, string Replacement)> rule in MinimumSettings)
             {
-                // float.TryParse uses the current culture, so on some locales a value written with
-                // a decimal point fails to parse and gets replaced.
+                // Values are written with a decimal point, so they are read culture-free.
                 if (!values.TryGetValue(rule.Key, out string value) ||
-                    !float.TryParse(value, out float current) ||
+                    !float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float current) ||
                     current < rule.Value.Minimum)
                 {
                     values[rule.Key] = rule.Value.Replacement;

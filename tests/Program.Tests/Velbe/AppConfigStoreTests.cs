@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Globalization;
 using VelbeDor.Services;
 using Xunit;
 
@@ -45,5 +46,26 @@ public class AppConfigStoreTests
         File.WriteAllText(AppConfigStore.ConfigFilePath, "{ \"Settings\": { \"L_GrabValue\": \"5\" } }");
         AppConfigStore.Reload();
         Assert.Equal("50", AppConfigStore.AppSettings["L_GrabValue"]);
+    }
+
+    [Fact]
+    public void AValueWithADecimalPointIsKeptUnderACommaDecimalCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try
+        {
+            AppConfigStore.Reload();
+            AppConfigEditor editor = AppConfigStore.OpenExeConfiguration(ConfigurationUserLevel.None);
+            editor.AppSettings.Settings["L_GrabValue"].Value = 35f.ToString("F2", CultureInfo.InvariantCulture);
+            editor.Save();
+            AppConfigStore.Reload();
+
+            Assert.Equal("35.00", AppConfigStore.AppSettings["L_GrabValue"]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

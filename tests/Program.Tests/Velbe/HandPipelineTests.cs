@@ -77,6 +77,20 @@ public class HandPipelineTests
     }
 
     [Fact]
+    public void ARecalibrationLeftAtTheFirstPoseKeepsTheCompletedOne()
+    {
+        Calibrate();
+        Send(600);
+        _manager.SetCalibrationStatus(0);
+        Send(300);
+        // The first pose page's Exit button puts the completed status back.
+        _manager.SetCalibrationStatus(3);
+        Send(600);
+
+        Assert.Equal(-50f, _manager.GetCalibrationData1(HandType.Left)[5]);
+    }
+
+    [Fact]
     public void ASettingSetThroughTheManagerReadsBackAndOutlivesTheModel()
     {
         Send(0);
