@@ -5,6 +5,7 @@
 // installer to DownloadPath and starts it. There is no built-in dialog, so ReportErrors changes
 // nothing.
 using System.Diagnostics;
+using System.Net;
 using System.Reflection;
 using System.Xml.Linq;
 
@@ -48,6 +49,12 @@ public static class AutoUpdater
                 args.DownloadURL = (string?)item.Element("url");
                 args.Mandatory.Value = (bool?)item.Element("mandatory") ?? false;
                 args.IsUpdateAvailable = Version.Parse(args.CurrentVersion!) > args.InstalledVersion;
+            }
+            catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+            {
+                // A request that failed or timed out comes to the caller as a WebException, which
+                // it reads as an unreachable server.
+                args.Error = new WebException(ex.Message, ex);
             }
             catch (Exception ex)
             {

@@ -60,6 +60,8 @@ public partial class ControllerWindow : Window
                 {
                 // 检查版本
                 await CheckVersionsAsync();
+                // The check fetches one receiver target, which the 1-to-2 receiver takes too.
+                targetVersion_Receiver_1to2 = targetVersion_Receiver;
                 // The device list is read again on every pass, and this pass works on that new
                 // list.
                 _deviceModels = _DeviceManager.GetDevices();
