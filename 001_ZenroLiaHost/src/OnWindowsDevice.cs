@@ -184,7 +184,7 @@ namespace ZenroLiaHost
                     com.Read(buffer, 0, buffer.Length);
                     // Both parsers receive the identical buffer; the V2 parser is fed first and
                     // each feed completes before the next read.
-                    _v2parser.FeedAsync(buffer).Wait();
+                    _v2parser.FeedAsync(buffer).GetAwaiter().GetResult();
                     _parser.FeedAsync(buffer).GetAwaiter().GetResult();
                 }
                 catch (TimeoutException)
