@@ -245,7 +245,9 @@ namespace ZenroLiaLib
                     // The whole frame is copied, also when it spans pipe segments.
                     var data = frame.ToArray();
                     // 解密数据
-                    CrcHelper.Decrypt(data, 6, (ushort)(data.Length - 1));
+                    // Only the AA 55 frames' payload is coded; an A6 joystick frame is handed on as received.
+                    if (data[0] == 0xaa)
+                        CrcHelper.Decrypt(data, 6, (ushort)(data.Length - 1));
                     // 触发收到新数据事件
                     OnFrameReceived?.Invoke(data);
                     // 标记为已处理

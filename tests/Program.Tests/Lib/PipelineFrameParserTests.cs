@@ -62,9 +62,7 @@ public class PipelineFrameParserTests
         parser.OnDataReceived += parser.JoyV2OnDataReceived;
         // A6, length 7 (addr, cmd, 5 body bytes), addr, cmd, body, CRC-16/MODBUS, 6A.
         byte[] joy = [0xA6, 0x00, 0x07, 0x01, 0x01, 0x01, 0x01, 0x02, 0x03, 0x04, 0xB8, 0xCF, 0x6A];
-        var frame = FirstFrame(parser, [0x01, 0x02, .. joy]);
-        Assert.Equal(joy.Length, frame.Length);
-        Assert.Equal(joy[..6], frame[..6]);
-        Assert.Equal(0x6A, frame[^1]);
+        // The joystick reply is not coded: it is handed on as sent.
+        Assert.Equal(joy, FirstFrame(parser, [0x01, 0x02, .. joy]));
     }
 }
