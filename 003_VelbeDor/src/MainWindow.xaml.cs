@@ -566,7 +566,7 @@ namespace VelbeDor
         {
             AutoUpdater.DownloadPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             AutoUpdater.ReportErrors = true;
-            AutoUpdater.Start(@"http://" + ServiceCollectionExtensions.IP + "/udcap/get_autoupdater_xml", System.Reflection.Assembly.GetExecutingAssembly());
+            AutoUpdater.Start(@"https://" + ServiceCollectionExtensions.IP + "/udcap/get_autoupdater_xml", System.Reflection.Assembly.GetExecutingAssembly());
         }
         
         private void AutoUpdaterOnCheckForUpdateEvent(UpdateInfoEventArgs args)

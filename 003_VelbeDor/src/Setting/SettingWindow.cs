@@ -338,7 +338,7 @@ namespace VelbeDor.Setting
         private void CheckVersion_Click(object sender, RoutedEventArgs e)
         {
             AutoUpdater.DownloadPath = Environment.CurrentDirectory;
-            AutoUpdater.Start($"http://{ServiceCollectionExtensions.IP}/udcap/get_autoupdater_xml");
+            AutoUpdater.Start($"https://{ServiceCollectionExtensions.IP}/udcap/get_autoupdater_xml");
             AutoUpdater.ReportErrors = true;
         }
 

@@ -343,7 +343,7 @@ namespace VelbeDor.Views.Controller
         private void CheckVersion_Click(object sender, RoutedEventArgs e)
         {
             AutoUpdater.DownloadPath = Environment.CurrentDirectory;
-            AutoUpdater.Start($"http://{ServiceCollectionExtensions.IP}/udcap/get_autoupdater_xml");
+            AutoUpdater.Start($"https://{ServiceCollectionExtensions.IP}/udcap/get_autoupdater_xml");
             AutoUpdater.ReportErrors = true;
         }
 
