@@ -310,13 +310,12 @@ namespace VelbeDor.Views.Controller
                 this.Right_y_offset_position = Y;
             else
                 RYPos.Text = Right_y_offset_position.ToString("F2", CultureInfo.InvariantCulture);
-            // Z is stored negated, so the box shows the opposite sign of Right_z_offset_position.
-            // On parse failure the box is refilled from the stored field without undoing that
-            // sign, so a bad entry shows the negated value.
+            // Z is stored negated, so the box shows the opposite sign of Right_z_offset_position;
+            // on parse failure the box is refilled with the stored value negated back.
             if (Single.TryParse(RZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float Z))
                 this.Right_z_offset_position = -Z;
             else
-                RZPos.Text = Right_z_offset_position.ToString("F2", CultureInfo.InvariantCulture);
+                RZPos.Text = (-Right_z_offset_position).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(RXDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightXDeg))
                 this.Right_x_offset_degrees = rightXDeg;
             else
@@ -326,7 +325,7 @@ namespace VelbeDor.Views.Controller
             if (Single.TryParse(RYDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightYDeg))
                 this.Right_y_offset_degrees = -rightYDeg;
             else
-                RYDeg.Text = Right_y_offset_degrees.ToString("F2", CultureInfo.InvariantCulture);
+                RYDeg.Text = (-Right_y_offset_degrees).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(RZDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightZDeg))
                 this.Right_z_offset_degrees = rightZDeg;
             else
@@ -342,7 +341,7 @@ namespace VelbeDor.Views.Controller
             if (Single.TryParse(LZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float LZ))
                 this.Left_z_offset_position = -LZ;
             else
-                LZPos.Text = Left_z_offset_position.ToString("F2", CultureInfo.InvariantCulture);
+                LZPos.Text = (-Left_z_offset_position).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(LXDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftXDeg))
                 this.Left_x_offset_degrees = leftXDeg;
             else
@@ -350,7 +349,7 @@ namespace VelbeDor.Views.Controller
             if (Single.TryParse(LYDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftYDeg))
                 this.Left_y_offset_degrees = -leftYDeg;
             else
-                LYDeg.Text = Left_y_offset_degrees.ToString("F2", CultureInfo.InvariantCulture);
+                LYDeg.Text = (-Left_y_offset_degrees).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(LZDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftZDeg))
                 this.Left_z_offset_degrees = leftZDeg;
             else

@@ -471,13 +471,13 @@ public partial class ControllerWindow : Window
                                 // one wins.
                                 var channel = items[0].Split('=')[1];
                                 string capturedSerialNum = String.Empty;
-                                // If the line has fewer than four comma fields, this indexing
+                                // If the line has fewer than three comma fields, this indexing
                                 // throws and the outer catch ends the pass.
                                 if (items[2].Contains("DevS"))
                                 {
                                     capturedSerialNum = items[2].Split('=')[1];
                                 }
-                                if (items[3].Contains("DevS"))
+                                if (items.Length > 3 && items[3].Contains("DevS"))
                                 {
                                     capturedSerialNum = items[3].Split('=')[1];
                                 }
