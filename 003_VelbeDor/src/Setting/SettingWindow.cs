@@ -191,7 +191,7 @@ namespace VelbeDor.Setting
                 VMC_Checker = false;
             }
 
-            bool success = int.TryParse(VMC_Port.Text, out int port);
+            bool success = int.TryParse(VMC_Port.Text, out int port) && port >= 1 && port <= 65535;
             if (!success)
             {
                 if (!string.IsNullOrEmpty(VMC_Port.Text))
@@ -250,7 +250,7 @@ namespace VelbeDor.Setting
                 OSC_Checker = false;
             }
 
-            bool success = int.TryParse(OSC_Port.Text, out int port);
+            bool success = int.TryParse(OSC_Port.Text, out int port) && port >= 1 && port <= 65535;
             if (!success)
             {
                 if (!string.IsNullOrEmpty(OSC_Port.Text))
@@ -445,11 +445,13 @@ namespace VelbeDor.Setting
                 {
                     case "VMC_IP":
                     case "VMC_Port":
-                        VMC_Checked(null, null);
+                        if (VMC_Check.IsChecked == true)
+                            VMC_Checked(null, null);
                         break;
                     case "OSC_IP":
                     case "OSC_Port":
-                        OSC_Checked(null, null);
+                        if (OSC_Check.IsChecked == true)
+                            OSC_Checked(null, null);
                         break;
                 }
             }

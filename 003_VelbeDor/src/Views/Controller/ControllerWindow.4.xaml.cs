@@ -655,9 +655,9 @@ namespace VelbeDor.Views.Controller
 
             }
 
-            // Only int.TryParse is used here, so any integer is accepted, including values above
-            // 65535; the key filters only stop non-digit input.
-            if (!int.TryParse(VMC_Port.Text, out int port))
+            // The port must be a UDP port from 1 to 65535; the key filters only stop non-digit
+            // input.
+            if (!int.TryParse(VMC_Port.Text, out int port) || port < 1 || port > 65535)
             {
                 if (!string.IsNullOrEmpty(VMC_Port.Text))
                 {
@@ -738,7 +738,7 @@ namespace VelbeDor.Views.Controller
 
             }
 
-            if (!int.TryParse(OSC_Port.Text, out int port))
+            if (!int.TryParse(OSC_Port.Text, out int port) || port < 1 || port > 65535)
             {
                 if (!string.IsNullOrEmpty(OSC_Port.Text))
                 {

@@ -364,11 +364,13 @@ namespace VelbeDor.Views.Controller
                     {
                         case "VMC_IP":
                         case "VMC_Port":
-                            VMC_Checked(null, null);
+                            if (VMC_Check.IsChecked == true)
+                                VMC_Checked(null, null);
                             break;
                         case "OSC_IP":
                         case "OSC_Port":
-                            OSC_Checked(null, null);
+                            if (OSC_Check.IsChecked == true)
+                                OSC_Checked(null, null);
                             break;
                         default:
                             break;
