@@ -78,14 +78,14 @@ namespace VelbeDor.Setting
             }
         }
 
-        public new void Show()
+        public new async void Show()
         {
             base.Show();
             check_button.Visibility = Visibility.Hidden;
             Text_CheckVersion.Visibility = Visibility.Visible;
             Text_CheckVersion.Text = (string)this.FindResource("Setting_Checking");
             Text_Version.Text = $"v{Assembly.GetExecutingAssembly().GetName().Version}";
-            var version = GetVersion($"http://{ServiceCollectionExtensions.IP}/udcap/get_version");
+            var version = await GetVersion($"http://{ServiceCollectionExtensions.IP}/udcap/get_version");
             if (!string.IsNullOrEmpty(version))
             {
                 var ver = new Version(version);
@@ -108,16 +108,16 @@ namespace VelbeDor.Setting
             _HandSettingWindow = handSettingWindow;
         }
 
-        private string? GetVersion(string url)
+        private async Task<string?> GetVersion(string url)
         {
             try
             {
-                var response = httpClient.GetAsync(url).Result;
+                var response = await httpClient.GetAsync(url);
 
                 if (!response.IsSuccessStatusCode)
                     return null;
 
-                var version = response.Content.ReadAsStringAsync().Result;
+                var version = await response.Content.ReadAsStringAsync();
                 return version;
             }
             catch (Exception e)
@@ -371,7 +371,9 @@ namespace VelbeDor.Setting
                 Application.Current.Resources.MergedDictionaries.Add(dictionaryToRemove);
             }
             check_button.Content = (string)this.FindResource("Setting_CheckVersion");
-            Text_CheckVersion.Text = (string)this.FindResource("Setting_LatestVersion");
+            // The status stays "latest" only if a check said so, in whichever language it was shown.
+            var isLatest = DictionaryList.Any(d => Equals(d["Setting_LatestVersion"], Text_CheckVersion.Text));
+            Text_CheckVersion.Text = (string)this.FindResource(isLatest ? "Setting_LatestVersion" : "Setting_Checking");
             _HandSettingWindow?.Reload();
             Views.UpdateNotification.NotifyLanguageChanged();
         }

@@ -263,7 +263,9 @@ namespace VelbeDor.Views.Controller
             UpdateControllerTitleCache();
             // 重新获取本地化字符串并更新控件
             check_button.Content = (string)FindResource("Setting_CheckVersion");
-            Text_CheckVersion.Text = (string)FindResource("Setting_LatestVersion");
+            // The status stays "latest" only if a check said so, in whichever language it was shown.
+            var isLatest = DictionaryList.Any(d => Equals(d["Setting_LatestVersion"], Text_CheckVersion.Text));
+            Text_CheckVersion.Text = (string)FindResource(isLatest ? "Setting_LatestVersion" : "Setting_Checking");
 
             _HandSettingWindow?.Reload();
 
