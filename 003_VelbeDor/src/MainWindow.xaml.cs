@@ -1089,6 +1089,8 @@ namespace VelbeDor
                 container = null;
             }
             _timer?.Close();
+            timer?.Close();
+            notifyIcon?.Dispose();
             output_link_left?.Dispose();
             output_link_right?.Dispose();
             OSCManager.Instance.Dispose();
@@ -1414,7 +1416,7 @@ namespace VelbeDor
         }
         private void CalibButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!_CalibrationWindow.IsActive)
+            if (!_CalibrationWindow.IsVisible)
             {
                 _CalibrationWindow = new CalibrationWindow(_CalibrationManager);
             }
@@ -1430,7 +1432,7 @@ namespace VelbeDor
                 return; 
             }
             isCalibrated = true;
-            if (!_CalibrationWindow.IsActive)
+            if (!_CalibrationWindow.IsVisible)
             {
                 _CalibrationWindow = new CalibrationWindow(_CalibrationManager);
             }

@@ -42,7 +42,7 @@ namespace VelbeDor.Views.Controller
 
         private BitmapImage BtnPressImg = new BitmapImage(new Uri("/Icons/but-press-132x55.png", UriKind.Relative));
 
-        private SolidColorBrush ActiveColor = new SolidColorBrush(System.Windows.Media.Color.FromScRgb(255, 255, 255, 0.8f));
+        private SolidColorBrush ActiveColor = new SolidColorBrush(System.Windows.Media.Color.FromScRgb(0.8f, 1, 1, 1));
         private SolidColorBrush DefaultColor = new SolidColorBrush(System.Windows.Media.Color.FromRgb(102, 102, 102));
 
         private List<ResourceDictionary> DictionaryList = new List<ResourceDictionary>()

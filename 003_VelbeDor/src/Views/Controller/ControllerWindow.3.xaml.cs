@@ -148,7 +148,7 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
             _latestControllerVersionLeft = _CalibrationManager.GetControllerVersion(HandType.Left) ? "2.0" : "1.0";
             _latestControllerVersionRight = _CalibrationManager.GetControllerVersion(HandType.Right) ? "2.0" : "1.0";
             // This flag is written after the slow fields are assigned, so the UI pass that reads
-            // it as 1 also takes those values. It is cleared only in the UI pass's finally block.
+            // it as 1 also takes those values. It is cleared only by the UI pass that takes it.
             Volatile.Write(ref _slowUiPending, 1);
         }
 
@@ -165,22 +165,24 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
             if (!_gloveUiEnabled) { Volatile.Write(ref _uiUpdateScheduled, 0); return; }
             var l = _latestLeft; var r = _latestRight;
             // The empty calibration arrays and the null version strings stand for "no slow data this
-            // pass". ApplyGloveDataGet receives them whenever _slowUiPending is 0.
-            float[] calib = Volatile.Read(ref _slowUiPending) == 1
+            // pass". ApplyGloveDataGet receives them whenever _slowUiPending is 0. The flag is read
+            // and cleared in one step, so all four values come from the same pass and a flag the
+            // timer sets after this point is kept for the next pass.
+            bool slowPending = Interlocked.Exchange(ref _slowUiPending, 0) == 1;
+            float[] calib = slowPending
                 ? _latestLeftCalib
                 : Array.Empty<float>(); // placeholder; only consulted when pending==1
-            float[] calibR = Volatile.Read(ref _slowUiPending) == 1
+            float[] calibR = slowPending
                 ? _latestRightCalib
                 : Array.Empty<float>();
-            string? controllerVersionLeft = Volatile.Read(ref _slowUiPending) == 1 ? _latestControllerVersionLeft : null;
-            string? controllerVersionRight = Volatile.Read(ref _slowUiPending) == 1 ? _latestControllerVersionRight : null;
+            string? controllerVersionLeft = slowPending ? _latestControllerVersionLeft : null;
+            string? controllerVersionRight = slowPending ? _latestControllerVersionRight : null;
 
-            // The finally block clears both flags even if ApplyGloveDataGet throws. Without it,
-            // one exception would block every later update.
+            // The finally block clears the scheduled flag even if ApplyGloveDataGet throws. Without
+            // it, one exception would block every later update.
             try { ApplyGloveDataGet(l, r, calib, calibR, controllerVersionLeft, controllerVersionRight); }
             finally
             {
-                Volatile.Write(ref _slowUiPending, 0);
                 Volatile.Write(ref _uiUpdateScheduled, 0);
             }
         }));

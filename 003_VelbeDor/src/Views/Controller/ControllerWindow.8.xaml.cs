@@ -84,6 +84,9 @@ public partial class ControllerWindow : Window
                             Text_Status_1.Text = $"{FindResource("FirmwareUpdate_Disconnected")}";
                             Text_Status_1.Foreground = (new BrushConverter().ConvertFromString("#6F6F6F") as Brush)!;
                             Image_Status_1.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/link-icon-disconect-30x30@1x.png", UriKind.Absolute));
+                            Text_dBm_Value_1.Visibility = Visibility.Hidden;
+                            Text_dBm_1.Visibility = Visibility.Hidden;
+                            Image_LeftdBm.Visibility = Visibility.Hidden;
                             // Slot 2 is reset only when no wired left glove holds it. Otherwise
                             // the wired scan owns the slot.
                             if (!hasWiredLeftGlove)
@@ -111,6 +114,9 @@ public partial class ControllerWindow : Window
                             Text_Status_3.Text = $"{FindResource("FirmwareUpdate_Disconnected")}";
                             Text_Status_3.Foreground = (new BrushConverter().ConvertFromString("#6F6F6F") as Brush)!;
                             Image_Status_3.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/link-icon-disconect-30x30@1x.png", UriKind.Absolute));
+                            Text_dBm_Value_3.Visibility = Visibility.Hidden;
+                            Text_dBm_3.Visibility = Visibility.Hidden;
+                            Image_RightdBm.Visibility = Visibility.Hidden;
                             // Same rule as on the left: slot 4 is reset only when no wired right
                             // glove holds it.
                             if (!hasWiredRightGlove)
