@@ -27,8 +27,8 @@ namespace VelbeDor.Views.Setting
         public FirmwareUpdateWindow()
         {
             InitializeComponent();
-            // GlovePort maps a COM port name to an open SerialPort. Ports stay cached for the life
-            // of the window.
+            // GlovePort maps a COM port name to an open SerialPort. A port stays cached until its
+            // glove leaves USB or Exit closes it.
             GlovePort = new Dictionary<string, SerialPort>() { };
             _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
             _ChannelSettingWindow = new ChannelSettingWindow();
@@ -84,11 +84,10 @@ namespace VelbeDor.Views.Setting
 
             
             // The two receivers must not share a channel. If both lists start equal, the right
-            // list is moved one step up. When the left list is at the last index, 7, this sets
-            // index 8, which is outside the eight items.
+            // list is moved one step up; from the last index, 7, it wraps to 0.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+                SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
             }
             UpdateChannelItemsState();
 
@@ -184,12 +183,11 @@ namespace VelbeDor.Views.Setting
         }
 
         /// <summary>
-        /// Diagnostic hook for the exception path. It records nothing, so exceptions in a tick pass
-        /// unseen.
+        /// Diagnostic hook for the exception path; it writes the event to the app log.
         /// </summary>
         private void FirmwareDiagLog(string eventName, string details = "")
         {
-
+            Log.Error("FirmwareUpdateWindow {EventName} {Details}", eventName, details);
         }
 
         private void OnUpdateDeviceInfo(object? state) // 设备信息展示，在配对，更新固件，拔插左拔插右手套时可能暂停
@@ -198,11 +196,17 @@ namespace VelbeDor.Views.Setting
             // static, so it is shared across all instances of this window.
             if (!isFirmwareUpdating)
             {
-                // The timer fires on a pool thread, so all work is marshalled to the UI thread,
-                // including the blocking WMI query and the serial reads. Each tick can therefore
-                // hold the UI for up to the serial timeouts.
+                // The timer fires on a pool thread, so the tick is marshalled to the UI thread; the
+                // blocking WMI query and the serial reads are awaited on the pool, so the UI stays
+                // free. A tick still waiting on them makes the next one pass, so two ticks never
+                // read one port at once; a tick queued before an update dialog opened passes too.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Func<Task>(async () =>
                 {
+                    if (_isUpdatingDeviceInfo || isFirmwareUpdating)
+                    {
+                        return;
+                    }
+                    _isUpdatingDeviceInfo = true;
                     try
                     {
                         await CheckVersionsAsync();
@@ -213,7 +217,14 @@ namespace VelbeDor.Views.Setting
                         UpdateDeviceButtons(false);
 
                         string[] obj;
-                        obj = GetHarewareInfo(HardwareEnum.Win32_PnPEntity, "Name", "VID_1915&PID_521F");
+                        obj = await Task.Run(() => GetHarewareInfo(HardwareEnum.Win32_PnPEntity, "Name", "VID_1915&PID_521F"));
+
+                        // The port of a glove no longer on USB is closed and dropped, so a replugged
+                        // glove gets a fresh one.
+                        foreach (string portName in GlovePort.Keys.Where(k => !obj.Any(o => o.Contains($"({k})"))).ToList())
+                        {
+                            RemoveGlovePort(portName);
+                        }
 
                         // ②当前没有连接手套
                         if (obj.Length == 0)
@@ -265,7 +276,9 @@ namespace VelbeDor.Views.Setting
                         }
 
                         // ④当前连接了左手套和右手套
-                        for (int i = 0; i < obj.Length; i++)
+                        // Once Exit has stopped the timer and closed the ports, a tick still running
+                        // opens none again.
+                        for (int i = 0; i < obj.Length && _Timer != null; i++)
                         {
                             string input = obj[i];
                             int startIndex = input.IndexOf('(');
@@ -303,13 +316,13 @@ namespace VelbeDor.Views.Setting
                             // this tick's refresh, including the receiver panels, is skipped.
                             GlovePort[comNumber].Write(new byte[] { 0x44, 0x59, 0x04, 0xFF }, 0, 4);
 
-                            string responseChannel = GlovePort[comNumber].ReadLine(); // 改为 ReadLine(); 的存在干扰了  GlovePort[comNumber].BytesToRead ，目前采用特殊方法解决，获取channel 和获取 firmwareversion 是分开两次读
+                            string responseChannel = await Task.Run(() => GlovePort[comNumber].ReadLine()); // 改为 ReadLine(); 的存在干扰了  GlovePort[comNumber].BytesToRead ，目前采用特殊方法解决，获取channel 和获取 firmwareversion 是分开两次读
 
                             // The line between the channel reply and the version reply is read and
                             // dropped. Removing this read shifts the version parse onto the wrong
                             // line.
-                            GlovePort[comNumber].ReadLine(); // 在获取channel 和获取 firmwareversion 中间加这行 临时解决
-                            string responseFirmwareVersion = GlovePort[comNumber].ReadLine(); // 读两下判null
+                            await Task.Run(() => GlovePort[comNumber].ReadLine()); // 在获取channel 和获取 firmwareversion 中间加这行 临时解决
+                            string responseFirmwareVersion = await Task.Run(() => GlovePort[comNumber].ReadLine()); // 读两下判null
 
                             if (responseChannel != null && responseChannel.Contains("channel"))
                             {
@@ -540,13 +553,10 @@ namespace VelbeDor.Views.Setting
                                         Image_LeftdBm.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/red-icon-12x12@1x.png"));
                                     }
 
-                                    // A receiver version that cannot be parsed ends the whole tick
-                                    // here, so the pairing button and the right receiver panel are
-                                    // not refreshed until a later tick.
-                                    if (!Version.TryParse(_deviceModels[i].FirmwareVersion, out var version_receiver))
-                                    {
-                                        return;
-                                    }
+                                    // A receiver version that cannot be parsed leaves the panel
+                                    // at "checking" with its update button off; the pairing button
+                                    // and the right receiver panel are still refreshed.
+                                    Version.TryParse(_deviceModels[i].FirmwareVersion, out var version_receiver);
                                     int? result_receiver = version_receiver?.CompareTo(targetVersion_Receiver);
                                     if (result_receiver >= 0)
                                     {
@@ -555,7 +565,7 @@ namespace VelbeDor.Views.Setting
                                         Text_CheckUpdate_1.Foreground = new BrushConverter().ConvertFromString("#24CD81") as Brush;
                                         Text_CheckUpdate_1.Text = $"{FindResource("Setting_LatestVersion")}";
                                     }
-                                    else
+                                    else if (result_receiver != null)
                                     {
                                         Btn_Update_1.Visibility = Visibility.Visible;
                                         Btn_Update_1.IsEnabled = true;
@@ -665,6 +675,10 @@ namespace VelbeDor.Views.Setting
                     {
                         FirmwareDiagLog("on_update_exception", $"type={ex.GetType().Name} message={ex.Message}");
                     }
+                    finally
+                    {
+                        _isUpdatingDeviceInfo = false;
+                    }
                 }));
             }
         }
@@ -680,10 +694,14 @@ namespace VelbeDor.Views.Setting
         private void Exit_Btn(object sender, MouseButtonEventArgs e)
         {
             Keyboard.ClearFocus();
-            // Stops polling before the window hides. The window is hidden, not closed, so Init can
-            // start the timer again.
+            // Stops polling and closes the glove ports before the window hides. The window is
+            // hidden, not closed, so Init can start the timer again, and its ticks reopen the ports.
             _Timer.Dispose();
             _Timer = null;
+            foreach (string portName in GlovePort.Keys.ToList())
+            {
+                RemoveGlovePort(portName);
+            }
             this.Hide();
         }
 
@@ -701,6 +719,25 @@ namespace VelbeDor.Views.Setting
         private Dictionary<string, SerialPort> GlovePort;
 
         private Timer _Timer;
+
+        private bool _isUpdatingDeviceInfo;
+
+        /// <summary>
+        /// Drops the port before closing it: closing the port of a glove already unplugged throws,
+        /// and that must not keep the stale port.
+        /// </summary>
+        private void RemoveGlovePort(string portName)
+        {
+            GlovePort.Remove(portName, out SerialPort port);
+            try
+            {
+                port.Close();
+            }
+            catch (Exception ex)
+            {
+                FirmwareDiagLog("close_port_exception", $"port={portName} message={ex.Message}");
+            }
+        }
 
         private void OnBtn_Update_1(object sender, RoutedEventArgs e)
         {
@@ -879,8 +916,8 @@ namespace VelbeDor.Views.Setting
                 }
 
                 // With no previous item, the right list falls back to the slot after the left
-                // channel.
-                int availableIndex = ChannelSelection_Left.SelectedIndex + 1;
+                // channel, wrapping from the last to the first.
+                int availableIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
 
                 SetRightChannelIndexWithoutTriggeringEvent(availableIndex);
                 return;
@@ -893,13 +930,13 @@ namespace VelbeDor.Views.Setting
             Thread.Sleep(50);
             _deviceModels[1]?.Pc2Mcu_SetChannel((short)(ChannelSelection_Right.SelectedIndex + 1));
             _deviceModels[1].isLock = true; // 锁定频道修改
-            // A new change window is not created while pairing is in progress. If none exists yet
-            // in that case, the ShowWithMask call below is made on null.
+            // A new change window is not created while pairing is in progress; if none exists yet
+            // in that case, none is shown.
             if (_ChannelChangeWindow == null && _ChannelSettingWindow._isPairing == false) // _ChannelSettingWindow._isPairing is true 时会导致新开_ChannelChangeWindow AR-72
             {
                 _ChannelChangeWindow = new ChannelChangeWindow();
             }
-            _ChannelChangeWindow.ShowWithMask(this, _deviceModels[1], (short)(ChannelSelection_Right.SelectedIndex + 1));
+            _ChannelChangeWindow?.ShowWithMask(this, _deviceModels[1], (short)(ChannelSelection_Right.SelectedIndex + 1));
         }
 
         /// <summary>
@@ -947,12 +984,15 @@ namespace VelbeDor.Views.Setting
 
             UpdateChannelItemsState();
 
-            // Keeps the two receivers apart by pushing the right list one slot above the left.
-            // Only the left receiver is sent a new channel here.
+            // Keeps the two receivers apart by pushing the right list one slot above the left
+            // (wrapping from the last to the first), and sends the right receiver that channel.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                int updateIndex = ChannelSelection_Left.SelectedIndex + 1;
+                int updateIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
                 SetRightChannelIndexWithoutTriggeringEvent(updateIndex);
+                _deviceModels[1]?.Pc2Mcu_StopReceive(1);
+                Thread.Sleep(50);
+                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(updateIndex + 1));
             }
 
             _deviceModels[0]?.Pc2Mcu_StopReceive(1);
