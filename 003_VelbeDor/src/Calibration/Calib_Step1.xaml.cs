@@ -79,11 +79,14 @@ namespace VelbeDor.Calibration
                 // 0.01665 per tick fills the ring in about 61 ticks, roughly one second of holding
                 // the pose.
                 progress = progress + 0.01665;
+                // Each callback keeps the progress of its own tick, so the callbacks queued before
+                // the tick that reaches one do not navigate as well.
+                double tickProgress = progress;
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
                     BottomMsg.Text = FindResource("Calib_Keep").ToString();
-                    this.CircleProgressBar.CurrentValue = progress;
-                    if (progress >= 1)
+                    this.CircleProgressBar.CurrentValue = tickProgress;
+                    if (tickProgress >= 1)
                     {
                         // Navigating and the next prompt run on the UI thread inside the
                         // dispatched callback.

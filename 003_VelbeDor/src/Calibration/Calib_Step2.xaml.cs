@@ -70,16 +70,18 @@ namespace VelbeDor.Calibration
             else
             {
                 progress = progress + 0.01665;
-                
+                // Each callback keeps the progress of its own tick, so the callbacks queued before
+                // the tick that reaches one do not navigate as well.
+                double tickProgress = progress;
 
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
                     BottomMsg.Text = FindResource("Calib_Keep").ToString();
-                    this.CircleProgressBar.CurrentValue = progress;
+                    this.CircleProgressBar.CurrentValue = tickProgress;
 
                     // Navigation and the step three prompt must run on the UI thread, so they live
                     // inside the dispatched callback.
-                    if (progress >= 1)
+                    if (tickProgress >= 1)
                     {
                         navService.Navigate(new Uri("/Calibration/Calib_Step3.xaml", UriKind.Relative));
                         System.Media.SoundPlayer player = new System.Media.SoundPlayer();

@@ -73,14 +73,17 @@ namespace VelbeDor.Calibration
             else
             {
                 progress = progress + 0.01665;
+                // Each callback keeps the progress of its own tick, so the callbacks queued before
+                // the tick that reaches one do not complete the step as well.
+                double tickProgress = progress;
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
                 {
                     BottomMsg.Text = FindResource("Calib_Keep").ToString();
-                    this.CircleProgressBar.CurrentValue = progress;
+                    this.CircleProgressBar.CurrentValue = tickProgress;
 
                     // Completing the last pose plays the closing prompt, flags the offset to be
                     // sent and hides the window, so the final page is not used on this path.
-                    if (progress >= 1)
+                    if (tickProgress >= 1)
                     {
                         timer.Dispose();
                         _CalibrationManager.SetCalibrationStatus(3);

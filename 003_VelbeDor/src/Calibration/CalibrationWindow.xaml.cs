@@ -24,7 +24,7 @@ namespace VelbeDor.Calibration
         private Point _pressedPosition;
         /// <summary>
         /// Set only when DragMove ran, so the button-up that ends a drag can be swallowed instead
-        /// of reaching the page as a click.
+        /// of reaching the page as a click; cleared again at the next press.
         /// </summary>
         private bool _isDragMoved;
 
@@ -117,6 +117,9 @@ namespace VelbeDor.Calibration
         private void NavigationWindow_PreviewMouseLeftDown(object sender, MouseButtonEventArgs e)
         {
             _pressedPosition = e.GetPosition(this);
+            // DragMove's own loop takes the button-up that ends a drag, so the flag is cleared at
+            // the next press and that press's button-up reaches the page.
+            _isDragMoved = false;
         }
 
         private void NavigationWindow_PreviewMouseMove(object sender, MouseEventArgs e)

@@ -29,6 +29,8 @@ namespace VelbeDor.Views
             InitializeComponent();
             LanguageChanged += OnLanguageChanged;
             this.Unloaded += (s, e) => LanguageChanged -= OnLanguageChanged;
+            // 重新加载时恢复订阅（先移除，避免首次加载时重复订阅）
+            this.Loaded += (s, e) => { LanguageChanged -= OnLanguageChanged; LanguageChanged += OnLanguageChanged; };
 
         }
         public static void NotifyLanguageChanged()
@@ -66,6 +68,7 @@ namespace VelbeDor.Views
             }
             catch (Exception ex)
             {
+                Serilog.Log.Error(ex, "UpdateNotification texts could not be refreshed");
             }
         }
 

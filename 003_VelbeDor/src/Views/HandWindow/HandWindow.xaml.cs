@@ -51,7 +51,7 @@ namespace VelbeDor.Views.HandWindow
 
         /// <summary>
         /// base.Show runs only while this window is enabled, but the host is re-attached either
-        /// way.
+        /// way. Without a container the one given before is kept.
         /// </summary>
         public void Show(AppContainer appContainer= null)
         {
@@ -61,7 +61,7 @@ namespace VelbeDor.Views.HandWindow
                 {
                     base.Show();
                 }
-                _AppContainer = appContainer;
+                _AppContainer = appContainer ?? _AppContainer;
                 // Any failure while attaching the renderer closes the hand view instead of leaving
                 // an empty window.
                 _AppContainer.ResetHost(host);

@@ -165,6 +165,9 @@ namespace VelbeDor.Views.Setting
         {
             _isPairing = false;
 
+            // 停止动画
+            _animationTimer?.Stop();
+
             // 如果配对成功
             if (isSuccess)
             {
@@ -304,7 +307,8 @@ namespace VelbeDor.Views.Setting
         // 更新图片动画方法
         private void SetupImageAnimation()
         {
-            // Each call makes a new timer; a previous one is stopped only by CancelPairing.
+            // Each call stops a timer still running from an earlier pairing and makes a new one.
+            _animationTimer?.Stop();
             _animationTimer = new DispatcherTimer();
             _animationTimer.Tick += (sender, e) =>
             {

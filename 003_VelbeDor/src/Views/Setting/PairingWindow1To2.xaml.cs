@@ -252,14 +252,14 @@ namespace VelbeDor.Views.Setting
                     return;
                 }
 
-                // A result is matched to a hand by reference; with a shared model a success always
-                // counts as the left hand.
+                // A result is matched to a hand by reference; with a shared model, whose one pairing
+                // serves both hands, a success counts for both.
                 if (ReferenceEquals(sender, _leftDeviceModel) && e.IsSuccess)
                 {
                     _leftPaired = true;
                     UpdateAllHandStatus();
                 }
-                else if (ReferenceEquals(sender, _rightDeviceModel) && e.IsSuccess)
+                if (ReferenceEquals(sender, _rightDeviceModel) && e.IsSuccess)
                 {
                     _rightPaired = true;
                     UpdateAllHandStatus();
