@@ -70,7 +70,7 @@ namespace VelbeDor.Models
             set
             {
                 _batteryType = value;
-                OnPropertyChanged(new PropertyChangedEventArgs(nameof(_batteryType)));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(BatteryType)));
             }
         }
 
@@ -319,22 +319,27 @@ namespace VelbeDor.Models
                 if (is_closing || isLock)
                     return;
 
-                if (serialPort == null)
-                    return;
-
-                if (!serialPort.IsOpen)
+                // A tick that fires while the last one still reads or parses waits for it, so
+                // the bytes are read and parsed in the order they arrived.
+                lock (_readParseLock)
                 {
-                    _handConnectStatus = HandConnectStatus.HandDisconnected;
-                    serialPort.Open();
+                    if (serialPort == null)
+                        return;
+
+                    if (!serialPort.IsOpen)
+                    {
+                        _handConnectStatus = HandConnectStatus.HandDisconnected;
+                        serialPort.Open();
+                    }
+
+                    int len = serialPort.BytesToRead;
+                    if (len <= 0)
+                        return;
+
+                    byte[] buffer = new byte[len];
+                    serialPort.Read(buffer, 0, len);
+                    OnRead(buffer, len);
                 }
-
-                int len = serialPort.BytesToRead;
-                if (len <= 0)
-                    return;
-
-                byte[] buffer = new byte[len];
-                serialPort.Read(buffer, 0, len);
-                OnRead(buffer, len);
             }
             catch (Exception ex)
             {
