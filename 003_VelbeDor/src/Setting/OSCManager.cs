@@ -23,7 +23,7 @@ namespace VelbeDor.Setting
     public class OSCManager
     {
         private static OSCManager instance = null;
-        public static OSCManager Instance => instance ?? new OSCManager();
+        public static OSCManager Instance => instance ??= new OSCManager();
         public void Dispose()
         {
             // The timer is disposed before the senders close, so no new tick starts sending while
@@ -48,6 +48,7 @@ namespace VelbeDor.Setting
 
         private static System.Threading.Timer MainThread;
         private static UDPSender OSC_Sender, VMC_Sender, DriverSender;
+        private static readonly object VmcSenderLock = new object();
 
         public static string OSC_IP { get; private set; }
         public static string VMC_IP { get; private set; }
@@ -126,8 +127,8 @@ namespace VelbeDor.Setting
             if (string.IsNullOrEmpty(LeftAngleData) || string.IsNullOrEmpty(RightAngleData)) return;
             string[] LAdata = LeftAngleData.Split(',');
             string[] RAdata = RightAngleData.Split(',');
-            // Convert.ToSingle parses with the current culture of the thread running the timer
-            // callback, so a decimal comma in the data would be read by that culture's rules.
+            // Convert.ToSingle parses with the en-US culture that DataRead set just before
+            // InitialSetup created the timer: the timer carries it to every tick.
             float LThumbMetacarpal_pitch = Convert.ToSingle(LAdata[0]);
             float LThumbProximal_yaw = Convert.ToSingle(LAdata[1]);
             float LThumbProximal_pitch = Convert.ToSingle(LAdata[2]);
@@ -360,87 +361,92 @@ namespace VelbeDor.Setting
                 }
             }
 
-            if(VMC_State && VMC_Sender != null)
+            // StopSend closes and clears the VMC sender under the same lock, so it cannot do so
+            // while this block sends.
+            lock (VmcSenderLock)
             {
-                // Body bones are sent at zero position with the identity rotation (0, 0, 0, 1), so
-                // receivers get a neutral pose for them on every tick.
-                foreach(string Name in NameOfOtherBones)
+                if(VMC_State && VMC_Sender != null)
                 {
-                    OscMessage messageToSend = new OscMessage("/VMC/Ext/Bone/Pos", Name, 0f, 0f, 0f, 0f, 0f, 0f, 1f);
-                    VMC_Sender.Send(messageToSend);
-                }
-                // Entries must stay in the same order as NameOfFingerBones, 15 left then 15 right,
-                // because the loop below pairs them by index. The right-hand rows repeat the
-                // left-hand ones with the signs of the y and z terms swapped to mirror the hand.
-                AllRotations = new List<Quaternion>
-                {
-                    /*Left*/
-                    EulerToQuaternion(LLittleProximal_pitch, LIndexProximal_roll, -LIndexProximal_pitch),
-                    EulerToQuaternion(0, 0, -LThumbIntermediate_roll),
-                    EulerToQuaternion(0, 0, -LThumbProximal_roll),
-                    EulerToQuaternion(0, LMiddleProximal_pitch, -LIndexDistal_pitch),
-                    EulerToQuaternion(0, 0, -LIndexIntermediate_roll),
-                    EulerToQuaternion(0, 0, -LIndexIntermediate_pitch),
-                    EulerToQuaternion(0, -LMiddleDistal_pitch, -LMiddleIntermediate_roll),
-                    EulerToQuaternion(0, 0, -LMiddleIntermediate_pitch),
-                    EulerToQuaternion(0, 0, -LMiddleProximal_roll),
-                    EulerToQuaternion(LLittleProximal_roll, -LRingIntermediate_roll, -LRingIntermediate_pitch),
-                    EulerToQuaternion(0, 0, -LRingProximal_roll),
-                    EulerToQuaternion(0, 0, -LRingProximal_pitch),
-                    EulerToQuaternion(LThumbIntermediate_pitch * 1.2f, LThumbProximal_pitch * 0.3f, -LRingDistal_pitch * 0.3f),
-                    EulerToQuaternion(0, LThumbProximal_yaw, 0),
-                    EulerToQuaternion(0, LThumbMetacarpal_pitch, 0),
-                    /*Right*/
-                    EulerToQuaternion(RLittleProximal_pitch, -RIndexProximal_roll, RIndexProximal_pitch),
-                    EulerToQuaternion(0, 0, RThumbIntermediate_roll),
-                    EulerToQuaternion(0, 0, RThumbProximal_roll),
-                    EulerToQuaternion(0, RMiddleProximal_pitch, RIndexDistal_pitch),
-                    EulerToQuaternion(0, 0, RIndexIntermediate_roll),
-                    EulerToQuaternion(0, 0, RIndexIntermediate_pitch),
-                    EulerToQuaternion(0, RMiddleDistal_pitch, RMiddleIntermediate_roll),
-                    EulerToQuaternion(0, 0, RMiddleIntermediate_pitch),
-                    EulerToQuaternion(0, 0, RMiddleProximal_roll),
-                    EulerToQuaternion(RLittleProximal_roll, RRingIntermediate_roll, RRingIntermediate_pitch),
-                    EulerToQuaternion(0, 0, RRingProximal_roll),
-                    EulerToQuaternion(0, 0, RRingProximal_pitch),
-                    EulerToQuaternion(RThumbIntermediate_pitch * 1.2f, -RThumbProximal_pitch * 0.3f, RRingDistal_pitch * 0.3f),
-                    EulerToQuaternion(0, -RThumbProximal_yaw, 0),
-                    EulerToQuaternion(0, -RThumbMetacarpal_pitch, 0)
-                };
-                // The list has exactly 30 entries, matching NameOfFingerBones.Count. Adding a bone
-                // name without a rotation, or the other way round, misaligns every bone after it.
-                for (int i = 0; i < NameOfFingerBones.Count; i++)  
-                {
-                    Quaternion rotation = AllRotations[i];
-                    OscMessage messageToSend = new OscMessage("/VMC/Ext/Bone/Pos", NameOfFingerBones[i],
-                        0f, 0f, 0f, (float)rotation.X, (float)rotation.Y, (float)rotation.Z, (float)rotation.W);
-                    VMC_Sender.Send(messageToSend);
+                    // Body bones are sent at zero position with the identity rotation (0, 0, 0, 1), so
+                    // receivers get a neutral pose for them on every tick.
+                    foreach(string Name in NameOfOtherBones)
+                    {
+                        OscMessage messageToSend = new OscMessage("/VMC/Ext/Bone/Pos", Name, 0f, 0f, 0f, 0f, 0f, 0f, 1f);
+                        VMC_Sender.Send(messageToSend);
+                    }
+                    // Entries must stay in the same order as NameOfFingerBones, 15 left then 15 right,
+                    // because the loop below pairs them by index. The right-hand rows repeat the
+                    // left-hand ones with the signs of the y and z terms swapped to mirror the hand.
+                    AllRotations = new List<Quaternion>
+                    {
+                        /*Left*/
+                        EulerToQuaternion(LLittleProximal_pitch, LIndexProximal_roll, -LIndexProximal_pitch),
+                        EulerToQuaternion(0, 0, -LThumbIntermediate_roll),
+                        EulerToQuaternion(0, 0, -LThumbProximal_roll),
+                        EulerToQuaternion(0, LMiddleProximal_pitch, -LIndexDistal_pitch),
+                        EulerToQuaternion(0, 0, -LIndexIntermediate_roll),
+                        EulerToQuaternion(0, 0, -LIndexIntermediate_pitch),
+                        EulerToQuaternion(0, -LMiddleDistal_pitch, -LMiddleIntermediate_roll),
+                        EulerToQuaternion(0, 0, -LMiddleIntermediate_pitch),
+                        EulerToQuaternion(0, 0, -LMiddleProximal_roll),
+                        EulerToQuaternion(LLittleProximal_roll, -LRingIntermediate_roll, -LRingIntermediate_pitch),
+                        EulerToQuaternion(0, 0, -LRingProximal_roll),
+                        EulerToQuaternion(0, 0, -LRingProximal_pitch),
+                        EulerToQuaternion(LThumbIntermediate_pitch * 1.2f, LThumbProximal_pitch * 0.3f, -LRingDistal_pitch * 0.3f),
+                        EulerToQuaternion(0, LThumbProximal_yaw, 0),
+                        EulerToQuaternion(0, LThumbMetacarpal_pitch, 0),
+                        /*Right*/
+                        EulerToQuaternion(RLittleProximal_pitch, -RIndexProximal_roll, RIndexProximal_pitch),
+                        EulerToQuaternion(0, 0, RThumbIntermediate_roll),
+                        EulerToQuaternion(0, 0, RThumbProximal_roll),
+                        EulerToQuaternion(0, RMiddleProximal_pitch, RIndexDistal_pitch),
+                        EulerToQuaternion(0, 0, RIndexIntermediate_roll),
+                        EulerToQuaternion(0, 0, RIndexIntermediate_pitch),
+                        EulerToQuaternion(0, RMiddleDistal_pitch, RMiddleIntermediate_roll),
+                        EulerToQuaternion(0, 0, RMiddleIntermediate_pitch),
+                        EulerToQuaternion(0, 0, RMiddleProximal_roll),
+                        EulerToQuaternion(RLittleProximal_roll, RRingIntermediate_roll, RRingIntermediate_pitch),
+                        EulerToQuaternion(0, 0, RRingProximal_roll),
+                        EulerToQuaternion(0, 0, RRingProximal_pitch),
+                        EulerToQuaternion(RThumbIntermediate_pitch * 1.2f, -RThumbProximal_pitch * 0.3f, RRingDistal_pitch * 0.3f),
+                        EulerToQuaternion(0, -RThumbProximal_yaw, 0),
+                        EulerToQuaternion(0, -RThumbMetacarpal_pitch, 0)
+                    };
+                    // The list has exactly 30 entries, matching NameOfFingerBones.Count. Adding a bone
+                    // name without a rotation, or the other way round, misaligns every bone after it.
+                    for (int i = 0; i < NameOfFingerBones.Count; i++)  
+                    {
+                        Quaternion rotation = AllRotations[i];
+                        OscMessage messageToSend = new OscMessage("/VMC/Ext/Bone/Pos", NameOfFingerBones[i],
+                            0f, 0f, 0f, (float)rotation.X, (float)rotation.Y, (float)rotation.Z, (float)rotation.W);
+                        VMC_Sender.Send(messageToSend);
                     
+                    }
+                    // Each joystick axis is split into two blend shapes that are never negative. With
+                    // joyX = -0.4, LeftJoy_Right gets 0 and LeftJoy_Left gets 0.4.
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[0], LeftInputData.joyX >= 0 ? LeftInputData.joyX : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[1], LeftInputData.joyX < 0 ? -LeftInputData.joyX : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[2], LeftInputData.joyY >= 0 ? LeftInputData.joyY : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[3], LeftInputData.joyY < 0 ? -LeftInputData.joyY : 0f));
+                    // Buttons map by list index: aButton goes to "_Button", bButton to "_Press",
+                    // joyButton to "Menu" and menu to "Click". Reordering BlendShape_Input changes
+                    // which input drives which shape.
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[4], LeftInputData.aButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[5], LeftInputData.bButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[6], LeftInputData.joyButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[7], LeftInputData.menu ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[8], RightInputData.joyX >= 0 ? RightInputData.joyX : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[9], RightInputData.joyX < 0 ? -RightInputData.joyX : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[10], RightInputData.joyY >= 0 ? RightInputData.joyY : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[11], RightInputData.joyY < 0 ? -RightInputData.joyY : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[12], RightInputData.aButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[13], RightInputData.bButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[14], RightInputData.joyButton ? 1f : 0f));
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[15], RightInputData.menu ? 1f : 0f));
+                    // Apply is sent after all sixteen values, so the blend values above are grouped
+                    // under this one apply message.
+                    VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Apply"));
                 }
-                // Each joystick axis is split into two blend shapes that are never negative. With
-                // joyX = -0.4, LeftJoy_Right gets 0 and LeftJoy_Left gets 0.4.
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[0], LeftInputData.joyX >= 0 ? LeftInputData.joyX : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[1], LeftInputData.joyX < 0 ? -LeftInputData.joyX : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[2], LeftInputData.joyY >= 0 ? LeftInputData.joyY : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[3], LeftInputData.joyY < 0 ? -LeftInputData.joyY : 0f));
-                // Buttons map by list index: aButton goes to "_Button", bButton to "_Press",
-                // joyButton to "Menu" and menu to "Click". Reordering BlendShape_Input changes
-                // which input drives which shape.
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[4], LeftInputData.aButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[5], LeftInputData.bButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[6], LeftInputData.joyButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[7], LeftInputData.menu ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[8], RightInputData.joyX >= 0 ? RightInputData.joyX : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[9], RightInputData.joyX < 0 ? -RightInputData.joyX : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[10], RightInputData.joyY >= 0 ? RightInputData.joyY : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[11], RightInputData.joyY < 0 ? -RightInputData.joyY : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[12], RightInputData.aButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[13], RightInputData.bButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[14], RightInputData.joyButton ? 1f : 0f));
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Val", BlendShape_Input[15], RightInputData.menu ? 1f : 0f));
-                // Apply is sent after all sixteen values, so the blend values above are grouped
-                // under this one apply message.
-                VMC_Sender.Send(new OscMessage("/VMC/Ext/Blend/Apply"));
             }
         }
         public void StartSend(ConnectType type)
@@ -473,9 +479,12 @@ namespace VelbeDor.Setting
             }
             if(type == ConnectType.VMC)
             {
-                VMC_State = false;
-                VMC_Sender?.Close();
-                VMC_Sender = null;
+                lock (VmcSenderLock)
+                {
+                    VMC_State = false;
+                    VMC_Sender?.Close();
+                    VMC_Sender = null;
+                }
             }
         }
         public void SetConnectParam(ConnectType type, string ip, int port)
@@ -565,8 +574,8 @@ namespace VelbeDor.Setting
         }
         public void DataRead()
         {
-            // The culture is set only on the thread that calls this method. Timer callbacks run on
-            // other threads and keep their own culture.
+            // The culture is set on the thread that calls this method, and flows to timers and
+            // tasks it starts afterwards, such as the send timer of InitialSetup.
             CultureInfo currentCulture = new CultureInfo("en-US");
             Thread.CurrentThread.CurrentCulture = currentCulture;
             Thread.CurrentThread.CurrentUICulture = currentCulture;

@@ -18,8 +18,9 @@ namespace Program.Tests.Velbe;
 [Collection("AppConfigStore")]
 public class OscOutputTests
 {
-    [Fact]
-    public void AvatarParametersGoOutOnlyWhileCalibrationIsCompleted()
+    /// <summary>Both gloves' frames reach a CalibrationManager; Send gives each glove a frame
+    /// whose 12 sensors all read the value given.</summary>
+    private static (CalibrationManager Calibration, Action<int> Send) Gloves()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
         AppConfigStore.Reload();
@@ -27,7 +28,13 @@ public class OscOutputTests
         var gloves = new[] { HandType.Left, HandType.Right }.Select(hand => new DeviceModel("COM9", NullLogger<DeviceManager>.Instance) { HandType = hand }).ToList();
         gloves.ForEach(g => typeof(DeviceManager).GetMethod("SubscribeDevice", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(devices, new object[] { g }));
         var calibration = new CalibrationManager(NullLogger<CalibrationManager>.Instance, devices);
-        void Send(int sensors) => gloves.ForEach(g => g.ReadData(string.Join(",", Enumerable.Repeat(sensors, 12).Concat(new int[18])), DateTime.Now, g.HandType));
+        return (calibration, sensors => gloves.ForEach(g => g.ReadData(string.Join(",", Enumerable.Repeat(sensors, 12).Concat(new int[18])), DateTime.Now, g.HandType)));
+    }
+
+    [Fact]
+    public void AvatarParametersGoOutOnlyWhileCalibrationIsCompleted()
+    {
+        var (calibration, Send) = Gloves();
         using var avatar = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         avatar.Client.ReceiveTimeout = 10000;
         var osc = new OSCManager();
@@ -66,6 +73,40 @@ public class OscOutputTests
                 Receive(avatar);
             osc.StopSend(OSCManager.ConnectType.OSC);
             Assert.Equal(("/avatar/parameters/HandTrack", 'F'), Receive(avatar));
+        }
+        finally
+        {
+            osc.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The VMC switch turned off while a tick is sending the bones (calibrated gloves, as above):
+    /// the tick neither sends on the closed sender nor reads the cleared one, either of which
+    /// would end the process from the timer's thread.
+    /// </summary>
+    [Fact]
+    public void StoppingVmcWhileATickSendsLeavesTheTickWhole()
+    {
+        var (calibration, Send) = Gloves();
+        using var vmc = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        var osc = new OSCManager();
+        osc.InitialSetup(calibration);
+        foreach (var (status, sensors) in new[] { (0, 100), (1, 1100), (2, 100), (3, 100) })
+        {
+            calibration.SetCalibrationStatus(status);
+            Send(sensors);
+        }
+        osc.SetConnectParam(OSCManager.ConnectType.VMC, "127.0.0.1", ((IPEndPoint)vmc.Client.LocalEndPoint!).Port);
+        try
+        {
+            for (var until = DateTime.Now.AddSeconds(1); DateTime.Now < until;)
+            {
+                osc.StartSend(OSCManager.ConnectType.VMC);
+                Thread.Sleep(Random.Shared.Next(10));
+                osc.StopSend(OSCManager.ConnectType.VMC);
+            }
+            Assert.True(vmc.Available > 0);
         }
         finally
         {
