@@ -87,13 +87,18 @@ namespace VelbeDor.libs
         }
         /// <summary>
         /// The class does not implement IDisposable, so the owner must call this explicitly to stop
-        /// the socket and timer.
+        /// the socket and timer. The timer is stopped first, and a tick still sending is waited
+        /// for, so no tick sends on the stopped socket.
         /// </summary>
         public void Dispose()
         {
+            using (var ticksDone = new ManualResetEvent(false))
+            {
+                if (timer_send != null && timer_send.Dispose(ticksDone))
+                    ticksDone.WaitOne();
+            }
             _udpClient?.Stop();
             _udpClient?.Dispose();
-            timer_send?.Dispose();
         }
         
        

@@ -217,13 +217,20 @@ namespace VelbeDor.libs
         }
 
         /// <summary>
-        /// Null-conditional calls let this run even if the session or timer was never created.
+        /// Null-conditional calls let this run even if the session or timer was never created. The
+        /// timer is stopped first, and a tick still sending is waited for, so no tick sends on the
+        /// stopped session.
         /// </summary>
         public void Destroy()
         {
+            using (var ticksDone = new ManualResetEvent(false))
+            {
+                if (timer != null && timer.Dispose(ticksDone))
+                    ticksDone.WaitOne();
+            }
+            _calibrationManager.Calibration -= OnCalibration;
             _udpClient?.Stop();
             _udpClient?.Dispose();
-            timer?.Dispose();
         }
     }
 }
