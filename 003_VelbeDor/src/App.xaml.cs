@@ -372,7 +372,7 @@ namespace VelbeDor
 		/// Each shutdown step has its own try block, so one failure does not stop the others from
 		/// running before the host stops.
 		/// </summary>
-		protected override async void OnExit(ExitEventArgs e)
+		protected override void OnExit(ExitEventArgs e)
 		{
 			try
 			{
@@ -405,7 +405,9 @@ namespace VelbeDor
 			TelemetryService telemetryService = _host.Services.GetService<TelemetryService>();
 			telemetryService?.Shutdown();
 			telemetryService?.Dispose();
-			await _host.StopAsync();
+			// Waited for here: an await would hand the rest of the exit to a dispatcher that is
+			// shutting down, and the host might never be disposed.
+			_host.StopAsync().GetAwaiter().GetResult();
 			_host.Dispose();
 			base.OnExit(e);
 		}

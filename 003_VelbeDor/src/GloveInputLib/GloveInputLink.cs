@@ -22,6 +22,7 @@ namespace GloveInputLib
 
         // Managed pipe
         private NamedPipeClientStream pipe;
+        private readonly object _pipeLock = new object();
         private volatile bool _disposed;
 
         private ILogger<GloveInputLink> _logger;
@@ -38,25 +39,32 @@ namespace GloveInputLib
             return WaitNamedPipe(BuildPipePath(_pipeName), timeoutMs);
         }
 
+        /// <summary>
+        /// A write and the timer's connect can both fail at once; the lock keeps them from
+        /// disposing and replacing the pipe together and leaving a second, undisposed instance.
+        /// </summary>
         private void RecreatePipe()
         {
-            try
+            lock (_pipeLock)
             {
-                pipe?.Dispose();
-            }
-            catch { }
+                try
+                {
+                    pipe?.Dispose();
+                }
+                catch { }
 
-            try
-            {
-                pipe = new NamedPipeClientStream(
-                    ".",
-                    _pipeName,
-                    PipeDirection.Out
-                );
-            }
-            catch
-            {
-                pipe = null;
+                try
+                {
+                    pipe = new NamedPipeClientStream(
+                        ".",
+                        _pipeName,
+                        PipeDirection.Out
+                    );
+                }
+                catch
+                {
+                    pipe = null;
+                }
             }
         }
         private DateTime _nextConnectAttemptUtc = DateTime.MinValue;

@@ -208,6 +208,8 @@ namespace VelbeDor.Models
             // TryRemove lets only one caller enqueue a given frame, so a repeated MarkOnReadEnd
             // never writes a duplicate row.
             if (!Records.TryRemove(frameId, out _)) return;
+            // A frame ended after shutdown, or after the writer failed, is dropped.
+            if (Volatile.Read(ref _isShutdown) == 1) return;
 
             Queue.Enqueue(record);
             Signal.Set();
@@ -277,6 +279,10 @@ namespace VelbeDor.Models
             catch
             {
                 // 写线程异常不得影响上层业务
+                // With the writer gone, the logger is shut down so that nothing more is queued,
+                // and what is queued is let go.
+                Volatile.Write(ref _isShutdown, 1);
+                Queue.Clear();
             }
         }
 

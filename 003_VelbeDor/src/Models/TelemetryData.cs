@@ -86,8 +86,9 @@ namespace VelbeDor.Models
         }
 
         /// <summary>
-        /// Takes the region part of the UI culture name, for example "zh-CN" gives "CN". A name
-        /// without a region, such as "en", an empty name or any exception all give "US".
+        /// Takes the region part of the UI culture name, for example "zh-CN" gives "CN"; a
+        /// four-letter script part before it is passed over, so "zh-Hans-CN" gives "CN" too. A name
+        /// without a region, such as "en" or "zh-Hans", an empty name or any exception all give "US".
         /// </summary>
         private static string ResolveCountry()
         {
@@ -98,8 +99,9 @@ namespace VelbeDor.Models
                     return "US";
 
                 var parts = cultureName.Split('-', StringSplitOptions.RemoveEmptyEntries);
-                if (parts.Length >= 2 && !string.IsNullOrWhiteSpace(parts[1]))
-                    return parts[1].ToUpperInvariant();
+                int regionIndex = parts.Length >= 2 && parts[1].Length == 4 ? 2 : 1;
+                if (parts.Length > regionIndex && !string.IsNullOrWhiteSpace(parts[regionIndex]))
+                    return parts[regionIndex].ToUpperInvariant();
 
                 return "US";
             }

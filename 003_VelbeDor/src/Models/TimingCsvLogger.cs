@@ -109,6 +109,10 @@ namespace VelbeDor.Models
             catch
             {
                 // 写线程异常不得影响上层业务
+                // With the writer gone, the logger is shut down so that nothing more is queued,
+                // and what is queued is let go.
+                Volatile.Write(ref _isShutdown, 1);
+                Queue.Clear();
             }
         }
 

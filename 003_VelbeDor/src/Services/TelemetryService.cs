@@ -437,7 +437,7 @@ public sealed partial class TelemetryService : IDisposable
 
         // Existing content ends without a newline, so the new row is preceded by one.
         string payload = BuildCsvPayload(data, shouldWriteHeader, prependNewLine: appendPosition > 0);
-        using var contentStream = new MemoryStream(Encoding.UTF8.GetBytes(payload));
+        var contentStream = new MemoryStream(Encoding.UTF8.GetBytes(payload));
 
         var request = new AppendObjectRequest(bucketName, objectKey)
         {
@@ -453,7 +453,9 @@ public sealed partial class TelemetryService : IDisposable
             "Appending telemetry report {ReportId} to oss://{BucketName}/{ObjectKey} at position {Position}",
             data.ReportId, bucketName, objectKey, appendPosition);
 
-        var appendTask = Task.Run(() => _ossClient.AppendObject(request));
+        // The append disposes the stream it reads when it ends, so a timeout that returns early
+        // does not dispose it under the still-running append.
+        var appendTask = Task.Run(() => { using (contentStream) return _ossClient.AppendObject(request); });
         var timeoutTask = Task.Delay(UploadTimeout);
         // Blocks this pool thread for at most UploadTimeout; a slow append keeps running in the
         // background after the timeout.

@@ -147,6 +147,9 @@ namespace VelbeDor.Services
                 }
                 finally
                 {
+                    // A pipe that never got a client is disposed here too, so the one allowed
+                    // instance is free for the next.
+                    _currentStream?.Dispose();
                     _currentStream = null;
                 }
 
