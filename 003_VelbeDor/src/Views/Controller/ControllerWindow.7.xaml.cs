@@ -226,10 +226,10 @@ namespace VelbeDor.Views.Controller
             Text_dBm_Value_1to2_Right.Visibility = Visibility.Hidden;
             Image_RightdBm_1to2.Visibility = Visibility.Hidden;
             // Left and right must not share a channel. When they match, right moves to the next
-            // index.
+            // index, wrapping from the last to the first.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+                SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
             }
             UpdateChannelItemsState();
             // Target versions are cleared so no update button is enabled until new targets are
@@ -583,6 +583,7 @@ namespace VelbeDor.Views.Controller
 
         private void FirmwareDiagLog(string eventName, string details = "")
         {
+            Serilog.Log.Error("ControllerWindow {EventName} {Details}", eventName, details);
         }
 
         private void FirmwareUpdateWindow_Loaded(object sender, RoutedEventArgs e)
@@ -688,9 +689,16 @@ namespace VelbeDor.Views.Controller
             if (_deviceModels == null || _isLeftChannelProgrammaticallyChanged)
                 return;
             UpdateChannelItemsState();
-            // Keeps the two receivers apart by pushing the right list one slot above the left.
+            // Keeps the two receivers apart by pushing the right list one slot above the left
+            // (wrapping from the last to the first), and sends the right receiver that channel.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
-                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+            {
+                int updateIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
+                SetRightChannelIndexWithoutTriggeringEvent(updateIndex);
+                _deviceModels[1]?.Pc2Mcu_StopReceive(1);
+                Thread.Sleep(50);
+                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(updateIndex + 1));
+            }
             ChangeReceiverChannel(_deviceModels[0], ChannelSelection_Left.SelectedIndex);
         }
 
@@ -704,7 +712,7 @@ namespace VelbeDor.Views.Controller
                 if (e.RemovedItems.Count > 0)
                     ChannelSelection_Right.SelectedItem = e.RemovedItems[0];
                 else
-                    SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
+                    SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
                 return;
             }
             UpdateChannelItemsState();
