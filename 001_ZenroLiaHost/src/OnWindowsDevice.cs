@@ -103,6 +103,8 @@ namespace ZenroLiaHost
             catch
             {
                 com?.Close();
+                // Cleared so that the next connect opens the port again instead of taking it for open.
+                com = null;
                 _parser.Dispose();
                 _v2parser.Dispose();
                 State = DeviceState.Disconnected;
@@ -114,22 +116,26 @@ namespace ZenroLiaHost
         }
         public DeviceState SerialPortDisconnect()
         {
-            try
+            // Under the read loop's lock, so the port is not closed in the middle of a read.
+            lock (_lock)
             {
-                _parser?.Dispose();
-                _v2parser?.Dispose();
-                com?.Close();
-                State = DeviceState.Disconnected;
-            }
-            catch
-            {
-                State = DeviceState.Fault;
-            }
-            //通訊結束
-            com?.Dispose();
-            com = null;
+                try
+                {
+                    _parser?.Dispose();
+                    _v2parser?.Dispose();
+                    com?.Close();
+                    State = DeviceState.Disconnected;
+                }
+                catch
+                {
+                    State = DeviceState.Fault;
+                }
+                //通訊結束
+                com?.Dispose();
+                com = null;
 
-            _disposed = true;
+                _disposed = true;
+            }
             Console.WriteLine("设备已退出");
             return State;
         }
@@ -163,25 +169,30 @@ namespace ZenroLiaHost
 
                 try
                 {
-                    if (com?.IsOpen != true)
+                    // A disconnect on another thread closes and clears the port under this lock, so
+                    // it cannot do so between the checks and the read; the waits let the lock go.
+                    lock (_lock)
                     {
-                        // Port closed: waits up to 1200 ms past the last frame before tearing down
-                        // and ending the thread.
-                        if (DateTime.Now - LastUpdate > TimeSpan.FromMilliseconds(1200))
+                        if (com?.IsOpen != true)
                         {
-                            SerialPortDisconnect();
-                            break;
+                            // Port closed: waits up to 1200 ms past the last frame before tearing down
+                            // and ending the thread.
+                            if (DateTime.Now - LastUpdate > TimeSpan.FromMilliseconds(1200))
+                            {
+                                SerialPortDisconnect();
+                                break;
+                            }
+                            Monitor.Wait(_lock, 150);
+                            continue;
                         }
-                        Thread.Sleep(150);
-                        continue;
+                        if (com == null || com.BytesToRead < length)
+                        {
+                            Monitor.Wait(_lock, 150);
+                            continue;
+                        }
+                        com.ReadTimeout = 1200;
+                        com.Read(buffer, 0, buffer.Length);
                     }
-                    if (com == null || com.BytesToRead < length)
-                    {
-                        Thread.Sleep(150);
-                        continue;
-                    }
-                    com.ReadTimeout = 1200;
-                    com.Read(buffer, 0, buffer.Length);
                     // Both parsers receive the identical buffer; the V2 parser is fed first and
                     // each feed completes before the next read.
                     _v2parser.FeedAsync(buffer).GetAwaiter().GetResult();

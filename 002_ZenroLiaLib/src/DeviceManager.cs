@@ -44,10 +44,12 @@ namespace ZenroLiaLib
                     continue;
                 }
                 dev.Connect();
-                // Only devices that reached at least Identifying are kept; a port that failed is
-                // tried again next scan.
+                // Only devices that reached at least Identifying are kept; one that is not is
+                // disconnected, so a link it opened is closed, and its port is tried again next scan.
                 if (dev.State.HasFlag(DeviceState.Identifying))
                     _devices.TryAdd(port, dev);
+                else
+                    dev.Disconnect();
             }
             // 移除超时设备
             var remove = 

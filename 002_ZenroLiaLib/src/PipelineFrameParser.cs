@@ -207,7 +207,12 @@ namespace ZenroLiaLib
             var slice = frame.Slice(5, (int)_len);
             slice.CopyTo(sp);
             var crc16 = CrcHelper.CRC16_Modbus(sp, (ushort)_len);
-
+            // The CRC follows the body, low byte first; a frame whose body does not match it is dropped.
+            if (crc16 != BinaryPrimitives.ReadUInt16LittleEndian(frame.Slice(5 + _len, 2).ToArray()))
+            {
+                frame = frame.Slice(frame.End, frame.End);
+                return false;
+            }
             return true;
         }
 

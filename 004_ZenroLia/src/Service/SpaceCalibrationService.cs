@@ -64,62 +64,72 @@ public sealed class SpaceCalibrationService(
         // values and as the restore target.
         var saved = status.Space?.Pose ?? new VrPoseSettings();
         progress?.Report(SpaceCalibrationStage.Zeroing);
-        // Rotation offsets are cleared before sampling so the measured rotations are raw. Position
-        // offsets stay as they were.
-        if (!await SendAsync(ZeroRotation(saved), cancellationToken).ConfigureAwait(false))
+        try
         {
-            progress?.Report(SpaceCalibrationStage.Failed);
-            return Failure("下发清零偏移失败");
+            // Rotation offsets are cleared before sampling so the measured rotations are raw. Position
+            // offsets stay as they were.
+            if (!await SendAsync(ZeroRotation(saved), cancellationToken).ConfigureAwait(false))
+            {
+                progress?.Report(SpaceCalibrationStage.Failed);
+                return Failure("下发清零偏移失败");
+            }
+
+            progress?.Report(SpaceCalibrationStage.Settling);
+            await DelayAsync(SettleDelay, cancellationToken).ConfigureAwait(false);
+
+            progress?.Report(SpaceCalibrationStage.Sampling);
+            var (sampled, error, sample) = await SampleAsync(cancellationToken).ConfigureAwait(false);
+            if (!sampled)
+            {
+                // Every failure after zeroing restores the saved offsets; otherwise the controllers
+                // would be left with zero rotation offsets.
+                await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
+                progress?.Report(SpaceCalibrationStage.Failed);
+                return Failure(error ?? "采样失败");
+            }
+
+            progress?.Report(SpaceCalibrationStage.Computing);
+            if (!SpaceOffsetMath.TryComputeOffsets(sample, out var offset, out var target, out var computeError))
+            {
+                await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
+                progress?.Report(SpaceCalibrationStage.Failed);
+                return Failure(computeError ?? "计算偏移失败");
+            }
+
+            log.Info($"校准采样: leftRot={Format(sample.LeftRotation)} rightRot={Format(sample.RightRotation)}");
+            log.Info($"目标旋转={Format(target)} 偏移(度): L={Format(offset.Left)} R={Format(offset.Right)}");
+
+            var applied = WithRotation(saved, offset);
+            progress?.Report(SpaceCalibrationStage.Applying);
+            if (!await SendAsync(applied, cancellationToken).ConfigureAwait(false))
+            {
+                await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
+                progress?.Report(SpaceCalibrationStage.Failed);
+                return Failure("下发校准值失败");
+            }
+
+            progress?.Report(SpaceCalibrationStage.Verifying);
+            await DelayAsync(SettleDelay, cancellationToken).ConfigureAwait(false);
+            var verifyError = await VerifyAsync(target, cancellationToken).ConfigureAwait(false);
+            log.Info($"校准校验角度误差: {verifyError:0.00}°");
+
+            // NaN means a hand pose was missing during verification. The result also fails when either
+            // hand is more than 5 degrees from the target.
+            var ok = !float.IsNaN(verifyError) && verifyError <= 5f;
+            progress?.Report(ok ? SpaceCalibrationStage.Completed : SpaceCalibrationStage.Failed);
+            // On failure the applied offsets are still returned and are not restored; they stay in
+            // effect on the device.
+            return ok
+                ? new SpaceCalibrationResult(true, null, applied, verifyError)
+                : new SpaceCalibrationResult(false, $"校准后误差过大（{verifyError:0.0}°），请重试", applied, verifyError);
         }
-
-        progress?.Report(SpaceCalibrationStage.Settling);
-        await DelayAsync(SettleDelay, cancellationToken).ConfigureAwait(false);
-
-        progress?.Report(SpaceCalibrationStage.Sampling);
-        var (sampled, error, sample) = await SampleAsync(cancellationToken).ConfigureAwait(false);
-        if (!sampled)
+        catch (OperationCanceledException)
         {
-            // Every failure after zeroing restores the saved offsets; otherwise the controllers
-            // would be left with zero rotation offsets.
+            // A cancel after the zeroing command went out puts the saved offsets back before it is
+            // passed on; otherwise the controllers would keep zero rotation offsets.
             await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
-            progress?.Report(SpaceCalibrationStage.Failed);
-            return Failure(error ?? "采样失败");
+            throw;
         }
-
-        progress?.Report(SpaceCalibrationStage.Computing);
-        if (!SpaceOffsetMath.TryComputeOffsets(sample, out var offset, out var target, out var computeError))
-        {
-            await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
-            progress?.Report(SpaceCalibrationStage.Failed);
-            return Failure(computeError ?? "计算偏移失败");
-        }
-
-        log.Info($"校准采样: leftRot={Format(sample.LeftRotation)} rightRot={Format(sample.RightRotation)}");
-        log.Info($"目标旋转={Format(target)} 偏移(度): L={Format(offset.Left)} R={Format(offset.Right)}");
-
-        var applied = WithRotation(saved, offset);
-        progress?.Report(SpaceCalibrationStage.Applying);
-        if (!await SendAsync(applied, cancellationToken).ConfigureAwait(false))
-        {
-            await RestoreAsync(saved, cancellationToken).ConfigureAwait(false);
-            progress?.Report(SpaceCalibrationStage.Failed);
-            return Failure("下发校准值失败");
-        }
-
-        progress?.Report(SpaceCalibrationStage.Verifying);
-        await DelayAsync(SettleDelay, cancellationToken).ConfigureAwait(false);
-        var verifyError = await VerifyAsync(target, cancellationToken).ConfigureAwait(false);
-        log.Info($"校准校验角度误差: {verifyError:0.00}°");
-
-        // NaN means a hand pose was missing during verification. The result also fails when either
-        // hand is more than 5 degrees from the target.
-        var ok = !float.IsNaN(verifyError) && verifyError <= 5f;
-        progress?.Report(ok ? SpaceCalibrationStage.Completed : SpaceCalibrationStage.Failed);
-        // On failure the applied offsets are still returned and are not restored; they stay in
-        // effect on the device.
-        return ok
-            ? new SpaceCalibrationResult(true, null, applied, verifyError)
-            : new SpaceCalibrationResult(false, $"校准后误差过大（{verifyError:0.0}°），请重试", applied, verifyError);
     }
 
     private async Task<VrDeviceStatus?> WaitForStatusAsync(CancellationToken cancellationToken)

@@ -49,4 +49,15 @@ public class DeviceManagerTests
         await manager.ScanAsync();
         Assert.Equal(DeviceState.Connected, Assert.Single(manager.Devices).State);
     }
+
+    [Fact]
+    public async Task DisconnectsDeviceItDoesNotKeep()
+    {
+        // A link that came up without the device being identified is not kept, so it is closed.
+        var device = new TestDevice("COM5", DeviceState.LinkUp);
+        var manager = new DeviceManager(new Ports("COM5"), port => device);
+        await manager.ScanAsync();
+        Assert.Empty(manager.Devices);
+        Assert.Equal(1, device.Disconnects);
+    }
 }

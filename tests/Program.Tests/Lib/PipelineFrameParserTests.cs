@@ -54,15 +54,30 @@ public class PipelineFrameParserTests
         Assert.Equal(Decoded, FirstFrame(parser, [.. bad, .. Wire]));
     }
 
+    // A6, length 7 (addr, cmd, 5 body bytes), addr, cmd, body, CRC-16/MODBUS of the body low byte first, 6A.
+    static readonly byte[] Joy = [0xA6, 0x00, 0x07, 0x01, 0x01, 0x01, 0x01, 0x02, 0x03, 0x04, 0xB8, 0xCF, 0x6A];
+
+    static PipelineFrameParser JoyParser()
+    {
+        var parser = new PipelineFrameParser();
+        parser.OnDataReceived -= parser.DefaultOnDataReceived;
+        parser.OnDataReceived += parser.JoyV2OnDataReceived;
+        return parser;
+    }
+
     [Fact]
     public void CutsJoystickFrame()
     {
-        using var parser = new PipelineFrameParser();
-        parser.OnDataReceived -= parser.DefaultOnDataReceived;
-        parser.OnDataReceived += parser.JoyV2OnDataReceived;
-        // A6, length 7 (addr, cmd, 5 body bytes), addr, cmd, body, CRC-16/MODBUS, 6A.
-        byte[] joy = [0xA6, 0x00, 0x07, 0x01, 0x01, 0x01, 0x01, 0x02, 0x03, 0x04, 0xB8, 0xCF, 0x6A];
+        using var parser = JoyParser();
         // The joystick reply is not coded: it is handed on as sent.
-        Assert.Equal(joy, FirstFrame(parser, [0x01, 0x02, .. joy]));
+        Assert.Equal(Joy, FirstFrame(parser, [0x01, 0x02, .. Joy]));
+    }
+
+    [Fact]
+    public void SkipsJoystickFrameWithBadCrc()
+    {
+        using var parser = JoyParser();
+        byte[] bad = [.. Joy[..9], 0x05, .. Joy[10..]];
+        Assert.Equal(Joy, FirstFrame(parser, [.. bad, .. Joy]));
     }
 }

@@ -90,6 +90,19 @@ public sealed class OverlayJobTests
         Assert.Equivalent(saved, driver.Pose);
     }
 
+    [Fact]
+    public async Task SpaceCalibration_RestoresOffsets_WhenCancelledWhileSettling()
+    {
+        var driver = new FakeDriver();
+        var saved = driver.Pose;
+        var poses = StartCalibrationScene(driver);
+        using var cancel = new CancellationTokenSource();
+
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new SpaceCalibrationService(driver, poses, new LogService()).RunAsync(new CancelOn(Settling, cancel), cancel.Token));
+
+        Assert.Equivalent(saved, driver.Pose);
+    }
+
     private static IVrTrackedPoseService StartCalibrationScene(FakeDriver driver)
     {
         SetDevice(0, ETrackedDeviceClass.HMD, "HMD", Quaternion.Identity, new Vector3(0, 1.6f, 0));
@@ -137,6 +150,15 @@ public sealed class OverlayJobTests
         {
             lock (this)
                 Add(value);
+        }
+    }
+
+    private sealed class CancelOn(SpaceCalibrationStage stage, CancellationTokenSource cancel) : IProgress<SpaceCalibrationStage>
+    {
+        public void Report(SpaceCalibrationStage value)
+        {
+            if (value == stage)
+                cancel.Cancel();
         }
     }
 

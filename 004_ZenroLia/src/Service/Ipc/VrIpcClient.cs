@@ -31,6 +31,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
     private readonly CancellationTokenSource _cts = new();
     private readonly Object _writeLock = new();
     private readonly SemaphoreSlim _writeGate = new(1, 1);
+    private readonly SemaphoreSlim _commandGate = new(1, 1);
     private NamedPipeClientStream? _stream;
     private Task? _loopTask;
     private TaskCompletionSource<Boolean>? _ackTcs;
@@ -98,13 +99,16 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
         }
 
         // The ack slot is replaced under the same lock CompleteAck uses, so a reader thread never
-        // sees a half-set source; only one command can await an ack at a time, and a second call
-        // overwrites the first one's slot.
+        // sees a half-set source. An ack names no command, so commands take turns and only one
+        // awaits an ack at a time. The source is also kept here, since an ack that arrives before
+        // the write returns clears the slot.
+        TaskCompletionSource<Boolean> ack;
+        await _commandGate.WaitAsync();
         lock (_writeLock)
         {
             // Continuations run asynchronously so the read loop is not blocked running the
             // caller's code when it completes the ack.
-            _ackTcs = new TaskCompletionSource<Boolean>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _ackTcs = ack = new TaskCompletionSource<Boolean>(TaskCreationOptions.RunContinuationsAsynchronously);
         }
 
         try
@@ -117,7 +121,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
             // The wait ends on whichever comes first: the 2 second ack timeout, caller
             // cancellation, or shutdown; any of them throws and the method returns false.
             using var ackCancel = CancellationTokenSource.CreateLinkedTokenSource(linked.Token, timeout.Token);
-            return await _ackTcs.Task.WaitAsync(ackCancel.Token);
+            return await ack.Task.WaitAsync(ackCancel.Token);
         }
         catch (Exception ex)
         {
@@ -132,6 +136,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
             {
                 _ackTcs = null;
             }
+            _commandGate.Release();
         }
     }
 

@@ -49,6 +49,13 @@ public sealed class OverlayRenderSurface : IDisposable
         _pixels = new byte[width * height * BytesPerPixel];
         // The bitmap is dropped so the next Render creates it again at the new size.
         _bitmap = null;
+        // A texture made before is made again at the new size, so Render uploads as many bytes as
+        // the buffer holds; the overlay reads TextureHandle each frame.
+        if (_texture is not null)
+        {
+            _texture.Dispose();
+            _texture = _device!.CreateTexture2D(Format.B8G8R8A8_UNorm, (uint)Width, (uint)Height, 1, 1, null, BindFlags.ShaderResource);
+        }
     }
 
     /// <summary>
