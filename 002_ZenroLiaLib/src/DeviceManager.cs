@@ -45,10 +45,11 @@ namespace ZenroLiaLib
                 }
                 dev.Connect();
                 // Only devices that reached at least Identifying are kept; one that is not is
-                // disconnected, so a link it opened is closed, and its port is tried again next scan.
+                // disconnected unless it already is, so a link it opened is closed, and its port is
+                // tried again next scan.
                 if (dev.State.HasFlag(DeviceState.Identifying))
                     _devices.TryAdd(port, dev);
-                else
+                else if (dev.State != DeviceState.Disconnected)
                     dev.Disconnect();
             }
             // 移除超时设备
