@@ -44,10 +44,13 @@ namespace ZenroLiaLib
                     continue;
                 }
                 dev.Connect();
-                // Only devices that reached at least Identifying are kept; a port that failed is
+                // Only devices that reached at least Identifying are kept; one that is not is
+                // disconnected unless it already is, so a link it opened is closed, and its port is
                 // tried again next scan.
                 if (dev.State.HasFlag(DeviceState.Identifying))
                     _devices.TryAdd(port, dev);
+                else if (dev.State != DeviceState.Disconnected)
+                    dev.Disconnect();
             }
             // 移除超时设备
             var remove = 
