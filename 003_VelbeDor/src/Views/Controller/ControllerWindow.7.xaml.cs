@@ -229,7 +229,7 @@ namespace VelbeDor.Views.Controller
             // index, wrapping from the last to the first.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
+                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
             }
             UpdateChannelItemsState();
             // Target versions are cleared so no update button is enabled until new targets are
@@ -693,11 +693,10 @@ namespace VelbeDor.Views.Controller
             // (wrapping from the last to the first), and sends the right receiver that channel.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                int updateIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
-                SetRightChannelIndexWithoutTriggeringEvent(updateIndex);
+                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
                 _deviceModels[1]?.Pc2Mcu_StopReceive(1);
                 Thread.Sleep(50);
-                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(updateIndex + 1));
+                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(ChannelSelection_Right.SelectedIndex + 1));
             }
             ChangeReceiverChannel(_deviceModels[0], ChannelSelection_Left.SelectedIndex);
         }
@@ -712,7 +711,7 @@ namespace VelbeDor.Views.Controller
                 if (e.RemovedItems.Count > 0)
                     ChannelSelection_Right.SelectedItem = e.RemovedItems[0];
                 else
-                    SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
+                    SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
                 return;
             }
             UpdateChannelItemsState();
@@ -755,7 +754,8 @@ namespace VelbeDor.Views.Controller
 
         private void SetLeftChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_Left, ref _isLeftChannelProgrammaticallyChanged, index);
 
-        private void SetRightChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_Right, ref _isRightChannelProgrammaticallyChanged, index);
+        // The slot after the last channel wraps to the first.
+        private void SetRightChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_Right, ref _isRightChannelProgrammaticallyChanged, index % ChannelSelection_Right.Items.Count);
 
         private void SetReceiverChannelIndexWithoutTriggeringEvent(int index) => SetChannelIndexQuietly(ChannelSelection_1to2, ref _isReceiverChannelProgrammaticallyChanged, index);
 

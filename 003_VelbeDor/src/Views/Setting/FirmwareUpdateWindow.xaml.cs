@@ -87,7 +87,7 @@ namespace VelbeDor.Views.Setting
             // list is moved one step up; from the last index, 7, it wraps to 0.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                SetRightChannelIndexWithoutTriggeringEvent((ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count);
+                SetRightChannelIndexWithoutTriggeringEvent(ChannelSelection_Left.SelectedIndex + 1);
             }
             UpdateChannelItemsState();
 
@@ -917,7 +917,7 @@ namespace VelbeDor.Views.Setting
 
                 // With no previous item, the right list falls back to the slot after the left
                 // channel, wrapping from the last to the first.
-                int availableIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
+                int availableIndex = ChannelSelection_Left.SelectedIndex + 1;
 
                 SetRightChannelIndexWithoutTriggeringEvent(availableIndex);
                 return;
@@ -988,11 +988,11 @@ namespace VelbeDor.Views.Setting
             // (wrapping from the last to the first), and sends the right receiver that channel.
             if (ChannelSelection_Left.SelectedIndex == ChannelSelection_Right.SelectedIndex)
             {
-                int updateIndex = (ChannelSelection_Left.SelectedIndex + 1) % ChannelSelection_Right.Items.Count;
+                int updateIndex = ChannelSelection_Left.SelectedIndex + 1;
                 SetRightChannelIndexWithoutTriggeringEvent(updateIndex);
                 _deviceModels[1]?.Pc2Mcu_StopReceive(1);
                 Thread.Sleep(50);
-                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(updateIndex + 1));
+                _deviceModels[1]?.Pc2Mcu_SetChannel((short)(ChannelSelection_Right.SelectedIndex + 1));
             }
 
             _deviceModels[0]?.Pc2Mcu_StopReceive(1);
@@ -1134,7 +1134,8 @@ namespace VelbeDor.Views.Setting
                 // selection sends no channel command and does not re-enter. The finally block
                 // clears it even if setting the index throws.
                 this._isRightChannelProgrammaticallyChanged = true;
-                this.ChannelSelection_Right.SelectedIndex = index;
+                // The slot after the last channel wraps to the first.
+                this.ChannelSelection_Right.SelectedIndex = index % ChannelSelection_Right.Items.Count;
             }
             finally
             {
