@@ -151,9 +151,6 @@ namespace ZenroLiaHost
 
         void DataLoop()
         {
-
-            // Not sent anywhere in this loop.
-            byte[] testCmd = new byte[] { 0X55, 0XAA, 0X01, 0X01, 0X03, 0X01, 0X41, 0X43, 0X8A };//0X8A,0X43,0X41,0X01,0X01,0X03,0X01,0XAA,0X55
             // Reads in fixed 8-byte chunks; the parsers must reassemble frames that span or split
             // chunks.
             var length = 8;
@@ -259,8 +256,8 @@ namespace ZenroLiaHost
             // before a fresh start.
             if (State == DeviceState.Connected)
             {
-                byte[] startCmd = CommandDataBuilder.StopReceiveCmd();
-                SendMessage?.Invoke(startCmd);
+                byte[] stopCmd = CommandDataBuilder.StopReceiveCmd();
+                SendMessage?.Invoke(stopCmd);
                 return;
             }
             if (header == ReceiveCommandType.LINK_STATUS)
