@@ -78,8 +78,7 @@ namespace ZenroLiaLib
                 var header_temp = buffer.Slice(p, buffer.End);
                 if (header_temp.Length >= 1)
                 {
-                    var header_if = header_temp.FirstSpan;
-                    if (header_if[0] != header2)
+                    if (header_temp.FirstSpan[0] != header2)
                     {
                         frame = header_temp.Slice(0, 0);
                         return false;
@@ -101,9 +100,7 @@ namespace ZenroLiaLib
                 frame = buffer.Slice(global.Value, buffer.End);
                 return false;
             }
-            var _len_buffer = len_buffer.Slice(3, 1);
-            var _len = _len_buffer.FirstSpan;
-            var len = _len[0];
+            var len = len_buffer.Slice(3, 1).FirstSpan[0];
             var data_pos = buffer.GetPosition(6L, global.Value);
             var data_buffer = buffer.Slice(data_pos, buffer.End);
             // Waits for the whole payload plus its check byte; e.g. length 4 needs 5 bytes from
@@ -115,10 +112,7 @@ namespace ZenroLiaLib
                 return false;
             }
 
-            data_buffer = buffer.Slice(data_pos, len + 1);
-            var tail = buffer.GetPosition(0, global.Value);
-
-            data_buffer = buffer.Slice(tail, 6 + len + 1);
+            data_buffer = buffer.Slice(global.Value, 6 + len + 1);
 
             frame = data_buffer;
             var crc = CrcHelper.CRC_frameCheckB(frame);
@@ -190,12 +184,11 @@ namespace ZenroLiaLib
                 // crc          = 2
                 // tail         = 1
                 // total        = len + addr + cmd + crc + tail = len + 6
-                var tempPos = buffer.GetPosition(0, position.Value);
                 // Frame span is 8 plus the adjusted length, ending with the 6A byte; a different
                 // last byte drops the whole buffer.
                 var data = buffer.Slice(position.Value, 8L + _len);
                 var _reader_tail = new SequenceReader<byte>(data.Slice(data.Length - 1, 1));
-                if (!_reader_tail.TryRead(out var crc) || crc != tail)
+                if (!_reader_tail.TryRead(out var last) || last != tail)
                 {
                     frame = frame.Slice(frame.End, frame.End);
                     return false;
@@ -203,9 +196,8 @@ namespace ZenroLiaLib
                 frame = data;
             }
             // crc check
-            var sp = new byte[(int)_len];
-            var slice = frame.Slice(5, (int)_len);
-            slice.CopyTo(sp);
+            var sp = new byte[_len];
+            frame.Slice(5, _len).CopyTo(sp);
             var crc16 = CrcHelper.CRC16_Modbus(sp, (ushort)_len);
             // The CRC follows the body, low byte first; a frame whose body does not match it is dropped.
             if (crc16 != BinaryPrimitives.ReadUInt16LittleEndian(frame.Slice(5 + _len, 2).ToArray()))
