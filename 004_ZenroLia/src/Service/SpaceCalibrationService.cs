@@ -115,7 +115,7 @@ public sealed class SpaceCalibrationService(
 
             // NaN means a hand pose was missing during verification. The result also fails when either
             // hand is more than 5 degrees from the target.
-            var ok = !float.IsNaN(verifyError) && verifyError <= 5f;
+            var ok = !float.IsNaN(verifyError) && verifyError <= SpaceOffsetMath.VerifyThresholdDegrees;
             progress?.Report(ok ? SpaceCalibrationStage.Completed : SpaceCalibrationStage.Failed);
             // On failure the applied offsets are still returned and are not restored; they stay in
             // effect on the device.
@@ -180,10 +180,10 @@ public sealed class SpaceCalibrationService(
         // up toward the 20 degree and 5 cm limits.
         for (var i = 1; i < SampleCount; i++)
         {
-            if (SpaceOffsetMath.AngleDegrees(leftRotations[0], leftRotations[i]) > 20f
-                || SpaceOffsetMath.AngleDegrees(rightRotations[0], rightRotations[i]) > 20f
-                || Vector3.Distance(leftPositions[0], leftPositions[i]) > 0.05f
-                || Vector3.Distance(rightPositions[0], rightPositions[i]) > 0.05f)
+            if (SpaceOffsetMath.AngleDegrees(leftRotations[0], leftRotations[i]) > SpaceOffsetMath.MaxMotionDegrees
+                || SpaceOffsetMath.AngleDegrees(rightRotations[0], rightRotations[i]) > SpaceOffsetMath.MaxMotionDegrees
+                || Vector3.Distance(leftPositions[0], leftPositions[i]) > SpaceOffsetMath.MaxMotionMeters
+                || Vector3.Distance(rightPositions[0], rightPositions[i]) > SpaceOffsetMath.MaxMotionMeters)
             {
                 return (false, "检测到移动，请保持静止后重试", default);
             }
