@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using ZenroLia.Common;
 using ZenroLia.Framework;
 using ZenroLia.Framework.Service;
 
@@ -33,12 +34,12 @@ public sealed class OverlayServerCommandHandler
         _log.Info("收到服务端命令：返回主菜单（空间定位互斥）");
         // With no running Application, the conditional yields null and the command is dropped
         // without navigating.
-        var dispatcher = (Application.Current?.Dispatcher) as Dispatcher;
+        var dispatcher = Application.Current?.Dispatcher;
         // The event can arrive on a thread other than the UI thread. BeginInvoke queues the
         // navigation on the UI dispatcher and does not block the sender.
         dispatcher?.BeginInvoke(() =>
         {
-            _overlayNavigationService.GoTo("A1B2C3D4-1111-4ABC-9D0E-F1E2E3E4E5E6");
+            _overlayNavigationService.GoTo(GlobalOverlayGuidConst.MenuViewGuid);
         });
     }
 }
