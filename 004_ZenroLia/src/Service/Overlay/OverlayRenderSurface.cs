@@ -71,7 +71,7 @@ public sealed class OverlayRenderSurface : IDisposable
     /// <summary>
     /// The handle is zero until a texture exists.
     /// </summary>
-    public nint TextureHandle => _texture is null ? nint.Zero : (nint)_texture.NativePointer;
+    public nint TextureHandle => _texture is null ? nint.Zero : _texture.NativePointer;
 
     public bool IsInitialized => _texture is not null;
 
