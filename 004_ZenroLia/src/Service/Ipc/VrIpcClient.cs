@@ -29,7 +29,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
     private readonly ILogService _log;
     private readonly String _pipeName;
     private readonly CancellationTokenSource _cts = new();
-    private readonly Object _writeLock = new();
+    private readonly Object _ackLock = new();
     private readonly SemaphoreSlim _writeGate = new(1, 1);
     private readonly SemaphoreSlim _commandGate = new(1, 1);
     private NamedPipeClientStream? _stream;
@@ -104,7 +104,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
         // the write returns clears the slot.
         TaskCompletionSource<Boolean> ack;
         await _commandGate.WaitAsync();
-        lock (_writeLock)
+        lock (_ackLock)
         {
             // Continuations run asynchronously so the read loop is not blocked running the
             // caller's code when it completes the ack.
@@ -132,7 +132,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
         {
             // Clearing here makes a late ack after timeout complete nothing instead of a future
             // command.
-            lock (_writeLock)
+            lock (_ackLock)
             {
                 _ackTcs = null;
             }
@@ -331,7 +331,7 @@ public sealed class VrIpcClient : IVrDeviceDataService, IDisposable
     private void CompleteAck(Boolean result)
     {
         TaskCompletionSource<Boolean>? tcs;
-        lock (_writeLock)
+        lock (_ackLock)
         {
             tcs = _ackTcs;
             _ackTcs = null;
