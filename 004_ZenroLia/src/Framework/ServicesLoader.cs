@@ -20,8 +20,8 @@ namespace ZenroLia.Framework
             // sequence of the same tuple type.
             var serviceCom = from service in TypeScanner.GetTypesWithAttribute<ServiceRegisterAttribute>(assemblies) select (service.type, (FrameServiceRegisterAttribute)service.attribute);
             var viewModelCom = from service in TypeScanner.GetTypesWithAttribute<ViewModelRegisterAttribute>(assemblies) select (service.type, (FrameServiceRegisterAttribute)service.attribute);
-            var globalCom = from service in TypeScanner.GetTypesWithAttribute<ViewRegisterAttribute>(assemblies) select (service.type, (FrameServiceRegisterAttribute)service.attribute);
-            var all = serviceCom.Concat(viewModelCom).Concat(globalCom);
+            var viewCom = from service in TypeScanner.GetTypesWithAttribute<ViewRegisterAttribute>(assemblies) select (service.type, (FrameServiceRegisterAttribute)service.attribute);
+            var all = serviceCom.Concat(viewModelCom).Concat(viewCom);
             foreach (var (implType, attr) in all)
             {
                 // Called once per discovered type, so the loading stage counter advances by the
