@@ -69,12 +69,12 @@ public static class PageTransitionAnimation
 
         var ease = new CubicEase { EasingMode = EasingMode.EaseIn };
         // Page end must wait for the last visible movement even for skewed seeds.
-        Action? moveCompleted = null;
+        Action? fadeCompleted = null;
         // With no moving targets, completion moves to the first fade so the callback still fires
         // exactly once.
         if (targets.Count == 0)
         {
-            moveCompleted = onCompleted;
+            fadeCompleted = onCompleted;
             onCompleted = null;
         }
 
@@ -104,7 +104,7 @@ public static class PageTransitionAnimation
         {
             // Fades start together with equal durations, so the first one is enough to signal the
             // end.
-            AnimateFade(fadeTargets[index], TimeSpan.Zero, ExitDuration, 1, 0, ease, index == 0 ? moveCompleted : null);
+            AnimateFade(fadeTargets[index], TimeSpan.Zero, ExitDuration, 1, 0, ease, index == 0 ? fadeCompleted : null);
         }
 
         return true;
