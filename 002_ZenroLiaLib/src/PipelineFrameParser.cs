@@ -236,8 +236,8 @@ namespace ZenroLiaLib
                 var frame = buffer;
                 // The handler sets frame either to the accepted frame or to the data to keep; on
                 // rejection everything before frame.Start is consumed.
-                var flag = OnDataReceived?.Invoke(ref buffer, ref ret, out frame) ?? false;
-                if (flag)
+                var accepted = OnDataReceived?.Invoke(ref buffer, ref ret, out frame) ?? false;
+                if (accepted)
                 {
                     // The whole frame is copied, also when it spans pipe segments.
                     var data = frame.ToArray();
