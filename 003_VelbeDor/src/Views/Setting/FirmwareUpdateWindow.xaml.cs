@@ -216,18 +216,18 @@ namespace VelbeDor.Views.Setting
                         // tick that exits early, leaves its buttons disabled.
                         UpdateDeviceButtons(false);
 
-                        string[] obj;
-                        obj = await Task.Run(() => GetHarewareInfo(HardwareEnum.Win32_PnPEntity, "Name", "VID_1915&PID_521F"));
+                        string[] gloveDeviceNames;
+                        gloveDeviceNames = await Task.Run(() => GetHarewareInfo(HardwareEnum.Win32_PnPEntity, "Name", "VID_1915&PID_521F"));
 
                         // The port of a glove no longer on USB is closed and dropped, so a replugged
                         // glove gets a fresh one.
-                        foreach (string portName in GlovePort.Keys.Where(k => !obj.Any(o => o.Contains($"({k})"))).ToList())
+                        foreach (string portName in GlovePort.Keys.Where(k => !gloveDeviceNames.Any(o => o.Contains($"({k})"))).ToList())
                         {
                             RemoveGlovePort(portName);
                         }
 
                         // ②当前没有连接手套
-                        if (obj.Length == 0)
+                        if (gloveDeviceNames.Length == 0)
                         {
                             Text_Name_2.Text = (string)FindResource("FirmwareUpdate_VRName") + "-";
                             Text_SN_2.Text = (string)FindResource("FirmwareUpdate_SerialNum") + "-";
@@ -247,12 +247,12 @@ namespace VelbeDor.Views.Setting
                         }
 
                         // ③当前连接了左手套或右手套
-                        if (obj.Length == 1)
+                        if (gloveDeviceNames.Length == 1)
                         {
                             // With exactly one glove on USB, the port remembered from an earlier
                             // scan decides which side is missing. If no left port has been seen
                             // yet, the left panel is the one that gets cleared.
-                            if (!string.IsNullOrEmpty(Glove_Port_Name_L) && obj[0].Contains(Glove_Port_Name_L)) // 右手套被拔出
+                            if (!string.IsNullOrEmpty(Glove_Port_Name_L) && gloveDeviceNames[0].Contains(Glove_Port_Name_L)) // 右手套被拔出
                             {
                                 // 更新右手套枚举状态
                                 Text_Name_4.Text = (string)FindResource("FirmwareUpdate_VRName") + "-";
@@ -278,9 +278,9 @@ namespace VelbeDor.Views.Setting
                         // ④当前连接了左手套和右手套
                         // Once Exit has stopped the timer and closed the ports, a tick still running
                         // opens none again.
-                        for (int i = 0; i < obj.Length && _Timer != null; i++)
+                        for (int i = 0; i < gloveDeviceNames.Length && _Timer != null; i++)
                         {
-                            string input = obj[i];
+                            string input = gloveDeviceNames[i];
                             int startIndex = input.IndexOf('(');
                             int endIndex = input.IndexOf(')');
                             // The PnP name carries the port in parentheses, for example "USB
@@ -753,14 +753,14 @@ namespace VelbeDor.Views.Setting
 
         private void OnBtn_Update_2(object sender, RoutedEventArgs e)
         {
-            // Despite its name, portIsNull is true when a left port name exists. A glove plugged
+            // hasPortName is true when a left port name exists. A glove plugged
             // in directly by USB is updated over its own port; otherwise the update goes through
             // the left receiver's port, if that receiver reports a glove.
-            bool portIsNull = Glove_Port_Name_L != null;
-            bool hasPort = portIsNull && GlovePort.ContainsKey(Glove_Port_Name_L);
+            bool hasPortName = Glove_Port_Name_L != null;
+            bool hasPort = hasPortName && GlovePort.ContainsKey(Glove_Port_Name_L);
             bool isOpen = hasPort && GlovePort[Glove_Port_Name_L].IsOpen;
 
-            if (portIsNull && hasPort && isOpen)
+            if (hasPortName && hasPort && isOpen)
             {
                 _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
                 isFirmwareUpdating = true;
@@ -792,11 +792,11 @@ namespace VelbeDor.Views.Setting
 
         private void OnBtn_Update_4(object sender, RoutedEventArgs e)
         {
-            bool portIsNull = Glove_Port_Name_R != null;
-            bool hasPort = portIsNull && GlovePort.ContainsKey(Glove_Port_Name_R);
+            bool hasPortName = Glove_Port_Name_R != null;
+            bool hasPort = hasPortName && GlovePort.ContainsKey(Glove_Port_Name_R);
             bool isOpen = hasPort && GlovePort[Glove_Port_Name_R].IsOpen;
 
-            if (portIsNull && hasPort && isOpen)
+            if (hasPortName && hasPort && isOpen)
             {
                 _FirmwareUpdateSubWindow = new FirmwareUpdateSubWindow();
                 isFirmwareUpdating = true;
@@ -1079,7 +1079,7 @@ namespace VelbeDor.Views.Setting
         /// </summary>
         private string[] GetHarewareInfo(HardwareEnum hardType, string propKey, string PID_VID)
         {
-            List<string> strs = new List<string>();
+            List<string> names = new List<string>();
 
             try
             {
@@ -1093,20 +1093,20 @@ namespace VelbeDor.Views.Setting
                         {
                             if (mbo.Properties["DeviceID"].Value.ToString().Contains(PID_VID)) // 比所有设备打平列出来，再在循环里面筛位置
                             {
-                                string str = mbo.Properties[propKey].Value.ToString();
-                                if (!str.Contains("Composite"))
+                                string name = mbo.Properties[propKey].Value.ToString();
+                                if (!name.Contains("Composite"))
                                 {
-                                    strs.Add(str);
+                                    names.Add(name);
                                 }
                             }
                         }
                     }
                 }
-                return strs.ToArray(); // 输出搜到的COM号列表(不留)
+                return names.ToArray(); // 输出搜到的COM号列表(不留)
             }
             catch (Exception)
             {
-                return strs.ToArray();
+                return names.ToArray();
             }
         }
         private short Glove_Channel_1;
