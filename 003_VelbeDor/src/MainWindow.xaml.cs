@@ -176,8 +176,8 @@ namespace VelbeDor
             SetupScanDeviceTimer();
             //事件绑定
             UpdateNotificationControl.IsVisibleChanged += UpdateNotificationControl_IsVisibleChanged;
-            UpdateNotificationControl.OnUpdate1 += UpdateNotificationControl_OnUpdate;
-            UpdateNotificationControl.OnUpdate2 += UpdateNotificationControl_OnUpdate2;
+            UpdateNotificationControl.OnSoftwareUpdate += UpdateNotificationControl_OnUpdate;
+            UpdateNotificationControl.OnFirmwareUpdate += UpdateNotificationControl_OnUpdate2;
             UpdateNotificationControl.OnClose += UpdateNotificationControl_OnClose;
             //input状态定时器
             _timer = new System.Timers.Timer(10);

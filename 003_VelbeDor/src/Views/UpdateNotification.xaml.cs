@@ -48,8 +48,8 @@ namespace VelbeDor.Views
         public bool _isFirmware = false;
 
         public event EventHandler OnClose;
-        public event EventHandler OnUpdate1;
-        public event EventHandler OnUpdate2;
+        public event EventHandler OnSoftwareUpdate;
+        public event EventHandler OnFirmwareUpdate;
 
         private void UpdateUITexts()
         {
@@ -81,11 +81,11 @@ namespace VelbeDor.Views
         {
             if (_isFirmware)
             {
-                OnUpdate2?.Invoke(this, EventArgs.Empty);
+                OnFirmwareUpdate?.Invoke(this, EventArgs.Empty);
             }
             else
             {
-                OnUpdate1?.Invoke(this, EventArgs.Empty);
+                OnSoftwareUpdate?.Invoke(this, EventArgs.Empty);
             }
         }
 
