@@ -17,10 +17,10 @@ namespace VelbeDor.Calibration
         public Calib_MainPage()
         {
             InitializeComponent();
-            this.Loaded += Sign_Loaded;
+            this.Loaded += Page_Loaded;
         }
 
-        private void Sign_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // The navigation service is only available once the page is loaded, so it is cached
             // here rather than in the constructor.

@@ -34,10 +34,10 @@ namespace VelbeDor.Calibration
             // Dispatcher.
             timer = new System.Threading.Timer(StartProgressCountDown, null, 0, 16);
 
-            this.Loaded += Sign_Loaded;
+            this.Loaded += Page_Loaded;
         }
 
-        private void Sign_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             navService = NavigationService.GetNavigationService(this);
         }

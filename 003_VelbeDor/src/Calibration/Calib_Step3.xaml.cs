@@ -33,10 +33,10 @@ namespace VelbeDor.Calibration
             // Ticks about every 16 ms on a thread-pool thread, so UI work has to go through the
             // Dispatcher.
             timer = new System.Threading.Timer(StartProgressCountDown, null, 0, 16);
-            this.Loaded += Sign_Loaded;
+            this.Loaded += Page_Loaded;
         }
 
-        private void Sign_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             navService = NavigationService.GetNavigationService(this);
         }

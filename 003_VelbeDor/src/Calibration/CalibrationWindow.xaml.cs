@@ -100,11 +100,11 @@ namespace VelbeDor.Calibration
         public void AutoCalibrate()
         {
             // この時点でウィンドウのコンテンツが存在しないときは何もしない
-            if (base.Content is Calib_MainPage pageClass2)
+            if (base.Content is Calib_MainPage mainPage)
             {
                 // Runs the same path as the page's button, moving to step one and playing its
                 // prompt; nothing happens on any other page.
-                pageClass2.ButtonCalibration_Click(new object(), new RoutedEventArgs());
+                mainPage.ButtonCalibration_Click(new object(), new RoutedEventArgs());
                 return;
             }
 
@@ -169,10 +169,10 @@ namespace VelbeDor.Calibration
             if (e.Key == Key.Space)
             {
                 // この時点でウィンドウのコンテンツが存在しないときは何もしない
-                if (base.Content is Calib_MainPage pageClass2)
+                if (base.Content is Calib_MainPage mainPage)
                 {
                     // Space acts like the start button, but only while the main page is current.
-                    pageClass2.ButtonCalibration_Click(new object(), new RoutedEventArgs());
+                    mainPage.ButtonCalibration_Click(new object(), new RoutedEventArgs());
 
                 }
             }
