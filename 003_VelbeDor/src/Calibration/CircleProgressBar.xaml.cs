@@ -29,7 +29,7 @@ void SetValue(double percentValue)
 {
     double angle = percentValue * 360;
 
-    double flagCircleR = 14; // 放小半径
+    double radius = 14; // 放小半径
     double centerX = 17;     // 放小后的中心 X
     double centerY = 3;      // 放小后的中心 Y
 
@@ -40,14 +40,14 @@ void SetValue(double percentValue)
     if (angle <= 90)
     {
         double radian = (90 - angle) * Math.PI / 180;
-        pointX = centerX + Math.Cos(radian) * flagCircleR;
-        pointY = centerY + flagCircleR - Math.Sin(radian) * flagCircleR;
+        pointX = centerX + Math.Cos(radian) * radius;
+        pointY = centerY + radius - Math.Sin(radian) * radius;
     }
     else if (angle <= 180)
     {
         double radian = (angle - 90) * Math.PI / 180;
-        pointX = centerX + Math.Cos(radian) * flagCircleR;
-        pointY = centerY + flagCircleR + Math.Sin(radian) * flagCircleR;
+        pointX = centerX + Math.Cos(radian) * radius;
+        pointY = centerY + radius + Math.Sin(radian) * radius;
     }
     else if (angle <= 270)
     {
@@ -55,15 +55,15 @@ void SetValue(double percentValue)
         // set or WPF picks the short way round.
         isLargeArc = true;
         double radian = (angle - 180) * Math.PI / 180;
-        pointX = centerX - Math.Sin(radian) * flagCircleR;
-        pointY = centerY + flagCircleR + Math.Cos(radian) * flagCircleR;
+        pointX = centerX - Math.Sin(radian) * radius;
+        pointY = centerY + radius + Math.Cos(radian) * radius;
     }
     else if (angle < 360)
     {
         isLargeArc = true;
         double radian = (angle - 270) * Math.PI / 180;
-        pointX = centerX - Math.Cos(radian) * flagCircleR;
-        pointY = centerY + flagCircleR - Math.Sin(radian) * flagCircleR;
+        pointX = centerX - Math.Cos(radian) * radius;
+        pointY = centerY + radius - Math.Sin(radian) * radius;
     }
     else
     {
@@ -75,7 +75,7 @@ void SetValue(double percentValue)
     }
 
     Point endPoint = new Point(pointX, pointY);
-    Size arcSize = new Size(flagCircleR, flagCircleR);
+    Size arcSize = new Size(radius, radius);
     SweepDirection direction = SweepDirection.Clockwise;
 
     ArcSegment arcSegment = new ArcSegment(endPoint, arcSize, 0, isLargeArc, direction, true);
