@@ -28,7 +28,7 @@ namespace VelbeDor.Setting
         {
             // The timer is disposed before the senders close, so no new tick starts sending while
             // the sockets are being shut down.
-            MainThread?.Dispose();
+            SendTimer?.Dispose();
             StopSend(ConnectType.OSC);
             StopSend(ConnectType.VMC);
         }
@@ -46,7 +46,7 @@ namespace VelbeDor.Setting
         private static readonly string JsonFile = AppDomain.CurrentDomain.BaseDirectory + "Shape.json";
         public static string UnityWin;
 
-        private static System.Threading.Timer MainThread;
+        private static System.Threading.Timer SendTimer;
         private static UDPSender OSC_Sender, VMC_Sender, DriverSender;
         private static readonly object VmcSenderLock = new object();
 
@@ -86,8 +86,8 @@ namespace VelbeDor.Setting
             // The timer fires immediately and then every 8 ms. Callbacks run on thread-pool
             // threads, not the thread that called this method, and a new tick can start before the
             // previous one finishes.
-            MainThread = new System.Threading.Timer(SendMessage, null, 0, 8);
-            System.GC.KeepAlive(MainThread);
+            SendTimer = new System.Threading.Timer(SendMessage, null, 0, 8);
+            System.GC.KeepAlive(SendTimer);
         }
         private void OnCalibration(object sender, CalibrationEventArgs e)
         {
@@ -505,8 +505,8 @@ namespace VelbeDor.Setting
         {
             // Accepts only dotted IPv4 with each part from 0 to 255. Leading zeros such as "01" or
             // "001" pass. Host names and IPv6 are rejected.
-            var apartten = @"^([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])$";
-            var regex = new Regex(apartten);
+            var pattern = @"^([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])\.([01]?\d\d?|2[0-4]\d|25[0-5])$";
+            var regex = new Regex(pattern);
             return regex.IsMatch(ip);
         }
         /// <summary>
@@ -545,17 +545,17 @@ namespace VelbeDor.Setting
             // The starting distance of 2 limits how far a value may be from 1/i and still match.
             // Any value of 1 or more picks i = 1, and any value of 0 or less that still matches
             // picks i = 15, because 1/15 is the smallest candidate.
-            float closedst = 2;
+            float closestDistance = 2;
             for(int i = 1; i <= 15; i++)
             {
                 float delta = Math.Abs(value - 1f / i);
-                if(delta < closedst)
+                if(delta < closestDistance)
                 {
                     closest = i;
-                    closedst = delta;
+                    closestDistance = delta;
                     // Stops early on an exact hit. With the strict less-than test, ties always
                     // keep the smaller i.
-                    if (closedst == 0)
+                    if (closestDistance == 0)
                         break;
                 }
             }
