@@ -54,27 +54,25 @@ namespace VelbeDor.Setting
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
             AppConfigStore.RefreshSection("appSettings");
-            _ = bool.TryParse(AppConfigStore.AppSettings["Controller_Priority"], out bool result);
-            StreamSelection.SelectedIndex = result ? 1 : 0;
-            if (result)
+            _ = bool.TryParse(AppConfigStore.AppSettings["Controller_Priority"], out bool controllerPriority);
+            StreamSelection.SelectedIndex = controllerPriority ? 1 : 0;
+            if (controllerPriority)
             {
-                var res = new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(result));
-                var jsonStr = JsonConvert.SerializeObject(res);
+                var jsonStr = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(controllerPriority)));
                 try
                 {
                     HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", jsonStr);
                 }
-                catch (Exception excep) { }
+                catch (Exception) { }
             }
             else
             {
-                var res = new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(result));
-                var jsonStr = JsonConvert.SerializeObject(res);
+                var jsonStr = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(controllerPriority)));
                 try
                 {
                     HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", jsonStr);
                 }
-                catch (Exception excep) { }
+                catch (Exception) { }
             }
         }
 
@@ -385,22 +383,22 @@ namespace VelbeDor.Setting
                 return;
             if (StreamSelection.SelectedIndex == 0)
             {
-                var jsonData = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(false)));
+                var jsonData = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(false)));
                 try
                 {
                     HttpRequestHelper.Post($"http://127.0.0.1:53060/udcap_settings", jsonData);
                 }
-                catch (Exception excep) { return; }
+                catch (Exception) { return; }
                 configFile.AppSettings.Settings["Controller_Priority"].Value = "false";
             }
             else
             {
-                var jsonData = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(true)));
+                var jsonData = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(true)));
                 try
                 {
                     HttpRequestHelper.Post($"http://127.0.0.1:53060/udcap_settings", jsonData);
                 }
-                catch (Exception excep) { return; }
+                catch (Exception) { return; }
                 configFile.AppSettings.Settings["Controller_Priority"].Value = "true";
             }
             configFile.Save();
@@ -426,9 +424,9 @@ namespace VelbeDor.Setting
                 config.AppSettings.Settings["Language"].Value = valueStr;
                 config.Save();
             }
-            catch (Exception errorr)
+            catch (Exception ex)
             {
-                _logger.LogError(errorr.ToString());
+                _logger.LogError(ex.ToString());
                 throw;
             }
         }
