@@ -50,15 +50,13 @@ namespace VelbeDor.Calibration
             OSCManager.SendOffset = true;
             // Assumes this page is hosted directly in the navigation window; the cast fails
             // otherwise.
-            System.Windows.Window win = (NavigationWindow)this.Parent;
-            win.Hide();
+            ((NavigationWindow)this.Parent).Hide();
         }
         private void Exit(object sender, RoutedEventArgs e)
         {
             // The ✕ on the final page counts as finishing and also flags the offset to be sent.
             OSCManager.SendOffset = true;
-            System.Windows.Window win = (NavigationWindow)this.Parent;
-            win.Hide();
+            ((NavigationWindow)this.Parent).Hide();
         }
     }
 }

@@ -61,8 +61,7 @@ namespace VelbeDor.Calibration
         /// </summary>
         private void Exit(object sender, RoutedEventArgs e)
         {
-            System.Windows.Window win = (NavigationWindow)this.Parent;
-            win.Hide();
+            ((NavigationWindow)this.Parent).Hide();
         }
     }
 }

@@ -131,8 +131,7 @@ namespace VelbeDor.Calibration
             {
                 _CalibrationManager.SetCalibrationStatus(-1);
             }
-            System.Windows.Window win = (NavigationWindow)this.Parent;
-            win.Hide();
+            ((NavigationWindow)this.Parent).Hide();
         }
     }
 }

@@ -109,8 +109,7 @@ namespace VelbeDor.Calibration
                         mainwindow.isCalibrated = false;
                         // SendOffset is set before hiding so the new offset goes out.
                         OSCManager.SendOffset = true;
-                        System.Windows.Window win = (NavigationWindow)this.Parent;
-                        win.Hide();
+                        ((NavigationWindow)this.Parent).Hide();
 
                     }
 
@@ -139,8 +138,7 @@ namespace VelbeDor.Calibration
             {
                 _CalibrationManager.SetCalibrationStatus(-1);
             }
-            System.Windows.Window win = (NavigationWindow)this.Parent;
-            win.Hide();
+            ((NavigationWindow)this.Parent).Hide();
         }
     }
 }
