@@ -58,7 +58,7 @@ namespace VelbeDor.Setting
             StreamSelection.SelectedIndex = controllerPriority ? 1 : 0;
             if (controllerPriority)
             {
-                var jsonStr = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(controllerPriority)));
+                var jsonStr = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(controllerPriority)));
                 try
                 {
                     HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", jsonStr);
@@ -67,7 +67,7 @@ namespace VelbeDor.Setting
             }
             else
             {
-                var jsonStr = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(controllerPriority)));
+                var jsonStr = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(controllerPriority)));
                 try
                 {
                     HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", jsonStr);
@@ -383,7 +383,7 @@ namespace VelbeDor.Setting
                 return;
             if (StreamSelection.SelectedIndex == 0)
             {
-                var jsonData = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(false)));
+                var jsonData = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(false)));
                 try
                 {
                     HttpRequestHelper.Post($"http://127.0.0.1:53060/udcap_settings", jsonData);
@@ -393,7 +393,7 @@ namespace VelbeDor.Setting
             }
             else
             {
-                var jsonData = JsonConvert.SerializeObject(new DriverSettings.Enable(new DriverSettings.PriorityParams(true), new DriverSettings.StreamParams(true)));
+                var jsonData = JsonConvert.SerializeObject(new OSCData.Enable(new OSCData.ParamsTrue(true), new OSCData.ParamsFalse(true)));
                 try
                 {
                     HttpRequestHelper.Post($"http://127.0.0.1:53060/udcap_settings", jsonData);

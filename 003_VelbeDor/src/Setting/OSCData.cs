@@ -7,13 +7,13 @@ namespace View
     /// {"driver_UDCAP":{"priority_to_controller":..,"is_STReady":..}}, the same body
     /// ControllerWindow builds inline.
     /// </summary>
-    public static class DriverSettings
+    public static class OSCData
     {
-        public record PriorityParams(bool priority_to_controller);
+        public record ParamsTrue(bool priority_to_controller);
 
-        public record StreamParams(bool is_STReady);
+        public record ParamsFalse(bool is_STReady);
 
-        public record Enable([property: JsonIgnore] PriorityParams Priority, [property: JsonIgnore] StreamParams Stream)
+        public record Enable([property: JsonIgnore] ParamsTrue Priority, [property: JsonIgnore] ParamsFalse Stream)
         {
             public object driver_UDCAP => new { Priority.priority_to_controller, Stream.is_STReady };
         }
