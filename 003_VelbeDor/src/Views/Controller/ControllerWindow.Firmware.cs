@@ -247,7 +247,7 @@ namespace VelbeDor.Views.Controller
             UpdateOneToTwoPanel();
             // The timer is created once and first fires immediately, then every 2000 ms.
             // OnUpdateDeviceInfo runs on a thread-pool thread, not the UI thread.
-            if (_Timer == null) _Timer = new Timer(OnUpdateDeviceInfo, null, 0, 2000);
+            if (_deviceInfoTimer == null) _deviceInfoTimer = new Timer(OnUpdateDeviceInfo, null, 0, 2000);
         }
         /// <summary>
         /// Wired-glove update buttons are skipped, so this method never overrides their state.

@@ -96,7 +96,7 @@ namespace VelbeDor.Views.Controller
 
             // Polls glove data every 16 ms, starting at once. SetGloveUiEnabled(false) further
             // down pauses it until a controller page is shown while the window is active.
-            timer_ = new System.Threading.Timer(StartGloveDataGet, null, 0, 16);
+            _gloveDataTimer = new System.Threading.Timer(StartGloveDataGet, null, 0, 16);
             // Runs every second. Show() restarts it with the same period.
             _vibrationfeedbackTimer = new System.Threading.Timer(StartVibrationFeedbackVersionCheck, null, 0, 1000);
             SetGloveUiEnabled(false);
@@ -660,26 +660,26 @@ namespace VelbeDor.Views.Controller
 
         /// <summary>
         /// The flag is stored even when the timer does not exist yet. This lets the constructor
-        /// call this method before or after timer_ is created.
+        /// call this method before or after _gloveDataTimer is created.
         /// </summary>
         private void SetGloveUiEnabled(bool enabled)
         {
             _gloveUiEnabled = enabled;
 
-            if (timer_ == null)
+            if (_gloveDataTimer == null)
                 return;
 
             if (enabled && InPage)
             {
                 _lastSlowUiTick = Environment.TickCount - SlowUiIntervalMs;
                 Volatile.Write(ref _slowUiPending, 1);
-                timer_.Change(0, 16);
+                _gloveDataTimer.Change(0, 16);
             }
             else
             {
                 // Timeout.Infinite as the due time stops the timer without disposing it, so it can
                 // be restarted later with Change.
-                timer_.Change(Timeout.Infinite, 16);
+                _gloveDataTimer.Change(Timeout.Infinite, 16);
             }
         }
 

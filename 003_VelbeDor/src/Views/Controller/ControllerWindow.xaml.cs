@@ -52,7 +52,7 @@ namespace VelbeDor.Views.Controller
         private ControllerCalibrationWindow? _ControllerCalibrationWindow;
         private CalibrationManager? _CalibrationManager;
         private IDeviceManager? _DeviceManager;
-        private Timer? timer_ = null;
+        private Timer? _gloveDataTimer = null;
         private Timer? _vibrationfeedbackTimer = null;
 
         private bool _isInitializing = false;
@@ -119,7 +119,7 @@ namespace VelbeDor.Views.Controller
         private ChannelSettingWindow? _ChannelSettingWindow;
         private PairingWindow1To2? _PairingWindow1To2;
         private ChannelChangeWindow? _ChannelChangeWindow;
-        private Timer? _Timer;
+        private Timer? _deviceInfoTimer;
         private short Glove_Channel_1;
         private short Glove_Channel_2;
         private string? Glove_Port_Name_L;
