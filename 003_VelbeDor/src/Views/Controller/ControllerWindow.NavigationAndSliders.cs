@@ -282,8 +282,8 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
     {
         // Reload the settings section from disk before reading values.
         AppConfigStore.RefreshSection("appSettings");
-        bool.TryParse(AppConfigStore.AppSettings["Controller_Module"], out var result1);
-        CheckBox_Module.IsChecked = result1;
+        bool.TryParse(AppConfigStore.AppSettings["Controller_Module"], out var enableModule);
+        CheckBox_Module.IsChecked = enableModule;
         var tP1 = 50.0f;
         var tP2 = 20.0f;
         var trg1 = 50.0f;
@@ -300,27 +300,27 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
         deadZone = _CalibrationManager.GetDeadZone(HandType.Left);
         // The float settings are truncated toward zero, not rounded. For example, 49.9 becomes 49
         // on both the label and the mark.
-        var num1 = (int)tP1;
-        var num2 = (int)tP2;
-        TriggerRate_LTP.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_LTP.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_LTP.RightMarkValue = num2 > 0 ? num2 : 0;
+        var lowMark = (int)tP1;
+        var highMark = (int)tP2;
+        TriggerRate_LTP.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_LTP.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_LTP.RightMarkValue = highMark > 0 ? highMark : 0;
 
-        SliderArrange_LTP.LeftMarkValue = num1 > 0 ? num1 : 0;
+        SliderArrange_LTP.LeftMarkValue = lowMark > 0 ? lowMark : 0;
 
-        num1 = (int)trg1;
-        num2 = (int)trg2;
-        TriggerRate_LTrg.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_LTrg.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_LTrg.RightMarkValue = num2 > 0 ? num2 : 0;
-        SliderArrange_LTrg.LeftMarkValue = num1 > 0 ? num1 : 0;
+        lowMark = (int)trg1;
+        highMark = (int)trg2;
+        TriggerRate_LTrg.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_LTrg.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_LTrg.RightMarkValue = highMark > 0 ? highMark : 0;
+        SliderArrange_LTrg.LeftMarkValue = lowMark > 0 ? lowMark : 0;
 
-        num1 = (int)grp1;
-        num2 = (int)grp2;
-        TriggerRate_LGrp.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_LGrp.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_LGrp.RightMarkValue = num2 > 0 ? num2 : 0;
-        SliderArrange_LGrp.LeftMarkValue = num1 > 0 ? num1 : 0;
+        lowMark = (int)grp1;
+        highMark = (int)grp2;
+        TriggerRate_LGrp.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_LGrp.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_LGrp.RightMarkValue = highMark > 0 ? highMark : 0;
+        SliderArrange_LGrp.LeftMarkValue = lowMark > 0 ? lowMark : 0;
         // The dead zone is stored as a fraction and shown as a percentage, with the slider at 20
         // steps per unit. For example, 0.15 is shown as "15%" and puts the slider at 3. The slider
         // handler applies the inverse mapping.
@@ -340,26 +340,26 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
         grp1 = _CalibrationManager.GetGrabValue(HandType.Right);
         grp2 = _CalibrationManager.GetGrabValueMax(HandType.Right);
         deadZone = _CalibrationManager.GetDeadZone(HandType.Right);
-        num1 = (int)tP1;
-        num2 = (int)tP2;
-        TriggerRate_RTP.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_RTP.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_RTP.RightMarkValue = num2 > 0 ? num2 : 0;
-        SliderArrange_RTP.LeftMarkValue = num1 > 0 ? num1 : 0;
+        lowMark = (int)tP1;
+        highMark = (int)tP2;
+        TriggerRate_RTP.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_RTP.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_RTP.RightMarkValue = highMark > 0 ? highMark : 0;
+        SliderArrange_RTP.LeftMarkValue = lowMark > 0 ? lowMark : 0;
 
-        num1 = (int)trg1;
-        num2 = (int)trg2;
-        TriggerRate_RTrg.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_RTrg.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_RTrg.RightMarkValue = num2 > 0 ? num2 : 0;
-        SliderArrange_RTrg.LeftMarkValue = num1 > 0 ? num1 : 0;
+        lowMark = (int)trg1;
+        highMark = (int)trg2;
+        TriggerRate_RTrg.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_RTrg.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_RTrg.RightMarkValue = highMark > 0 ? highMark : 0;
+        SliderArrange_RTrg.LeftMarkValue = lowMark > 0 ? lowMark : 0;
 
-        num1 = (int)grp1;
-        num2 = (int)grp2;
-        TriggerRate_RGrp.Text = num1.ToString() + "%-" + num2 + "%";
-        SliderArrange_RGrp.LeftMarkValue = num1 > 0 ? num1 : 0;
-        SliderArrange_RGrp.RightMarkValue = num2 > 0 ? num2 : 0;
-        SliderArrange_RGrp.LeftMarkValue = num1 > 0 ? num1 : 0;
+        lowMark = (int)grp1;
+        highMark = (int)grp2;
+        TriggerRate_RGrp.Text = lowMark.ToString() + "%-" + highMark + "%";
+        SliderArrange_RGrp.LeftMarkValue = lowMark > 0 ? lowMark : 0;
+        SliderArrange_RGrp.RightMarkValue = highMark > 0 ? highMark : 0;
+        SliderArrange_RGrp.LeftMarkValue = lowMark > 0 ? lowMark : 0;
         DeadZone_R.Text = Convert.ToInt32(Math.Round(deadZone, 2) * 100.0).ToString() + "%";
         DeadZoneSlider_R.Value = deadZone * 20f;
         CheckBox_LTP.IsChecked = new bool?(_CalibrationManager.GetTrackpadOn(HandType.Left));
@@ -376,16 +376,16 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
         _lastThumbQuickUiLeft = _CalibrationManager.GetThumbQuickEnabled(HandType.Left);
         _lastThumbQuickUiRight = _CalibrationManager.GetThumbQuickEnabled(HandType.Right);
         ApplyThumbQuickDisableUi(_lastThumbQuickUiLeft, _lastThumbQuickUiRight);
-        var result2 = false;
-        // A missing or unparsable setting leaves result2 false, so vibration is disabled for that
-        // hand. The same flag is pushed to the device, not just shown.
-        bool.TryParse(AppConfigStore.AppSettings["L_Vibartion_Enable"], out result2);
-        CheckBox_LeftVibration.IsChecked = new bool?(result2);
-        ((DeviceManager)(object)_DeviceManager).SetVibrationEnable(HandType.Left, result2);
-        var result3 = false;
-        bool.TryParse(AppConfigStore.AppSettings["R_Vibartion_Enable"], out result3);
-        CheckBox_RightVibration.IsChecked = new bool?(result3);
-        ((DeviceManager)(object)_DeviceManager).SetVibrationEnable(HandType.Right, result3);
+        var leftVibrationEnabled = false;
+        // A missing or unparsable setting leaves leftVibrationEnabled false, so vibration is
+        // disabled for that hand. The same flag is pushed to the device, not just shown.
+        bool.TryParse(AppConfigStore.AppSettings["L_Vibartion_Enable"], out leftVibrationEnabled);
+        CheckBox_LeftVibration.IsChecked = leftVibrationEnabled;
+        ((DeviceManager)_DeviceManager).SetVibrationEnable(HandType.Left, leftVibrationEnabled);
+        var rightVibrationEnabled = false;
+        bool.TryParse(AppConfigStore.AppSettings["R_Vibartion_Enable"], out rightVibrationEnabled);
+        CheckBox_RightVibration.IsChecked = rightVibrationEnabled;
+        ((DeviceManager)_DeviceManager).SetVibrationEnable(HandType.Right, rightVibrationEnabled);
     }
 
     /// <summary>
