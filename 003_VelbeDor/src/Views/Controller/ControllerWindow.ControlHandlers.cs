@@ -93,8 +93,8 @@ namespace VelbeDor.Views.Controller
         {
             // The controller version picks the vibration protocol: true uses SendVibration_V2 with
             // more parameters, any other result uses the older SendVibration.
-            var flag = _CalibrationManager.GetControllerVersion(HandType.Left);
-            if (flag == true)
+            var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager).SendVibration_V2(HandType.Left, 3, 100, 1000, 1000); ;
 
@@ -111,8 +111,8 @@ namespace VelbeDor.Views.Controller
         /// </summary>
         private void LeftVibrationBtn2(object sender, RoutedEventArgs e)
         {
-            var flag = _CalibrationManager.GetControllerVersion(HandType.Left);
-            if (flag == true)
+            var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager).SendVibration_V2(HandType.Left, 3, 100, 1000, 1000); ;
             }
@@ -126,9 +126,9 @@ namespace VelbeDor.Views.Controller
         {
             // The right hand's V2 command uses 2 as the second argument where the left uses 3; the
             // legacy path matches the left-hand buttons.
-            var flag = _CalibrationManager.GetControllerVersion(HandType.Right);
+            var isV2 = _CalibrationManager.GetControllerVersion(HandType.Right);
 
-            if (flag == true)
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager).SendVibration_V2(HandType.Right, 2, 100, 1000, 1000); ;
             }
@@ -140,9 +140,9 @@ namespace VelbeDor.Views.Controller
 
         private void RightVibrationBtn2(object sender, RoutedEventArgs e)
         {
-            var flag = _CalibrationManager.GetControllerVersion(HandType.Right);
+            var isV2 = _CalibrationManager.GetControllerVersion(HandType.Right);
 
-            if (flag == true)
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager).SendVibration_V2(HandType.Right, 2, 100, 1000, 1000); ;
             }
@@ -466,8 +466,8 @@ namespace VelbeDor.Views.Controller
         /// </summary>
         public void JoyCalibCenter()
         {
-            var flag = _CalibrationManager.GetControllerVersion(HandType.Left);
-            if (flag == true)
+            var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Left, 1);
             }
@@ -476,8 +476,8 @@ namespace VelbeDor.Views.Controller
                 _CalibrationManager.CalibrationCenterData(HandType.Left);
             }
 
-            flag = _CalibrationManager.GetControllerVersion(HandType.Right);
-            if (flag == true)
+            isV2 = _CalibrationManager.GetControllerVersion(HandType.Right);
+            if (isV2 == true)
             {
                 (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Right, 1);
             }
@@ -495,8 +495,8 @@ namespace VelbeDor.Views.Controller
         {
             if (control)
             {
-                var flag = _CalibrationManager.GetControllerVersion(HandType.Left);
-                if (flag == true)
+                var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
+                if (isV2 == true)
                 {
                     (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Left, 2);
                 }
@@ -504,8 +504,8 @@ namespace VelbeDor.Views.Controller
                 {
                     _CalibrationManager.StartCalibrationRangeData(HandType.Left);
                 }
-                flag = _CalibrationManager.GetControllerVersion(HandType.Right);
-                if (flag == true)
+                isV2 = _CalibrationManager.GetControllerVersion(HandType.Right);
+                if (isV2 == true)
                 {
                     (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Right, 2);
                 }
@@ -516,8 +516,8 @@ namespace VelbeDor.Views.Controller
             }
             else
             {
-                var flag = _CalibrationManager.GetControllerVersion(HandType.Left);
-                if (flag == true)
+                var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
+                if (isV2 == true)
                 {
                     (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Left, 3);
                 }
@@ -525,8 +525,8 @@ namespace VelbeDor.Views.Controller
                 {
                     _CalibrationManager.StopCalibrationRangeData(HandType.Left);
                 }
-                flag = _CalibrationManager.GetControllerVersion(HandType.Right);
-                if (flag == true)
+                isV2 = _CalibrationManager.GetControllerVersion(HandType.Right);
+                if (isV2 == true)
                 {
                     (_DeviceManager as DeviceManager)?.ControllerCalibration(HandType.Right, 3);
                 }

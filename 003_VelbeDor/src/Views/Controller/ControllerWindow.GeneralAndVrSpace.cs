@@ -448,8 +448,8 @@ namespace VelbeDor.Views.Controller
                     Current.Focusable = true;
                 }
 
-                bool.TryParse(AppConfigStore.AppSettings["VRSpaceCustom"], out bool flag);
-                if (flag)
+                bool.TryParse(AppConfigStore.AppSettings["VRSpaceCustom"], out bool isCustom);
+                if (isCustom)
                 {
                     string[] vrCustomList = AppConfigStore.AppSettings["VRSpaceCustomValueStr"].Split(",");
                     for (int i = 0; i < Custom.Count; i++)
