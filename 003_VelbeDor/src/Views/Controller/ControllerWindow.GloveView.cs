@@ -39,7 +39,7 @@ namespace VelbeDor.Views.Controller
 
         private static readonly byte[] JoystickFirmwareVersionCommand = [0xA6, 0x01, 0x01, 0x01, 0x00, 0x00, 0x20, 0x6A];
 
-        private void ApplyGloveDataGet(GloveSnapshot left, GloveSnapshot right, float[] lc, float[] rc, string? controllerVersionLeft, string? controllerVersionRight)
+        private void ApplyGloveDataGet(GloveSnapshot left, GloveSnapshot right, float[] leftCalib, float[] rightCalib, string? controllerVersionLeft, string? controllerVersionRight)
         {
             try
             {
@@ -178,34 +178,34 @@ namespace VelbeDor.Views.Controller
                 {
                     // The calibration arrays may not have arrived yet. While they are null or empty,
                     // the sliders keep their previous values.
-                    if (lc != null && lc.Length > 13)
+                    if (leftCalib != null && leftCalib.Length > 13)
                     {
                         // Converts the raw trackpad calibration to a percentage of 60. For
-                        // example, lc[0] = -30 gives 30 / 60 * 100 = 50.
-                        float PT = (float)(Math.Abs(lc[0]) / 60 * 100);
+                        // example, leftCalib[0] = -30 gives 30 / 60 * 100 = 50.
+                        float PT = (float)(Math.Abs(leftCalib[0]) / 60 * 100);
                         // The slider is written only when it differs by more than 0.01. This
                         // avoids re-layout from float noise.
                         if (Math.Abs(SliderArrange_LTP.ProgressValue - PT) > 0.01F)
                             SliderArrange_LTP.ProgressValue = PT;
-                        float l_trg = (float)Math.Abs(lc[5]);
+                        float l_trg = (float)Math.Abs(leftCalib[5]);
                         if (Math.Abs(SliderArrange_LTrg.ProgressValue - l_trg) > 0.01F)
                             SliderArrange_LTrg.ProgressValue = l_trg;
                         // Grip shows the weaker of the two grip channels, by absolute value. For
-                        // example, lc[9] = 40 and lc[13] = -25 give 25.
-                        float l_grp = (float)Math.Min(Math.Abs(lc[9]), Math.Abs(lc[13]));
+                        // example, leftCalib[9] = 40 and leftCalib[13] = -25 give 25.
+                        float l_grp = (float)Math.Min(Math.Abs(leftCalib[9]), Math.Abs(leftCalib[13]));
                         if (Math.Abs(SliderArrange_LGrp.ProgressValue - l_grp) > 0.01F)
                             SliderArrange_LGrp.ProgressValue = l_grp;
                     }
 
-                    if (rc != null && rc.Length > 13)
+                    if (rightCalib != null && rightCalib.Length > 13)
                     {
-                        float PT = (float)(Math.Abs(rc[0]) / 60 * 100);
+                        float PT = (float)(Math.Abs(rightCalib[0]) / 60 * 100);
                         if (Math.Abs(SliderArrange_RTP.ProgressValue - PT) > 0.01F)
                             SliderArrange_RTP.ProgressValue = PT;
-                        float r_trg = (float)Math.Abs(rc[5]);
+                        float r_trg = (float)Math.Abs(rightCalib[5]);
                         if (Math.Abs(SliderArrange_RTrg.ProgressValue - r_trg) > 0.01F)
                             SliderArrange_RTrg.ProgressValue = r_trg;
-                        float r_grp = (float)Math.Min(Math.Abs(rc[9]), Math.Abs(rc[13]));
+                        float r_grp = (float)Math.Min(Math.Abs(rightCalib[9]), Math.Abs(rightCalib[13]));
                         if (Math.Abs(SliderArrange_RGrp.ProgressValue - r_grp) > 0.01F)
                             SliderArrange_RGrp.ProgressValue = r_grp;
                     }
@@ -358,16 +358,16 @@ namespace VelbeDor.Views.Controller
                 }
 
                 // 闪电键状态变脏时，播放提示语音 左
-                bool tl = _latestThumbLeft;
+                bool thumbQuickLeft = _latestThumbLeft;
                 // The cue plays only on a change of the quick-toggle state, not on every run while
                 // it is held.
-                if (_lastThumbQuickUiLeft != tl)
+                if (_lastThumbQuickUiLeft != thumbQuickLeft)
                 {
                     // During initialization the change is recorded without sound, so loading the
                     // starting state is silent.
                     if (!_isInitializing)
                     {
-                        if (tl)
+                        if (thumbQuickLeft)
                         {
                             SoundPlayer sp = new SoundPlayer();
                             // The language index selects the zh, en or jp clip. Any other value
@@ -409,18 +409,18 @@ namespace VelbeDor.Views.Controller
 
                     // The new state is stored even when no sound was played. This keeps the next
                     // comparison in step with the device.
-                    _lastThumbQuickUiLeft = tl;
+                    _lastThumbQuickUiLeft = thumbQuickLeft;
                 }
 
                 // 右
-                bool tr = _latestThumbRight;
+                bool thumbQuickRight = _latestThumbRight;
                 // Right hand mirrors the left: the cue plays on a state change only, and is silent
                 // while initializing.
-                if (_lastThumbQuickUiRight != tr)
+                if (_lastThumbQuickUiRight != thumbQuickRight)
                 {
                     if (!_isInitializing)
                     {
-                        if (tr)
+                        if (thumbQuickRight)
                         {
                             SoundPlayer sp = new SoundPlayer();
                             switch (VelbeDor.Setting.OSCManager.LanguageIndex)
@@ -459,11 +459,11 @@ namespace VelbeDor.Views.Controller
                         }
                     }
                     // Stored after the optional cue, as for the left hand.
-                    _lastThumbQuickUiRight = tr;
+                    _lastThumbQuickUiRight = thumbQuickRight;
                 }
 
                 // Called on every run with the current toggle states, whether or not they changed.
-                ApplyThumbQuickDisableUi(tl, tr);
+                ApplyThumbQuickDisableUi(thumbQuickLeft, thumbQuickRight);
             }
             finally
             {

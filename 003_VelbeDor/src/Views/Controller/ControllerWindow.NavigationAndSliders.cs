@@ -169,7 +169,7 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
             // and cleared in one step, so all four values come from the same pass and a flag the
             // timer sets after this point is kept for the next pass.
             bool slowPending = Interlocked.Exchange(ref _slowUiPending, 0) == 1;
-            float[] calib = slowPending
+            float[] calibL = slowPending
                 ? _latestLeftCalib
                 : Array.Empty<float>(); // placeholder; only consulted when pending==1
             float[] calibR = slowPending
@@ -180,7 +180,7 @@ public partial class ControllerWindow : Window, System.Windows.Markup.IComponent
 
             // The finally block clears the scheduled flag even if ApplyGloveDataGet throws. Without
             // it, one exception would block every later update.
-            try { ApplyGloveDataGet(l, r, calib, calibR, controllerVersionLeft, controllerVersionRight); }
+            try { ApplyGloveDataGet(l, r, calibL, calibR, controllerVersionLeft, controllerVersionRight); }
             finally
             {
                 Volatile.Write(ref _uiUpdateScheduled, 0);
