@@ -256,13 +256,13 @@ public partial class ControllerWindow : Window
                                 Image_LeftdBm.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/red-icon-12x12@1x.png", UriKind.Absolute));
                             }
                                 //检查设备中的固件版本与目标版本
-                                var v = Utility.NormalizeFirmwareVersion(_deviceModels[i].FirmwareVersion);
+                                var receiverVersion = Utility.NormalizeFirmwareVersion(_deviceModels[i].FirmwareVersion);
                                 // The receiver update is offered only when both versions parse and
                                 // the device is below the target. An unknown version keeps the
                                 // button disabled.
-                                if (v != null && targetVersion_Receiver != null)
+                                if (receiverVersion != null && targetVersion_Receiver != null)
                                 {
-                                    if (v.CompareTo(targetVersion_Receiver) >= 0)
+                                    if (receiverVersion.CompareTo(targetVersion_Receiver) >= 0)
                                     {
                                         Btn_Update_1.IsEnabled = false;
                                     }
@@ -387,10 +387,10 @@ public partial class ControllerWindow : Window
                                 Image_RightdBm.Source = new BitmapImage(new Uri("pack://application:,,,/Icons/red-icon-12x12@1x.png", UriKind.Absolute));
                             }
                                 //检查设备中的固件版本与目标版本
-                                var v = Utility.NormalizeFirmwareVersion(_deviceModels[i].FirmwareVersion);
-                                if (v != null && targetVersion_Receiver != null)
+                                var receiverVersion = Utility.NormalizeFirmwareVersion(_deviceModels[i].FirmwareVersion);
+                                if (receiverVersion != null && targetVersion_Receiver != null)
                                 {
-                                    if (v.CompareTo(targetVersion_Receiver) >= 0)
+                                    if (receiverVersion.CompareTo(targetVersion_Receiver) >= 0)
                                     {
                                         Btn_Update_3.IsEnabled = false;
                                     }
@@ -428,15 +428,15 @@ public partial class ControllerWindow : Window
                         // example, "Glove (COM7)" gives "COM7". A name without both parentheses
                         // makes Substring throw. The outer catch then logs it, and the rest of
                         // this pass is skipped.
-                        int index = gloveName.IndexOf("(");
-                        int index_b = gloveName.IndexOf(")");
-                        var index_device = gloveName.Substring(index + 1, index_b - index - 1);
+                        int openParen = gloveName.IndexOf("(");
+                        int closeParen = gloveName.IndexOf(")");
+                        var portName = gloveName.Substring(openParen + 1, closeParen - openParen - 1);
 
                         // Ports are cached by name and stay open between passes. Later passes
                         // reuse the same SerialPort instead of opening the device again.
-                        if (!GlovePort.ContainsKey(index_device))
+                        if (!GlovePort.ContainsKey(portName))
                         {
-                            SerialPort port = new SerialPort(index_device);
+                            SerialPort port = new SerialPort(portName);
                             port.BaudRate = 115200;
                             port.Parity = Parity.None;
                             port.StopBits = StopBits.One;
@@ -446,31 +446,31 @@ public partial class ControllerWindow : Window
                             // Each ReadLine waits at most 500 ms. A silent device raises
                             // TimeoutException, which ends the pass through the outer catch.
                             port.ReadTimeout = 500;
-                            GlovePort.Add(index_device, port);
+                            GlovePort.Add(portName, port);
                         }
-                            if (!GlovePort[index_device].IsOpen)
+                            if (!GlovePort[portName].IsOpen)
                             {
-                                GlovePort[index_device].Open();
+                                GlovePort[portName].Open();
                             }
 
                             // The joystick and glove version queries run before the channel query.
                             // Any unread bytes they leave behind are dropped next, so they cannot
                             // be read as the channel line.
-                            string capturedVersion_Joy = TryGetJoystickFirmwareVersion(GlovePort[index_device]);
-                            string capturedVersion = TryGetWiredGloveFirmwareVersion(GlovePort[index_device]);
+                            string capturedVersion_Joy = TryGetJoystickFirmwareVersion(GlovePort[portName]);
+                            string capturedVersion = TryGetWiredGloveFirmwareVersion(GlovePort[portName]);
 
-                            GlovePort[index_device].DiscardInBuffer();
-                            byte[] read_ch_mes = { 0x44, 0x59, 0x04, 0xff };
-                            GlovePort[index_device].Write(read_ch_mes, 0, read_ch_mes.Length);
+                            GlovePort[portName].DiscardInBuffer();
+                            byte[] readChannelCommand = { 0x44, 0x59, 0x04, 0xff };
+                            GlovePort[portName].Write(readChannelCommand, 0, readChannelCommand.Length);
                             // Three lines are read in a fixed order. The first must contain
                             // "channel", the second is ignored, and the third can supply the
                             // version as a fallback.
-                            var c = GlovePort[index_device].ReadLine();
-                            GlovePort[index_device].ReadLine();
-                            var d = GlovePort[index_device].ReadLine();
-                            if (c != null && c.Contains("channel"))
+                            var channelLine = GlovePort[portName].ReadLine();
+                            GlovePort[portName].ReadLine();
+                            var versionLine = GlovePort[portName].ReadLine();
+                            if (channelLine != null && channelLine.Contains("channel"))
                             {
-                                var items = c.Split(',');
+                                var items = channelLine.Split(',');
                                 // The fields are split by commas and then by "=". For example, a
                                 // first field of "channel=5" gives "5". The serial comes from the
                                 // third or the fourth field; if both contain "DevS", the fourth
@@ -487,17 +487,17 @@ public partial class ControllerWindow : Window
                                 {
                                     capturedSerialNum = items[3].Split('=')[1];
                                 }
-                                string capturedSerialNumForLeft = NormalizeGloveSerialNum(capturedSerialNum);
-                                string capturedDisplayId = BuildGloveDisplayId(capturedSerialNumForLeft);
+                                string capturedNormalizedSerialNum = NormalizeGloveSerialNum(capturedSerialNum);
+                                string capturedDisplayId = BuildGloveDisplayId(capturedNormalizedSerialNum);
                                 if (string.IsNullOrWhiteSpace(capturedVersion))
                                 {
-                                    if (d != null && d.Contains("Version"))
-                                        capturedVersion = d.Split(',')[0].Split(':')[1];
+                                    if (versionLine != null && versionLine.Contains("Version"))
+                                        capturedVersion = versionLine.Split(',')[0].Split(':')[1];
                                 }
-                                var capturedDevId = index_device;
+                                var capturedDevId = portName;
                                 var capturedChannel = channel;
                                 var capturedName = capturedDisplayId;
-                                var capturedSerialNum_ = capturedSerialNumForLeft;
+                                var capturedSerialNum_ = capturedNormalizedSerialNum;
                                 var capturedVersion_ = capturedVersion;
                                 var capturedVersion_Joy_ = capturedVersion_Joy;
 
