@@ -26,7 +26,6 @@ namespace VelbeDor.Views.Controller
 {
     public partial class ControllerWindow : Window
     {
-        private static double standby = 0;
         private static bool OSC_Checker = true;
         private static bool VMC_Checker = true;
 

@@ -89,8 +89,6 @@ namespace VelbeDor.Views.Controller
         int comparisonResult_Joystick_L = -1;
         int comparisonResult_Joystick_R = -1;
 
-        private Timer? timer;
-
         private bool _syncingSkeletonOnly;
 
         TextBox CurrentBox;
@@ -220,21 +218,19 @@ namespace VelbeDor.Views.Controller
 
 
         // ---------- 滑块右键 ----------
-        private int Identify_Long_Q(string baotext)
+        private int Identify_Long_Q(string text)
         {
-            string myString = baotext;
-            int myInt;
-            bool isParseable = int.TryParse(myString, out myInt);
-            if (isParseable && myInt >= 0) return 1;
+            bool isParseable = int.TryParse(text, out int value);
+            if (isParseable && value >= 0) return 1;
             return 0;
         }
         /// <summary>
         /// Returns 0 for input shaped like a non-negative decimal and 2 otherwise. "3", "3.14" and
         /// "3." give 0. ".5", "" and "1.2.3" give 2.
         /// </summary>
-        private int Identify_Doubel_Q(string baotext)
+        private int Identify_Doubel_Q(string text)
         {
-            var str = baotext.Split('.');
+            var str = text.Split('.');
             // Split always yields at least one element, so this branch is never reached.
             if (str.Length == 0) return 2;
             if (str.Length == 1)
