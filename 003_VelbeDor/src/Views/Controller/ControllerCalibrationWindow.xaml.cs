@@ -59,9 +59,9 @@ namespace VelbeDor.Views.Controller
             _ControllerWindow?.JoyCalibCenter();
         }
 
-        public void JoyCalibRange(bool control)
+        public void JoyCalibRange(bool start)
         {
-            _ControllerWindow?.JoyCalibRange(control);
+            _ControllerWindow?.JoyCalibRange(start);
         }
 
         private void NavigationWindow_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -70,9 +70,9 @@ namespace VelbeDor.Views.Controller
             {
                 // Space acts only when the shown page is a center-point or range page; any other
                 // content is ignored.
-                var d = (FrameworkElement)Content;
-                if (d as Calib_CenterPoint is Calib_CenterPoint cp) cp.Calibration();
-                else if (d as Calib_Area is Calib_Area ca) ca.Calibration();
+                var page = (FrameworkElement)Content;
+                if (page is Calib_CenterPoint cp) cp.Calibration();
+                else if (page is Calib_Area ca) ca.Calibration();
             }
         }
 

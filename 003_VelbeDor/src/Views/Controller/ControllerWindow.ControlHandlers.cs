@@ -488,12 +488,12 @@ namespace VelbeDor.Views.Controller
         }
 
         /// <summary>
-        /// control true starts range capture (device step 2), false stops it (device step 3); for
+        /// start true begins range capture (device step 2), false stops it (device step 3); for
         /// software-calibrated controllers the start/stop calls must come in pairs for each hand.
         /// </summary>
-        public void JoyCalibRange(bool control)
+        public void JoyCalibRange(bool start)
         {
-            if (control)
+            if (start)
             {
                 var isV2 = _CalibrationManager.GetControllerVersion(HandType.Left);
                 if (isV2 == true)
@@ -591,10 +591,10 @@ namespace VelbeDor.Views.Controller
             {
                 // new Version throws a FormatException if the server returns text that is not a
                 // dotted version, e.g. "1.2.3" parses but "v1.2" does not.
-                var cmpversion = new Version(version);
+                var serverVersion = new Version(version);
                 // The update button appears only when the running assembly is strictly older than
                 // the server version; equal or newer shows the "latest version" text.
-                if (Assembly.GetExecutingAssembly().GetName().Version.CompareTo(cmpversion) < 0)
+                if (Assembly.GetExecutingAssembly().GetName().Version.CompareTo(serverVersion) < 0)
                 {
                     check_button.Visibility = Visibility.Visible;
                     Text_CheckVersion.Visibility = Visibility.Hidden;
