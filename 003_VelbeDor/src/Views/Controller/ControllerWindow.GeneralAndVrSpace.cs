@@ -51,7 +51,7 @@ namespace VelbeDor.Views.Controller
                 // 发送 POST 请求
                 try
                 {
-                    var postStreamResult = HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
+                    HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
                 }
                 catch (Exception)
                 {
@@ -77,7 +77,7 @@ namespace VelbeDor.Views.Controller
                 // 发送 POST 请求
                 try
                 {
-                    var postStreamResult = HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
+                    HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
                 }
                 catch (Exception)
                 {
