@@ -284,7 +284,7 @@ namespace VelbeDor.Views.Controller
         /// </summary>
         private string[] GetHarewareInfo(HardwareEnum hardType, string propKey, string PID_VID)
         {
-            List<string> str = new List<string>();
+            List<string> names = new List<string>();
             try
             {
                 using (var searcher = new ManagementObjectSearcher("select * from " + hardType.ToString()))
@@ -295,23 +295,23 @@ namespace VelbeDor.Views.Controller
                         {
                             if (hardInfo.Properties["DeviceID"].Value.ToString().Contains(PID_VID))
                             {
-                                string str1 = hardInfo.Properties[propKey].Value.ToString();
+                                string name = hardInfo.Properties[propKey].Value.ToString();
                                 // Composite parent entries are excluded, including the
                                 // German-localized name, so only the functional interfaces are
                                 // listed.
-                                if (!str1.Contains("Composite") && !str1.Contains("Verbundgerät"))
+                                if (!name.Contains("Composite") && !name.Contains("Verbundgerät"))
                                 {
-                                    str.Add(str1);
+                                    names.Add(name);
                                 }
                             }
                         }
                     }
                 }
-                return str.ToArray();
+                return names.ToArray();
             }
             catch (Exception)
             {
-                return str.ToArray();
+                return names.ToArray();
             }
         }
 

@@ -302,18 +302,18 @@ namespace VelbeDor.Views.Controller
         /// </summary>
         private void Save()
         {
-            if (Single.TryParse(RXPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float X))
-                this.Right_x_offset_position = X;
+            if (Single.TryParse(RXPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightXPos))
+                this.Right_x_offset_position = rightXPos;
             else
                 RXPos.Text = Right_x_offset_position.ToString("F2", CultureInfo.InvariantCulture);
-            if (Single.TryParse(RYPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float Y))
-                this.Right_y_offset_position = Y;
+            if (Single.TryParse(RYPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightYPos))
+                this.Right_y_offset_position = rightYPos;
             else
                 RYPos.Text = Right_y_offset_position.ToString("F2", CultureInfo.InvariantCulture);
             // Z is stored negated, so the box shows the opposite sign of Right_z_offset_position;
             // on parse failure the box is refilled with the stored value negated back.
-            if (Single.TryParse(RZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float Z))
-                this.Right_z_offset_position = -Z;
+            if (Single.TryParse(RZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightZPos))
+                this.Right_z_offset_position = -rightZPos;
             else
                 RZPos.Text = (-Right_z_offset_position).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(RXDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float rightXDeg))
@@ -330,16 +330,16 @@ namespace VelbeDor.Views.Controller
                 this.Right_z_offset_degrees = rightZDeg;
             else
                 RZDeg.Text = Right_z_offset_degrees.ToString("F2", CultureInfo.InvariantCulture);
-            if (Single.TryParse(LXPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float LX))
-                this.Left_x_offset_position = LX;
+            if (Single.TryParse(LXPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftXPos))
+                this.Left_x_offset_position = leftXPos;
             else
                 LXPos.Text = Left_x_offset_position.ToString("F2", CultureInfo.InvariantCulture);
-            if (Single.TryParse(LYPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float LY))
-                this.Left_y_offset_position = LY;
+            if (Single.TryParse(LYPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftYPos))
+                this.Left_y_offset_position = leftYPos;
             else
                 LYPos.Text = Left_y_offset_position.ToString("F2", CultureInfo.InvariantCulture);
-            if (Single.TryParse(LZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float LZ))
-                this.Left_z_offset_position = -LZ;
+            if (Single.TryParse(LZPos.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftZPos))
+                this.Left_z_offset_position = -leftZPos;
             else
                 LZPos.Text = (-Left_z_offset_position).ToString("F2", CultureInfo.InvariantCulture);
             if (Single.TryParse(LXDeg.Text, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out float leftXDeg))
