@@ -415,7 +415,7 @@ namespace VelbeDor.Views.Controller
                 }
                 else if (Calib_Area.Visibility == Visibility.Visible)
                 {
-                    Calibration1();
+                    EndRangeCalibration();
                 }
             }
         }
@@ -543,14 +543,14 @@ namespace VelbeDor.Views.Controller
         }
         private void ButtonCalibration2(object sender, RoutedEventArgs e)
         {
-            Calibration1();
+            EndRangeCalibration();
 
         }
 
         /// <summary>
         /// Stopping range capture ends the calibration flow and shows the finished page.
         /// </summary>
-        public void Calibration1()
+        public void EndRangeCalibration()
         {
             JoyCalibRange(false);
 
