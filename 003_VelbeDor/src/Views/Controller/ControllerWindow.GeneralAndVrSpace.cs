@@ -51,7 +51,7 @@ namespace VelbeDor.Views.Controller
                 // 发送 POST 请求
                 try
                 {
-                    var postStreamResult = HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
+                    HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
                 }
                 catch (Exception)
                 {
@@ -77,7 +77,7 @@ namespace VelbeDor.Views.Controller
                 // 发送 POST 请求
                 try
                 {
-                    var postStreamResult = HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
+                    HttpRequestHelper.Post("http://127.0.0.1:53060/udcap_settings", postStreamJson);
                 }
                 catch (Exception)
                 {
@@ -448,8 +448,8 @@ namespace VelbeDor.Views.Controller
                     Current.Focusable = true;
                 }
 
-                bool.TryParse(AppConfigStore.AppSettings["VRSpaceCustom"], out bool flag);
-                if (flag)
+                bool.TryParse(AppConfigStore.AppSettings["VRSpaceCustom"], out bool isCustom);
+                if (isCustom)
                 {
                     string[] vrCustomList = AppConfigStore.AppSettings["VRSpaceCustomValueStr"].Split(",");
                     for (int i = 0; i < Custom.Count; i++)
