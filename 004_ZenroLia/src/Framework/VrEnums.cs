@@ -1,7 +1,7 @@
 namespace ZenroLia.Framework
 {
     // The enums below travel over the pipe as numbers; their values must match VelbeDor's
-    // Models/VrModels.2.cs.
+    // Models/VrProtocol.cs.
     public enum VrCommandType
     {
         Unknown,
