@@ -38,9 +38,8 @@ namespace VelbeDor
 					// Relative path, resolved against the working directory. The daily rolling
 					// interval adds the date to the file name, each file is capped at 1024³ bytes
 					// (1 GiB), and 31 files are kept.
-					var logDirectoryPath = "app.log";
 					loggerConfiguration.WriteTo.File(
-						path: logDirectoryPath,
+						path: "app.log",
 						restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Verbose,
 						outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
 						fileSizeLimitBytes: 1024L * 1024 * 1024,
@@ -60,14 +59,13 @@ namespace VelbeDor
 		public static void RaiseOtherProcess()
 		{
 			Process process = Process.GetCurrentProcess();
-			Process[] processes = Process.GetProcesses();
 			Process[] processesByName = Process.GetProcessesByName(process.ProcessName);
 			// Only the first other process with the same name is raised.
-			foreach (Process process2 in processesByName)
+			foreach (Process otherProcess in processesByName)
 			{
-				if (process.Id != process2.Id)
+				if (process.Id != otherProcess.Id)
 				{
-					nint mainWindowHandle = process2.MainWindowHandle;
+					nint mainWindowHandle = otherProcess.MainWindowHandle;
 					if (Win32Api.IsIconic(mainWindowHandle))
 					{
 						Win32Api.ShowWindowAsync(mainWindowHandle, 9);
@@ -106,9 +104,9 @@ namespace VelbeDor
                     return;
                 }
             }
-			bool flag = IsInstalledInSystemDirectory();
-			bool flag2 = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
-			if (flag && !flag2)
+			bool isInSystemDirectory = IsInstalledInSystemDirectory();
+			bool isAdministrator = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent()).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+			if (isInSystemDirectory && !isAdministrator)
 			{
 				ProcessStartInfo processStartInfo = new ProcessStartInfo();
 				processStartInfo.UseShellExecute = true;
@@ -151,7 +149,7 @@ namespace VelbeDor
 				return;
 			}
 
-			List<ResourceDictionary> list = new List<ResourceDictionary>
+			List<ResourceDictionary> languageDictionaries = new List<ResourceDictionary>
 			{
 				new ResourceDictionary
 				{
@@ -167,14 +165,14 @@ namespace VelbeDor
 				}
 			};
 			AppConfigStore.RefreshSection("appSettings");
-			string text = AppConfigStore.AppSettings["Language"];
-			if (string.IsNullOrEmpty(text))
+			string language = AppConfigStore.AppSettings["Language"];
+			if (string.IsNullOrEmpty(language))
 			{
-				text = System.Globalization.CultureInfo.CurrentUICulture.Name;
+				language = System.Globalization.CultureInfo.CurrentUICulture.Name;
 			}
 			// Any culture other than the three supported ones, e.g. "fr-FR", falls back to en-US
 			// with index "1".
-			switch (text)
+			switch (language)
 			{
 				case "zh-CN":
 					VelbeDor.Setting.OSCManager.LanguageIndex = "0";
@@ -187,17 +185,17 @@ namespace VelbeDor
 					break;
 				default:
 					VelbeDor.Setting.OSCManager.LanguageIndex = "1";
-					text = "en-US";
+					language = "en-US";
 					break;
 			}
-			string requestedCulture = new Uri("/Languages/" + text + ".xaml", UriKind.Relative).ToString();
+			string requestedCulture = new Uri("/Languages/" + language + ".xaml", UriKind.Relative).ToString();
 			// Matches on the relative Uri text. Removing then re-adding moves the dictionary to
 			// the end of MergedDictionaries, so its keys take precedence.
-			ResourceDictionary val = list.FirstOrDefault((ResourceDictionary d) => d.Source.OriginalString.Equals(requestedCulture));
-			if (val != null)
+			ResourceDictionary dictionary = languageDictionaries.FirstOrDefault((ResourceDictionary d) => d.Source.OriginalString.Equals(requestedCulture));
+			if (dictionary != null)
 			{
-				Application.Current.Resources.MergedDictionaries.Remove(val);
-				Application.Current.Resources.MergedDictionaries.Add(val);
+				Application.Current.Resources.MergedDictionaries.Remove(dictionary);
+				Application.Current.Resources.MergedDictionaries.Add(dictionary);
 			}
 			// After logging, the main window is closed.
 			AppDomain.CurrentDomain.UnhandledException += delegate (object s, UnhandledExceptionEventArgs eventArgs)
@@ -250,7 +248,7 @@ namespace VelbeDor
 				ProcessStartInfo psi = new ProcessStartInfo
 				{
 					FileName = path,
-					Arguments = $"--pipe {@"udcap\vr_state"}",
+					Arguments = @"--pipe udcap\vr_state",
 					WorkingDirectory = Path.GetDirectoryName(path),
 					UseShellExecute = true
 				};
@@ -267,27 +265,26 @@ namespace VelbeDor
 		{
 			try
 			{
-				string text = AppDomain.CurrentDomain.BaseDirectory.ToLower();
+				string baseDirectory = AppDomain.CurrentDomain.BaseDirectory.ToLower();
 				// Root of the system drive, e.g. "C:\Windows\system32" gives "c:\". A base folder
 				// on any other drive returns false straight away.
-				string text2 = Environment.GetFolderPath(Environment.SpecialFolder.System).Substring(0, 3).ToLower();
-				if (!text.StartsWith(text2))
+				string systemDriveRoot = Environment.GetFolderPath(Environment.SpecialFolder.System).Substring(0, 3).ToLower();
+				if (!baseDirectory.StartsWith(systemDriveRoot))
 				{
 					return false;
 				}
-				string[] array = new string[6]
+				string[] systemFolders = new string[6]
 				{
 					Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).ToLower(),
 					Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86).ToLower(),
 					Environment.GetFolderPath(Environment.SpecialFolder.System).ToLower(),
 					Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToLower(),
-					Path.Combine(text2, "program files").ToLower(),
-					Path.Combine(text2, "program files (x86)").ToLower()
+					Path.Combine(systemDriveRoot, "program files").ToLower(),
+					Path.Combine(systemDriveRoot, "program files (x86)").ToLower()
 				};
-				string[] array2 = array;
-				foreach (string value in array2)
+				foreach (string folder in systemFolders)
 				{
-					if (text.StartsWith(value))
+					if (baseDirectory.StartsWith(folder))
 					{
 						return true;
 					}
@@ -304,13 +301,13 @@ namespace VelbeDor
 
 		public void AddOpenVRPath()
 		{
-			string text = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\openvr\\openvrpaths.vrpath";
-			if (!File.Exists(text))
+			string path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\openvr\\openvrpaths.vrpath";
+			if (!File.Exists(path))
 			{
 				return;
 			}
-			string text2 = File.ReadAllText(text);
-			Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(text2);
+			string json = File.ReadAllText(path);
+			Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(json);
 			Newtonsoft.Json.Linq.JArray jArray = jObject["external_drivers"] as Newtonsoft.Json.Linq.JArray;
 			if (jArray == null)
 			{
@@ -336,8 +333,8 @@ namespace VelbeDor
 			// This install's driver folder goes to the front of external_drivers.
 			jArray.AddFirst(content);
 			jObject["external_drivers"] = jArray;
-			text2 = jObject.ToString();
-			File.WriteAllText(text, text2);
+			json = jObject.ToString();
+			File.WriteAllText(path, json);
 		}
 
 		public void RemoveOpenVRPath()
@@ -347,8 +344,8 @@ namespace VelbeDor
 			{
 				return;
 			}
-			string s = File.ReadAllText(path);
-			Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(s);
+			string json = File.ReadAllText(path);
+			Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(json);
 			Newtonsoft.Json.Linq.JArray jArray = jObject["external_drivers"] as Newtonsoft.Json.Linq.JArray;
 			if (jArray == null)
 			{
@@ -364,8 +361,8 @@ namespace VelbeDor
 				}
 			}
 			jObject["external_drivers"] = jArray;
-			s = jObject.ToString();
-			File.WriteAllText(path, s);
+			json = jObject.ToString();
+			File.WriteAllText(path, json);
 		}
 
 		/// <summary>
