@@ -289,13 +289,13 @@ namespace VelbeDor
             if ((nowTime - _lastMinFMVersionCheck).TotalSeconds < VERSION_CHECK_INTERVAL)
                 return;
             //targetMinVersion_Receiver
-            var receiver_task = GetVersion("http://" + ServiceCollectionExtensions.IP + "/udcap/get_min_firmware_version_receiver");
+            var receiverVersion = GetVersion("http://" + ServiceCollectionExtensions.IP + "/udcap/get_min_firmware_version_receiver");
             //targetMinVersion_Glove
-            var gloves_task = GetVersion("http://" + ServiceCollectionExtensions.IP + "/udcap/get_min_firmware_version_glove");
-            if (!System.String.IsNullOrEmpty(receiver_task))
-                System.Version.TryParse(receiver_task, out targetMinVersion_Receiver);
-            if (!System.String.IsNullOrEmpty(gloves_task))
-                System.Version.TryParse(gloves_task, out targetMinVersion_Glove);
+            var gloveVersion = GetVersion("http://" + ServiceCollectionExtensions.IP + "/udcap/get_min_firmware_version_glove");
+            if (!System.String.IsNullOrEmpty(receiverVersion))
+                System.Version.TryParse(receiverVersion, out targetMinVersion_Receiver);
+            if (!System.String.IsNullOrEmpty(gloveVersion))
+                System.Version.TryParse(gloveVersion, out targetMinVersion_Glove);
             _lastMinFMVersionCheck = System.DateTime.Now;
         }
         /// <summary>
@@ -531,7 +531,7 @@ namespace VelbeDor
                 string version_zym_target = GetVersion("http://" + ServiceCollectionExtensions.IP + "/udcap/get_version");
                 if (!String.IsNullOrEmpty(version_zym_target))
                 {
-                    var _task = Version.TryParse(version_zym_target, out var version_zym_2);
+                    Version.TryParse(version_zym_target, out var version_zym_2);
                     if (System.Reflection.Assembly.GetExecutingAssembly().GetName().Version!.CompareTo(version_zym_2) < 0)
                     {
                         UpdateNotificationControl.Visibility = Visibility.Visible;
@@ -700,9 +700,9 @@ namespace VelbeDor
                                 break;
                             if (devices[0].FirmwareVersion is not null)
                             {
-                                if (!Version.TryParse(devices[0].FirmwareVersion, out var v_right) )
-                                    v_right = new Version("99.99.99");
-                                if (v_right < targetMinVersion_Receiver)
+                                if (!Version.TryParse(devices[0].FirmwareVersion, out var receiverVersion) )
+                                    receiverVersion = new Version("99.99.99");
+                                if (receiverVersion < targetMinVersion_Receiver)
                                 {
                                     isNeedNotification1 = true;
                                     if (this.UpdateNotificationControl.Visibility == Visibility.Collapsed)
@@ -718,9 +718,9 @@ namespace VelbeDor
                             }
                             if (devices[0].FirmwareVersionGlove is not null)
                             {
-                                if (!Version.TryParse(devices[0].FirmwareVersionGlove, out var v2))
-                                    v2 = new Version("99.99.99");
-                                if (v2 < targetMinVersion_Glove)
+                                if (!Version.TryParse(devices[0].FirmwareVersionGlove, out var gloveVersion))
+                                    gloveVersion = new Version("99.99.99");
+                                if (gloveVersion < targetMinVersion_Glove)
                                 {
                                     isNeedNotification2 = true;
                                     if (this.UpdateNotificationControl.Visibility != Visibility.Collapsed)
@@ -830,9 +830,9 @@ namespace VelbeDor
                                 break;
                             if (devices[1].FirmwareVersion is not null)
                             {
-                                if (!Version.TryParse(devices[1].FirmwareVersion, out var v_right))
-                                    v_right = new Version("99.99.99");
-                                if (v_right < targetMinVersion_Receiver)
+                                if (!Version.TryParse(devices[1].FirmwareVersion, out var receiverVersion))
+                                    receiverVersion = new Version("99.99.99");
+                                if (receiverVersion < targetMinVersion_Receiver)
                                 {
                                     isNeedNotification3 = true;
                                     if (this.UpdateNotificationControl.Visibility == Visibility.Collapsed)
@@ -848,9 +848,9 @@ namespace VelbeDor
                             }
                             if (devices[1].FirmwareVersionGlove is not null)
                             {
-                                if (!Version.TryParse(devices[1].FirmwareVersionGlove, out var v2))
-                                    v2 = new Version("99.99.99");
-                                if (v2 < targetMinVersion_Glove)
+                                if (!Version.TryParse(devices[1].FirmwareVersionGlove, out var gloveVersion))
+                                    gloveVersion = new Version("99.99.99");
+                                if (gloveVersion < targetMinVersion_Glove)
                                 {
                                     isNeedNotification4 = true;
                                     if (this.UpdateNotificationControl.Visibility != Visibility.Collapsed)
