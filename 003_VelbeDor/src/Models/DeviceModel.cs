@@ -702,12 +702,12 @@ namespace VelbeDor.Models
             if (read_buff == null || read_buff.Length < 7)
                 return;
 
-            StringBuilder temp = new StringBuilder();
+            StringBuilder angleText = new StringBuilder();
             Mcu2PcProto mcu2PcProto = new Mcu2PcProto();
 
             // The whole frame is data length + 7 bytes, which matches the parser above. A shorter
             // buffer is discarded before its CRC is read.
-            int expectedLength = (int)read_buff[5] + 7;
+            int expectedLength = read_buff[5] + 7;
             if (read_buff.Length < expectedLength)
                 return;
 
@@ -878,8 +878,8 @@ namespace VelbeDor.Models
             {
                 // The battery reading is data bytes 0 and 1 taken as big-endian. The conversion
                 // swaps those bytes inside data itself.
-                Int16[] val = new Int16[1];
-                ConvertByte2Int16Aarry(data, 0, 1, out val);
+                Int16[] batteryReading = new Int16[1];
+                ConvertByte2Int16Aarry(data, 0, 1, out batteryReading);
 
                 const byte VALID_RSSI = 0xD4;           // 有效压力值固定为 -44
                 const sbyte DEFAULT_RSSI = -50;         // 无配对模式默认值
@@ -926,19 +926,19 @@ namespace VelbeDor.Models
                 int battery_level = 0;
 
                 //先确定一次性电量，判断需要的温度补偿
-                if (val[0] <= 2180) battery_level = 1; //低电量
-                else if (val[0] <= 2290) battery_level = 2; //电量一格
-                else if (val[0] <= 2350) battery_level = 3; //电量两格
-                else if (val[0] <= 2500) battery_level = 4; //电量三格
+                if (batteryReading[0] <= 2180) battery_level = 1; //低电量
+                else if (batteryReading[0] <= 2290) battery_level = 2; //电量一格
+                else if (batteryReading[0] <= 2350) battery_level = 3; //电量两格
+                else if (batteryReading[0] <= 2500) battery_level = 4; //电量三格
                 else battery_level = 5;     //满电量
 
                 //根据最近一次变化，进行补偿
                 if (battery_level > last_battery)//大于最近一次的电量时
                 {
-                    if (val[0] <= 2220) battery_level = 1; //低电量
-                    else if (val[0] <= 2330) battery_level = 2; //一格
-                    else if (val[0] <= 2390) battery_level = 3; //两格
-                    else if (val[0] <= 2540) battery_level = 4; //三格
+                    if (batteryReading[0] <= 2220) battery_level = 1; //低电量
+                    else if (batteryReading[0] <= 2330) battery_level = 2; //一格
+                    else if (batteryReading[0] <= 2390) battery_level = 3; //两格
+                    else if (batteryReading[0] <= 2540) battery_level = 4; //三格
                     else battery_level = 5;     //满电量
                 }
 
@@ -968,14 +968,14 @@ namespace VelbeDor.Models
                 {
                     // The status only moves upward to PendingCalibration. This relies on the order
                     // of the HandConnectStatus values, so a state already above it is kept.
-                    if ((int)_handConnectStatus < (int)HandConnectStatus.PendingCalibration)
+                    if (_handConnectStatus < HandConnectStatus.PendingCalibration)
                         _handConnectStatus = HandConnectStatus.PendingCalibration;
                     ConvertByte2Int16Aarry(data, 0, mcu2PcProto.DataLength / 2, out mcu2PcProto.AngleDatas);
                     for (int i = 0; i < mcu2PcProto.AngleDatas.Length; i++)
                     {
-                        temp.Append(mcu2PcProto.AngleDatas[i]);
+                        angleText.Append(mcu2PcProto.AngleDatas[i]);
                         if (i != mcu2PcProto.AngleDatas.Length - 1)
-                            temp.Append(',');
+                            angleText.Append(',');
                     }
 
                     // The 15th angle value at or above 128 marks a joystick-type controller. It
@@ -994,7 +994,7 @@ namespace VelbeDor.Models
                         packet_loss = 0;
                     }
                     stopwatch = Stopwatch.StartNew();
-                    ReadDataInternal(temp.ToString(), DateTime.Now, _handType);
+                    ReadDataInternal(angleText.ToString(), DateTime.Now, _handType);
                 }
             }
             LastReadTime = DateTime.Now;
@@ -1082,9 +1082,9 @@ namespace VelbeDor.Models
             // When fewer than 16 serial bytes are present, it reads what is there. For example, a
             // 10-byte payload yields a 9-character field.
             int serialLength = Math.Min(ReceiverSerialLength, decryptData.Length - 1);
-            var rightHandSerial = Encoding.ASCII.GetString(decryptData, 1, serialLength);
-            var terminatorIndex = rightHandSerial.IndexOf('\0');
-            SerialNum = (terminatorIndex >= 0 ? rightHandSerial.Substring(0, terminatorIndex) : rightHandSerial).Trim();
+            var handSerial = Encoding.ASCII.GetString(decryptData, 1, serialLength);
+            var terminatorIndex = handSerial.IndexOf('\0');
+            SerialNum = (terminatorIndex >= 0 ? handSerial.Substring(0, terminatorIndex) : handSerial).Trim();
 
             // For a one-to-two receiver, the dongle field length is the payload length − 17. For
             // example, a 33-byte payload gives 16 bytes.
