@@ -728,7 +728,7 @@ namespace VelbeDor.Models
             // a decoded buffer back into its encoded form.
             decrypt(data, (short)data.Length);
 
-            if (mcu2PcProto.CommandType == 0x0B)//接收固件版本
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.GET_DEVICE_INFO)//接收固件版本
             {
                 if (mcu2PcProto.DataType == 0x01)
                 {
@@ -749,7 +749,7 @@ namespace VelbeDor.Models
             }
 
 
-            if (mcu2PcProto.CommandType == 0x09)//获取信道
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.GET_CHANNEL)//获取信道
             {
                 if (data != null && data.Length > 0)
                 {
@@ -759,7 +759,7 @@ namespace VelbeDor.Models
                     }
             }
 
-            if (mcu2PcProto.CommandType == 0x08)//设置信道
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.SET_CHANNEL)//设置信道
             {
                 if (data != null && data.Length > 1 && OnChannelSwitchResult != null)
                 {
@@ -771,7 +771,7 @@ namespace VelbeDor.Models
                 Pc2Mcu_GetChannel();
             }
 
-            if (mcu2PcProto.CommandType == 0x07)//获取链接状态
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.LINK_STATUS)//获取链接状态
             {
                 // A link-status reply clears all the "already fetched" flags. This makes the info
                 // timer query dongle, glove, joystick and channel again for the newly linked hand.
@@ -834,7 +834,7 @@ namespace VelbeDor.Models
                 last_battery = 0;
             }
 
-            if (mcu2PcProto.CommandType == 0x0C)//配对功能
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.PAIRING_MODE)//配对功能
             {
                 IsGetChannel = false;
                 byte pairingResult = data[0];
@@ -854,7 +854,7 @@ namespace VelbeDor.Models
                 Pc2Mcu_GetChannel();
             }
 
-            if (mcu2PcProto.CommandType == 0x1E)//1转2配对指令
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.PAIRING_MODE_1TO2)//1转2配对指令
             {
                 IsGetChannel = false;
                 if (data == null || data.Length == 0)
@@ -874,7 +874,7 @@ namespace VelbeDor.Models
                 }
             }
 
-            if (mcu2PcProto.CommandType == 0x05)//获取设备电量，与信号
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.BATTERY_VOLTAGE_DATA)//获取设备电量，与信号
             {
                 // The battery reading is data bytes 0 and 1 taken as big-endian. The conversion
                 // swaps those bytes inside data itself.
@@ -1191,7 +1191,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);
 
-            return SendMessage(address, 0xA0, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.STOP_SEND_DATA_COMMAND, _tempData.ToArray());
         }
 
         //读取设备ID
@@ -1200,7 +1200,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(address, 0x06, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.DEVICE_SERIAL_NUM, _tempData.ToArray());
         }
 
         //读取信道号
@@ -1209,7 +1209,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(0x01, 0x09, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_CHANNEL, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1220,7 +1220,7 @@ namespace VelbeDor.Models
             IsGetChannel = false;
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)channel);//信道号
-            return SendMessage(0x01, 0x08, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.SET_CHANNEL, _tempData.ToArray());
         }
 
         //获取连接状态
@@ -1229,7 +1229,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(address, 0x07, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.LINK_STATUS, _tempData.ToArray());
         }
 
         //手套振动控制
@@ -1243,7 +1243,7 @@ namespace VelbeDor.Models
             _tempData.Add(time);
             _tempData.Add(stren);
 
-            return SendMessage(address, 0x04, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.SHAKE_CONTROLLER_COMMAND, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1258,7 +1258,7 @@ namespace VelbeDor.Models
             _tempData.AddRange(BitConverter.GetBytes(rate));
             _tempData.AddRange(BitConverter.GetBytes(time));
 
-            return SendMessage(address, 0xCE, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.SHAKE_CONTROLLER_COMMAND_V2, _tempData.ToArray());
         }
 
         //设备固件版本(获取手套，Dongle固件版本)
@@ -1267,7 +1267,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//Dongle
 
-            return SendMessage(0x01, 0x0B, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_DEVICE_INFO, _tempData.ToArray());
         }
 
         public ErrorCode Pc2Mcu_GetDeviceInfo_Glove()
@@ -1275,7 +1275,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)2);//手套
 
-            return SendMessage(0x01, 0x0B, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_DEVICE_INFO, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1314,7 +1314,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//1进入配对
 
-            return SendMessage(0x01, 0x0C, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1327,7 +1327,7 @@ namespace VelbeDor.Models
             _tempData.Add((byte)1);//01进入配对
             _tempData.Add(timeoutSeconds);//配对时间，单位秒
 
-            return SendMessage(0x01, 0x1E, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE_1TO2, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1338,7 +1338,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)2);//2退出配对
 
-            return SendMessage(0x01, 0x0C, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1350,7 +1350,7 @@ namespace VelbeDor.Models
             _tempData.Add((byte)2);//02退出配对
             _tempData.Add((byte)0);//退出配对时时间无意义置0
 
-            return SendMessage(0x01, 0x1E, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE_1TO2, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1366,7 +1366,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add(calibration_type);//校准类型
 
-            return SendMessage(0x01, 0xCC, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.CONTROLLER_CALIBRATION, _tempData.ToArray());
         }
 
         /********************************发送数据的基本函数***********************************/
