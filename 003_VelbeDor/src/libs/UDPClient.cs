@@ -128,20 +128,20 @@ namespace VelbeDor.libs
             MSG.Add("Bones", Bones);
 
             JObject data = new JObject();
-            string str = LeftAngleData;
+            string angleData = LeftAngleData;
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(angleData))
                 return;
 
-            string[] temp = (str.Split(','));
+            string[] values = angleData.Split(',');
 
-            if (temp.Length < 21)
+            if (values.Length < 21)
                 return;
 
-            float[] l = new float[temp.Length];
-            for (int i = 0; i < temp.Length; i++)
+            float[] l = new float[values.Length];
+            for (int i = 0; i < values.Length; i++)
             {
-                l[i] = Convert.ToSingle(temp[i]);
+                l[i] = Convert.ToSingle(values[i]);
             }
 
 
@@ -161,20 +161,20 @@ namespace VelbeDor.libs
             }
             // Right data is checked only after the left entries are built. If it is missing, the
             // whole frame is dropped, left hand included.
-            str = RightAngleData;
+            angleData = RightAngleData;
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(angleData))
                 return;
 
-            temp = (str.Split(','));
+            values = angleData.Split(',');
 
-            if (temp.Length < 21)
+            if (values.Length < 21)
                 return;
 
-            float[] r = new float[temp.Length];
-            for (int i = 0; i < temp.Length; i++)
+            float[] r = new float[values.Length];
+            for (int i = 0; i < values.Length; i++)
             {
-                r[i] = Convert.ToSingle(temp[i]);
+                r[i] = Convert.ToSingle(values[i]);
             }
 
             data = new JObject();
@@ -195,13 +195,12 @@ namespace VelbeDor.libs
             // R_CalibrationStatus, r0..]}}.
             MSG.Add("Parameter", PracInfo);
 
-            string index = "lorritra";
-            jsonObj.Add(index, MSG);
+            jsonObj.Add("lorritra", MSG);
 
-            var value = _udpClient;
-            if (value == null)
+            var udpClient = _udpClient;
+            if (udpClient == null)
                 return;
-            value.Send(new IPEndPoint(IPAddress.Parse(_ip), _port), Encoding.UTF8.GetBytes(jsonObj.ToJsonString()));
+            udpClient.Send(new IPEndPoint(IPAddress.Parse(_ip), _port), Encoding.UTF8.GetBytes(jsonObj.ToJsonString()));
         }
 
         public static bool IsIpAddress(string input)
