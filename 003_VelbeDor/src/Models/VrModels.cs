@@ -19,7 +19,7 @@ namespace VelbeDor.Models
         /// New objects default to protocol version 4, the same default used by VrServerCommand and
         /// VrCommand.
         /// </summary>
-        public int ProtocolVersion { get; set; } = 4;
+        public int ProtocolVersion { get; set; } = VrProtocol.Version;
 
         /// <summary>
         /// Left, Right and Space start non-null, so a new status can be filled in without null
@@ -53,7 +53,7 @@ namespace VelbeDor.Models
 
     public sealed class VrServerCommand
     {
-        public int ProtocolVersion { get; set; } = 4;
+        public int ProtocolVersion { get; set; } = VrProtocol.Version;
 
         public VrServerCommandType Type { get; set; }
     }
@@ -87,7 +87,7 @@ namespace VelbeDor.Models
 
     public sealed class VrCommand
     {
-        public int ProtocolVersion { get; set; } = 4;
+        public int ProtocolVersion { get; set; } = VrProtocol.Version;
 
         public VrCommandType Type { get; set; }
 

@@ -241,7 +241,7 @@ namespace VelbeDor.Services
                     }
                 };
                 // Unlike the pose posts, failure here returns false and skips the window refresh.
-                HttpRequestHelper.Post(SettingsEndpoint, (object)envelope);
+                HttpRequestHelper.Post(SettingsEndpoint, envelope);
             }
             catch (Exception ex)
             {

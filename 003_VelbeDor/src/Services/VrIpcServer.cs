@@ -23,7 +23,7 @@ namespace VelbeDor.Services
         /// Frames whose length prefix is 0, negative or above 1 MiB end the session rather than
         /// being skipped.
         /// </summary>
-        private const int MaxFrameSize = 1048576;
+        private const int MaxFrameSize = VrProtocol.MaxMessageSize;
         private static readonly TimeSpan PushInterval = TimeSpan.FromSeconds(1);
 
         private readonly VrSnapshotProvider _snapshotProvider;
@@ -99,7 +99,7 @@ namespace VelbeDor.Services
             try
             {
                 var cmd = new VrServerCommand { Type = type };
-                var msg = new VrMessage { Type = "server_command", Payload = JsonSerializer.Serialize(cmd) };
+                var msg = new VrMessage { Type = VrProtocol.ServerCommandMessageType, Payload = JsonSerializer.Serialize(cmd) };
                 var json = JsonSerializer.Serialize(msg);
                 // Uses the server-wide token, not the session token, because this runs outside
                 // ServeAsync.

@@ -55,7 +55,7 @@ namespace VelbeDor.Services
 
                 // 4 is VrSpacePresets.CustomIndex. With fewer than 12 custom values, Pose stays
                 // unset while PresetIndex still reports 4.
-                if (idx == 4)
+                if (idx == VrSpacePresets.CustomIndex)
                 {
                     var raw = ParseCsvFloats(AppConfigStore.AppSettings["VRSpaceCustomValueStr"]);
                     if (raw.Count >= 12)
