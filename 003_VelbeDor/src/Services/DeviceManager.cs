@@ -260,7 +260,7 @@ namespace VelbeDor.Services
         /// <returns></returns>
         private string[] GetHarewareInfo(HardwareEnum hardType, string propKey, out string[] device_names)
         {
-            List<string> device_soft_num = new List<string>();
+            List<string> serialDeviceNames = new List<string>();
             List<string> device_names_list = new List<string>();
             try
             {
@@ -274,12 +274,12 @@ namespace VelbeDor.Services
                         {  
                             if (mo.Properties["DeviceID"].Value.ToString().Contains("VID_1A86&PID_7523") || mo.Properties["DeviceID"].Value.ToString().Contains("VID_1A85&PID_7524") || mo.Properties["DeviceID"].Value.ToString().Contains("VID_1A86&PID_0001") || mo.Properties["DeviceID"].Value.ToString().Contains("VID_1209&PID_0001"))
                             {
-                                string device_soft_num_str = mo.Properties[propKey].Value.ToString();
+                                string serialDeviceName = mo.Properties[propKey].Value.ToString();
                                 // Composite parent entries share the same VID/PID as their child
                                 // functions, so they are dropped to avoid duplicate names.
-                                if (!device_soft_num_str.Contains("Composite"))
+                                if (!serialDeviceName.Contains("Composite"))
                                 {
-                                    device_soft_num.Add(device_soft_num_str);
+                                    serialDeviceNames.Add(serialDeviceName);
                                 }
 
                             }
@@ -300,13 +300,13 @@ namespace VelbeDor.Services
                 }
 
                 device_names = device_names_list.ToArray();
-                return device_soft_num.ToArray();
+                return serialDeviceNames.ToArray();
             }
             catch (Exception e)
             {
                 _logger.LogError(e.ToString());
                 device_names = device_names_list.ToArray();
-                return device_soft_num.ToArray();
+                return serialDeviceNames.ToArray();
             }
         }
 
