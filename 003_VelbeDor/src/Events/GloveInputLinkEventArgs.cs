@@ -5,15 +5,15 @@ using static VelbeDor.Models.CalibrationDataModel;
 namespace VelbeDor.Events
 {
     /// <summary>
-    /// Wraps one InputData sample; Status holds that sample itself.
+    /// Wraps one InputData sample; Input holds that sample itself.
     /// </summary>
     public class GloveInputLinkEventArgs
     {
         public GloveInputLinkEventArgs(InputData data)
         {
-            Status = data;
+            Input = data;
         }
 
-        public InputData Status { get; }
+        public InputData Input { get; }
     }
 }
