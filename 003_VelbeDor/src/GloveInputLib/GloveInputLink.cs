@@ -76,13 +76,13 @@ namespace GloveInputLib
             // The settings push runs only when VRDefault parses as false. A missing or unparsable
             // value skips it, and after a successful post VRDefault is saved as "true" so later
             // instances skip it too.
-            if(bool.TryParse(AppConfigStore.AppSettings["VRDefault"],out bool caliDefault) && caliDefault == false)
+            if(bool.TryParse(AppConfigStore.AppSettings["VRDefault"],out bool vrDefault) && vrDefault == false)
             {
                 // This changes the culture of the calling thread, and the change remains after the
                 // constructor returns.
-                CultureInfo cu = new CultureInfo("en-US");
-                Thread.CurrentThread.CurrentCulture = cu;
-                Thread.CurrentThread.CurrentUICulture = cu;
+                CultureInfo culture = new CultureInfo("en-US");
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = culture;
 
                 // If Controller_Priority is missing or not a boolean, handpriority stays false.
                 bool.TryParse(AppConfigStore.AppSettings["Controller_Priority"],out bool handpriority);
@@ -225,8 +225,7 @@ namespace GloveInputLib
 
         public void Relax()
         {
-            InputData dummyInput = new InputData();
-            Write(dummyInput);
+            Write(new InputData());
         }
         //发送
         public void Write(InputData input, long frameId = 0)

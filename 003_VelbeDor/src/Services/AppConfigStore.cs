@@ -281,10 +281,9 @@ namespace VelbeDor.Services
             {
                 string json = File.ReadAllText(ConfigFilePath);
                 AppConfigDocument document = JsonSerializer.Deserialize<AppConfigDocument>(json, JsonOptions);
-                var values = document?.Settings == null
+                return document?.Settings == null
                     ? new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                     : new Dictionary<string, string>(document.Settings, StringComparer.OrdinalIgnoreCase);
-                return values;
             }
             catch
             {

@@ -15,8 +15,7 @@ public static class SoundPlayerHelper
     /// <param name="stepName">校准步骤名称，如 "down_left_1"</param>
     public static async Task PlayCalibrationSoundAsync(string stepName)
     {
-        string soundPath = GetCalibrationSoundPath(stepName);
-        await PlaySoundAsync(soundPath);
+        await PlaySoundAsync(GetCalibrationSoundPath(stepName));
     }
 
     /// <summary>
