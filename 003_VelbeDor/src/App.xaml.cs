@@ -383,9 +383,9 @@ namespace VelbeDor
 			{
 				_host.Services.GetService<SteamVrBatteryReporter>()?.Stop();
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				_logger?.LogWarning(ex2, "SteamVR 电量上报服务停止异常");
+				_logger?.LogWarning(ex, "SteamVR 电量上报服务停止异常");
 			}
 			try
 			{
@@ -394,9 +394,9 @@ namespace VelbeDor
 					_vrOverlayProcess.Kill();
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				_logger?.LogDebug(ex3, "ZenroLia 进程回收异常");
+				_logger?.LogDebug(ex, "ZenroLia 进程回收异常");
 			}
 			_vrOverlayProcess = null;
 			TelemetryService telemetryService = _host.Services.GetService<TelemetryService>();
