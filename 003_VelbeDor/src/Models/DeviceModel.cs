@@ -702,12 +702,12 @@ namespace VelbeDor.Models
             if (read_buff == null || read_buff.Length < 7)
                 return;
 
-            StringBuilder temp = new StringBuilder();
+            StringBuilder angleText = new StringBuilder();
             Mcu2PcProto mcu2PcProto = new Mcu2PcProto();
 
             // The whole frame is data length + 7 bytes, which matches the parser above. A shorter
             // buffer is discarded before its CRC is read.
-            int expectedLength = (int)read_buff[5] + 7;
+            int expectedLength = read_buff[5] + 7;
             if (read_buff.Length < expectedLength)
                 return;
 
@@ -728,7 +728,7 @@ namespace VelbeDor.Models
             // a decoded buffer back into its encoded form.
             decrypt(data, (short)data.Length);
 
-            if (mcu2PcProto.CommandType == 0x0B)//接收固件版本
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.GET_DEVICE_INFO)//接收固件版本
             {
                 if (mcu2PcProto.DataType == 0x01)
                 {
@@ -749,7 +749,7 @@ namespace VelbeDor.Models
             }
 
 
-            if (mcu2PcProto.CommandType == 0x09)//获取信道
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.GET_CHANNEL)//获取信道
             {
                 if (data != null && data.Length > 0)
                 {
@@ -759,7 +759,7 @@ namespace VelbeDor.Models
                     }
             }
 
-            if (mcu2PcProto.CommandType == 0x08)//设置信道
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.SET_CHANNEL)//设置信道
             {
                 if (data != null && data.Length > 1 && OnChannelSwitchResult != null)
                 {
@@ -771,7 +771,7 @@ namespace VelbeDor.Models
                 Pc2Mcu_GetChannel();
             }
 
-            if (mcu2PcProto.CommandType == 0x07)//获取链接状态
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.LINK_STATUS)//获取链接状态
             {
                 // A link-status reply clears all the "already fetched" flags. This makes the info
                 // timer query dongle, glove, joystick and channel again for the newly linked hand.
@@ -834,7 +834,7 @@ namespace VelbeDor.Models
                 last_battery = 0;
             }
 
-            if (mcu2PcProto.CommandType == 0x0C)//配对功能
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.PAIRING_MODE)//配对功能
             {
                 IsGetChannel = false;
                 byte pairingResult = data[0];
@@ -854,7 +854,7 @@ namespace VelbeDor.Models
                 Pc2Mcu_GetChannel();
             }
 
-            if (mcu2PcProto.CommandType == 0x1E)//1转2配对指令
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.PAIRING_MODE_1TO2)//1转2配对指令
             {
                 IsGetChannel = false;
                 if (data == null || data.Length == 0)
@@ -874,12 +874,12 @@ namespace VelbeDor.Models
                 }
             }
 
-            if (mcu2PcProto.CommandType == 0x05)//获取设备电量，与信号
+            if (mcu2PcProto.CommandType == Pc2McuProto.CommandType.BATTERY_VOLTAGE_DATA)//获取设备电量，与信号
             {
                 // The battery reading is data bytes 0 and 1 taken as big-endian. The conversion
                 // swaps those bytes inside data itself.
-                Int16[] val = new Int16[1];
-                ConvertByte2Int16Aarry(data, 0, 1, out val);
+                Int16[] batteryReading = new Int16[1];
+                ConvertByte2Int16Aarry(data, 0, 1, out batteryReading);
 
                 const byte VALID_RSSI = 0xD4;           // 有效压力值固定为 -44
                 const sbyte DEFAULT_RSSI = -50;         // 无配对模式默认值
@@ -926,19 +926,19 @@ namespace VelbeDor.Models
                 int battery_level = 0;
 
                 //先确定一次性电量，判断需要的温度补偿
-                if (val[0] <= 2180) battery_level = 1; //低电量
-                else if (val[0] <= 2290) battery_level = 2; //电量一格
-                else if (val[0] <= 2350) battery_level = 3; //电量两格
-                else if (val[0] <= 2500) battery_level = 4; //电量三格
+                if (batteryReading[0] <= 2180) battery_level = 1; //低电量
+                else if (batteryReading[0] <= 2290) battery_level = 2; //电量一格
+                else if (batteryReading[0] <= 2350) battery_level = 3; //电量两格
+                else if (batteryReading[0] <= 2500) battery_level = 4; //电量三格
                 else battery_level = 5;     //满电量
 
                 //根据最近一次变化，进行补偿
                 if (battery_level > last_battery)//大于最近一次的电量时
                 {
-                    if (val[0] <= 2220) battery_level = 1; //低电量
-                    else if (val[0] <= 2330) battery_level = 2; //一格
-                    else if (val[0] <= 2390) battery_level = 3; //两格
-                    else if (val[0] <= 2540) battery_level = 4; //三格
+                    if (batteryReading[0] <= 2220) battery_level = 1; //低电量
+                    else if (batteryReading[0] <= 2330) battery_level = 2; //一格
+                    else if (batteryReading[0] <= 2390) battery_level = 3; //两格
+                    else if (batteryReading[0] <= 2540) battery_level = 4; //三格
                     else battery_level = 5;     //满电量
                 }
 
@@ -968,14 +968,14 @@ namespace VelbeDor.Models
                 {
                     // The status only moves upward to PendingCalibration. This relies on the order
                     // of the HandConnectStatus values, so a state already above it is kept.
-                    if ((int)_handConnectStatus < (int)HandConnectStatus.PendingCalibration)
+                    if (_handConnectStatus < HandConnectStatus.PendingCalibration)
                         _handConnectStatus = HandConnectStatus.PendingCalibration;
                     ConvertByte2Int16Aarry(data, 0, mcu2PcProto.DataLength / 2, out mcu2PcProto.AngleDatas);
                     for (int i = 0; i < mcu2PcProto.AngleDatas.Length; i++)
                     {
-                        temp.Append(mcu2PcProto.AngleDatas[i]);
+                        angleText.Append(mcu2PcProto.AngleDatas[i]);
                         if (i != mcu2PcProto.AngleDatas.Length - 1)
-                            temp.Append(',');
+                            angleText.Append(',');
                     }
 
                     // The 15th angle value at or above 128 marks a joystick-type controller. It
@@ -994,7 +994,7 @@ namespace VelbeDor.Models
                         packet_loss = 0;
                     }
                     stopwatch = Stopwatch.StartNew();
-                    ReadDataInternal(temp.ToString(), DateTime.Now, _handType);
+                    ReadDataInternal(angleText.ToString(), DateTime.Now, _handType);
                 }
             }
             LastReadTime = DateTime.Now;
@@ -1082,9 +1082,9 @@ namespace VelbeDor.Models
             // When fewer than 16 serial bytes are present, it reads what is there. For example, a
             // 10-byte payload yields a 9-character field.
             int serialLength = Math.Min(ReceiverSerialLength, decryptData.Length - 1);
-            var rightHandSerial = Encoding.ASCII.GetString(decryptData, 1, serialLength);
-            var terminatorIndex = rightHandSerial.IndexOf('\0');
-            SerialNum = (terminatorIndex >= 0 ? rightHandSerial.Substring(0, terminatorIndex) : rightHandSerial).Trim();
+            var handSerial = Encoding.ASCII.GetString(decryptData, 1, serialLength);
+            var terminatorIndex = handSerial.IndexOf('\0');
+            SerialNum = (terminatorIndex >= 0 ? handSerial.Substring(0, terminatorIndex) : handSerial).Trim();
 
             // For a one-to-two receiver, the dongle field length is the payload length − 17. For
             // example, a 33-byte payload gives 16 bytes.
@@ -1191,7 +1191,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);
 
-            return SendMessage(address, 0xA0, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.STOP_SEND_DATA_COMMAND, _tempData.ToArray());
         }
 
         //读取设备ID
@@ -1200,7 +1200,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(address, 0x06, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.DEVICE_SERIAL_NUM, _tempData.ToArray());
         }
 
         //读取信道号
@@ -1209,7 +1209,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(0x01, 0x09, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_CHANNEL, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1220,7 +1220,7 @@ namespace VelbeDor.Models
             IsGetChannel = false;
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)channel);//信道号
-            return SendMessage(0x01, 0x08, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.SET_CHANNEL, _tempData.ToArray());
         }
 
         //获取连接状态
@@ -1229,7 +1229,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//start or stop
 
-            return SendMessage(address, 0x07, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.LINK_STATUS, _tempData.ToArray());
         }
 
         //手套振动控制
@@ -1243,7 +1243,7 @@ namespace VelbeDor.Models
             _tempData.Add(time);
             _tempData.Add(stren);
 
-            return SendMessage(address, 0x04, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.SHAKE_CONTROLLER_COMMAND, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1258,7 +1258,7 @@ namespace VelbeDor.Models
             _tempData.AddRange(BitConverter.GetBytes(rate));
             _tempData.AddRange(BitConverter.GetBytes(time));
 
-            return SendMessage(address, 0xCE, _tempData.ToArray());
+            return SendMessage(address, Pc2McuProto.CommandType.SHAKE_CONTROLLER_COMMAND_V2, _tempData.ToArray());
         }
 
         //设备固件版本(获取手套，Dongle固件版本)
@@ -1267,7 +1267,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//Dongle
 
-            return SendMessage(0x01, 0x0B, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_DEVICE_INFO, _tempData.ToArray());
         }
 
         public ErrorCode Pc2Mcu_GetDeviceInfo_Glove()
@@ -1275,7 +1275,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)2);//手套
 
-            return SendMessage(0x01, 0x0B, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.GET_DEVICE_INFO, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1314,7 +1314,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)1);//1进入配对
 
-            return SendMessage(0x01, 0x0C, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1327,7 +1327,7 @@ namespace VelbeDor.Models
             _tempData.Add((byte)1);//01进入配对
             _tempData.Add(timeoutSeconds);//配对时间，单位秒
 
-            return SendMessage(0x01, 0x1E, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE_1TO2, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1338,7 +1338,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add((byte)2);//2退出配对
 
-            return SendMessage(0x01, 0x0C, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1350,7 +1350,7 @@ namespace VelbeDor.Models
             _tempData.Add((byte)2);//02退出配对
             _tempData.Add((byte)0);//退出配对时时间无意义置0
 
-            return SendMessage(0x01, 0x1E, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.PAIRING_MODE_1TO2, _tempData.ToArray());
         }
 
         /// <summary>
@@ -1366,7 +1366,7 @@ namespace VelbeDor.Models
             List<byte> _tempData = new List<byte>();
             _tempData.Add(calibration_type);//校准类型
 
-            return SendMessage(0x01, 0xCC, _tempData.ToArray());
+            return SendMessage(0x01, Pc2McuProto.CommandType.CONTROLLER_CALIBRATION, _tempData.ToArray());
         }
 
         /********************************发送数据的基本函数***********************************/
