@@ -319,9 +319,12 @@ namespace VelbeDor.Models
                 if (is_closing || isLock)
                     return;
 
-                // A tick that fires while the last one still reads or parses waits for it, so
-                // the bytes are read and parsed in the order they arrived.
-                lock (_readParseLock)
+                // A tick that fires while the last one still reads or parses returns at once and
+                // leaves the bytes in the port for the next tick, so they are read and parsed in
+                // the order they arrived and no pool thread waits here.
+                if (!Monitor.TryEnter(_readParseLock))
+                    return;
+                try
                 {
                     if (serialPort == null)
                         return;
@@ -339,6 +342,10 @@ namespace VelbeDor.Models
                     byte[] buffer = new byte[len];
                     serialPort.Read(buffer, 0, len);
                     OnRead(buffer, len);
+                }
+                finally
+                {
+                    Monitor.Exit(_readParseLock);
                 }
             }
             catch (Exception ex)
